@@ -1,0 +1,63 @@
+using BrideNex.Core;
+using System;
+
+internal sealed class DiagnosticResult : ModbusResult
+{
+    private UInt16 subFunction;
+    private Byte[] requestData;
+    private Byte[] responseData;
+
+    internal DiagnosticResult()
+    {
+        this.SetFunction(eMBFunction.F08_Diagnostic);
+        this.ResultDatatype = eDataType.BYTE;
+    }
+
+    internal DiagnosticResult(DiagnosticRequest request)
+    {
+        this.SetFunction(eMBFunction.F08_Diagnostic);
+        subFunction = request.SubFunction;
+        requestData = request.RequestData;
+        SlaveAddress = request.SlaveID;
+        this.ResultDatatype = eDataType.BYTE;
+    }
+
+    internal DiagnosticResult(DiagnosticRequest2 request)
+    {
+        this.SetFunction(eMBFunction.F08_Diagnostic);
+        subFunction = request.GetSubFunction();
+        requestData = request.GetData();
+        SlaveAddress = request.SlaveID;
+        this.ResultDatatype = eDataType.BYTE;
+    }
+
+    internal UInt16 GetSubFunction()
+    {
+        return subFunction;
+    }
+
+    internal void SetSubFunction(UInt16 value)
+    {
+        subFunction = value;
+    }
+
+    internal Byte[] GetRequestData()
+    {
+        return requestData;
+    }
+
+    internal void SetRequestData(Byte[] value)
+    {
+        requestData = value;
+    }
+
+    internal Byte[] GetResponseData()
+    {
+        return responseData;
+    }
+
+    internal void SetResponseData(Byte[] value)
+    {
+        responseData = value;
+    }
+}

@@ -1,0 +1,77 @@
+using BrideNex.DataAdapter;
+using System;
+using System.Threading;
+
+/// <summary>
+/// Überwacht die Leerlaufzeit einer Verbindung und schließt sie nach Ablauf der maximalen Leerlaufzeit.
+/// </summary>
+internal sealed class IdleMonitor : IDisposable
+{
+    private ModbusConnector connector;
+    private Thread monitorThread;
+    private bool running;
+
+    internal IdleMonitor()
+    {
+        throw new Exception(StringDecoder.GetString(-1686174830));
+    }
+
+    internal IdleMonitor(ModbusConnector connector)
+    {
+        this.connector = connector;
+    }
+
+    internal void Start()
+    {
+        // Each Start call also resets the idle clock, so it doubles as a refresh of the activity
+        // time.
+        this.connector.stopwatch.Reset();
+        this.connector.stopwatch.Start();
+        if (!this.running)
+        {
+            // A new thread is created only when none is running. If the old thread has just
+            // exited, running is already false.
+            if (this.monitorThread == null || this.monitorThread.ThreadState != System.Threading.ThreadState.Running)
+            {
+                this.monitorThread = new Thread(new ThreadStart(Run));
+                this.monitorThread.IsBackground = true;
+                this.running = true;
+                this.monitorThread.Start();
+            }
+        }
+    }
+
+    internal void Stop()
+    {
+        this.running = false;
+    }
+
+    private void Run()
+    {
+        while (this.running)
+        {
+            lock (this.connector.syncLock)
+            {
+                // The check runs under the connector's lock so it does not race with activity that
+                // resets the stopwatch.
+                if (this.connector.stopwatch.ElapsedMilliseconds > (long)this.connector.GetMaxIdleTime())
+                {
+                    this.connector.Close();
+                    this.running = false;
+                    break;
+                }
+            }
+            // A 20 ms poll means a connection can stay open up to about 20 ms past the limit.
+            Thread.Sleep(20);
+        }
+
+        // When stopped through Stop or Dispose, the connection is also closed if it is still open.
+        if (this.connector.IsOpen())
+            this.connector.Close();
+    }
+
+    public void Dispose()
+    {
+        this.running = false;
+    }
+}
