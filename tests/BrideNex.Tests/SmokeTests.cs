@@ -1,0 +1,13 @@
+using Xunit;
+
+namespace BrideNex.Tests
+{
+  public class SmokeTests
+  {
+    [Fact]
+    public void Runs()
+    {
+      Assert.True(true);
+    }
+  }
+}
