@@ -15,7 +15,7 @@ internal sealed class DataStore
     private DataStoreReadHandler readHandler;
 
     Dictionary<UInt16, DataStoreItem> datahelper = new Dictionary<UInt16, DataStoreItem>(65535);
-    Dictionary<UInt16, DiscreteInputItem> discretedatahelper = new Dictionary<UInt16, DiscreteInputItem>(65535);
+    Dictionary<UInt16, DataStoreItem> discretedatahelper = new Dictionary<UInt16, DataStoreItem>(65535);
     Dictionary<UInt16, ModbusRegister> holdingregister = new Dictionary<UInt16, ModbusRegister>(65535);
     Dictionary<UInt16, DataStoreItem2> inputregister = new Dictionary<UInt16, DataStoreItem2>(65535);
 
@@ -38,9 +38,10 @@ internal sealed class DataStore
         }
         for (long n = 0; n <= 65535; n++)
         {
-            DiscreteInputItem reghelper = new DiscreteInputItem((UInt16)n);
-            reghelper.AddReadHandler(new DiscreteInputItem.DiscreteInputReadHandler(OnItemRead));
-            reghelper.AddWriteHandler(new DiscreteInputItem.DiscreteInputWriteHandler(OnItemChanged));
+            DataStoreItem reghelper = new DataStoreItem((UInt16)n);
+            reghelper.Region = eModbusRegion.Input;
+            reghelper.AddReadHandler(new DataStoreItem.ReadHandler(OnItemRead));
+            reghelper.AddChangeHandler(new DataStoreItem.ChangeHandler(OnItemChanged));
             discretedatahelper.Add((UInt16)n, reghelper);
         }
         for (long n = 0; n <= 65535; n++)

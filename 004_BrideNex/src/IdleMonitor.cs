@@ -5,18 +5,18 @@ using System.Threading;
 /// <summary>
 /// Überwacht die Leerlaufzeit einer Verbindung und schließt sie nach Ablauf der maximalen Leerlaufzeit.
 /// </summary>
-internal sealed class IdleMonitor : IDisposable
+internal sealed class ConnectionMonitor : IDisposable
 {
     private ModbusConnector connector;
     private Thread monitorThread;
     private bool running;
 
-    internal IdleMonitor()
+    internal ConnectionMonitor()
     {
         throw new Exception(StringDecoder.GetString(-1686174830));
     }
 
-    internal IdleMonitor(ModbusConnector connector)
+    internal ConnectionMonitor(ModbusConnector connector)
     {
         this.connector = connector;
     }
@@ -56,7 +56,7 @@ internal sealed class IdleMonitor : IDisposable
                 // resets the stopwatch.
                 if (this.connector.stopwatch.ElapsedMilliseconds > (long)this.connector.GetMaxIdleTime())
                 {
-                    this.connector.Close();
+                    this.connector.CloseModbusConnection();
                     this.running = false;
                     break;
                 }
@@ -66,8 +66,8 @@ internal sealed class IdleMonitor : IDisposable
         }
 
         // When stopped through Stop or Dispose, the connection is also closed if it is still open.
-        if (this.connector.IsOpen())
-            this.connector.Close();
+        if (this.connector.IsOpened())
+            this.connector.CloseModbusConnection();
     }
 
     public void Dispose()

@@ -1157,7 +1157,7 @@ internal sealed class ModbusFrame : IDisposable
         //add function-code
         if (result is IntegerResult)
         {
-            if (result.Quality != eMBError.None)
+            if (result.Quality != OperationResult.eQuality.GOOD)
             {
                 // An exception reply sets the high bit of the function code. Example: 3 + 128 =
                 // 131 (0x83), followed by the error code.
@@ -1207,10 +1207,9 @@ internal sealed class ModbusFrame : IDisposable
                 case eMBFunction.F05_Write_Single_Coil:
                     packet[8] = (byte)(result.WriteAddress / 256);
                     packet[9] = (byte)(result.WriteAddress % 256);
-                    // Each of the two echo bytes is 0xFF for true and 0 for false, taken from the
-                    // first two buffer values.
+                    // The echo is 0xFF00 for true and 0x0000 for false.
                     packet[10] = (byte)((((bool)result.Buffer.GetValue(0)) ? 0xFF : 0));
-                    packet[11] = (byte)((((bool)result.Buffer.GetValue(1)) ? 0xFF : 0));
+                    packet[11] = 0;
                     break;
                 case eMBFunction.F06_Write_Single_Register:
                     packet[8] = (byte)(result.WriteAddress / 256);
@@ -1222,8 +1221,8 @@ internal sealed class ModbusFrame : IDisposable
                     {
                         if (this.GetRegisterMode().Equals(eRegisterMode._32Bit))
                         {
-                            packet[12] = (byte)result.Buffer.GetValue(0);
-                            packet[13] = (byte)result.Buffer.GetValue(1);
+                            packet[12] = (byte)result.Buffer.GetValue(2);
+                            packet[13] = (byte)result.Buffer.GetValue(3);
                         }
                     }
                     break;
@@ -1248,8 +1247,8 @@ internal sealed class ModbusFrame : IDisposable
                     break;
                 case eMBFunction.F08_Diagnostic:
                     //add sub function code
-                    packet[8] = (byte)(this.GetSubFunction() / 256);
-                    packet[9] = (byte)(this.GetSubFunction() % 256);
+                    packet[8] = (byte)(((DiagnosticResult)result).GetSubFunction() / 256);
+                    packet[9] = (byte)(((DiagnosticResult)result).GetSubFunction() % 256);
 
                     Array.Copy(result.Buffer, 0, packet, 10, result.Buffer.Length);
                     break;
@@ -1300,7 +1299,7 @@ internal sealed class ModbusFrame : IDisposable
         //add function-code
         if (result is IntegerResult)
         {
-            if (result.Quality != eMBError.None)
+            if (result.Quality != OperationResult.eQuality.GOOD)
             {
                 // Same exception marking as TCP. The error code takes the third byte.
                 packet[1] = (byte)(((IntegerResult)(object)result).GetValue() + 128);
@@ -1347,7 +1346,7 @@ internal sealed class ModbusFrame : IDisposable
                     packet[2] = (byte)(result.WriteAddress / 256);
                     packet[3] = (byte)(result.WriteAddress % 256);
                     packet[4] = (byte)((((bool)result.Buffer.GetValue(0)) ? 0xFF : 0));
-                    packet[5] = (byte)((((bool)result.Buffer.GetValue(1)) ? 0xFF : 0));
+                    packet[5] = 0;
                     break;
                 case eMBFunction.F06_Write_Single_Register:
                     packet[2] = (byte)(result.WriteAddress / 256);
@@ -1359,8 +1358,8 @@ internal sealed class ModbusFrame : IDisposable
                     {
                         if (this.GetRegisterMode().Equals(eRegisterMode._32Bit))
                         {
-                            packet[6] = (byte)result.Buffer.GetValue(0);
-                            packet[7] = (byte)result.Buffer.GetValue(1);
+                            packet[6] = (byte)result.Buffer.GetValue(2);
+                            packet[7] = (byte)result.Buffer.GetValue(3);
                         }
                     }
                     break;
@@ -1383,8 +1382,8 @@ internal sealed class ModbusFrame : IDisposable
                     break;
                 case eMBFunction.F08_Diagnostic:
                     //add sub function code
-                    packet[2] = (byte)(this.GetSubFunction() / 256);
-                    packet[3] = (byte)(this.GetSubFunction() % 256);
+                    packet[2] = (byte)(((DiagnosticResult)result).GetSubFunction() / 256);
+                    packet[3] = (byte)(((DiagnosticResult)result).GetSubFunction() % 256);
 
                     Array.Copy(result.Buffer, 0, packet, 4, result.Buffer.Length);
                     break;
@@ -1672,9 +1671,9 @@ internal sealed class ModbusFrame : IDisposable
                     return false;
                 }
                 this.SetSubFunction(packet[2] * 256 + packet[3]);
-                // Data runs from offset 4 up to the last byte, which is left out as a checksum
-                // byte. Example: a 9-byte frame gives 4 data bytes.
-                this.SetByteCount(packet.Length - 5);
+                // Data runs from offset 4 up to the checksum: two CRC bytes on RTU, one LRC byte on
+                // ASCII. Example: a 9-byte ASCII frame gives 4 data bytes.
+                this.SetByteCount(packet.Length - (this.transportType == eTypeOfCommunication.RTU ? 6 : 5));
                 this.payload = new byte[this.GetByteCount()];
                 Array.Copy(packet, 4, this.payload, 0, this.GetByteCount());
                 break;

@@ -6,7 +6,7 @@ using BrideNex.Core;
 /// A class for the log messages of a distinct Modbus operation
 /// </summary>
 /// <seealso cref="LogEntry" />
-internal sealed class ResponseState
+internal sealed class TransactionResult
 {
     /// <summary>
     /// For internal use only!
@@ -23,7 +23,7 @@ internal sealed class ResponseState
     /// <summary>
     /// Initializes a new instance of the <see cref="ResponseState"/> class.
     /// </summary>
-    public ResponseState()
+    public TransactionResult()
     { }
 
     /// <summary>

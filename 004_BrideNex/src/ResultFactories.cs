@@ -50,6 +50,21 @@ internal sealed class ResultFactories
 
     internal sealed class PlaceholderFactoryTwo
     {
+        /// <summary>
+        /// Creates the result of the slave's diagnostic request (function 08)
+        /// </summary>
+        internal static DiagnosticResult Create(DiagnosticRequest2 o)
+        {
+            DiagnosticResult diagnosticresult = new DiagnosticResult(o);
+
+            diagnosticresult.Diagnostics.Add(new LogEntry(System.DateTime.Now,
+                                         "Diagnostic request has been executed",
+                                         o.ToString(), eLogLevel.Information));
+
+            diagnosticresult.SetErrorDetail(o.ToString());
+
+            return diagnosticresult;
+        }
     }
 
     /// <summary>
@@ -156,5 +171,22 @@ internal sealed class ResultFactories
 
     internal sealed class PlaceholderFactorySeven
     {
+        /// <summary>
+        /// Creates the result of the read request
+        /// </summary>
+        internal static ReadResult Create(ReadRequest o, eRegisterMode p)
+        {
+            ReadResult readresult = new ReadResult(o);
+
+            readresult.Diagnostics.Add(new LogEntry(System.DateTime.Now,
+                                         "Read operation has been executed", o.ToString(),
+                                         eLogLevel.Information));
+
+            readresult.SetErrorDetail(o.ToString());
+
+            readresult.SetRegisterMode(p);
+
+            return readresult;
+        }
     }
 }

@@ -4,9 +4,9 @@ using System.Diagnostics;
 /// <summary>
 /// Stoppuhr, die beim Erzeugen startet und beim Dispose anhält.
 /// </summary>
-internal sealed class ScopedTimer : Stopwatch, IDisposable
+internal sealed class ElapsedTimer : Stopwatch, IDisposable
 {
-    internal ScopedTimer()
+    internal ElapsedTimer()
     {
         // Timing starts at construction, so a using block measures exactly its own scope.
         Start();

@@ -207,8 +207,9 @@ internal sealed class SerialModbusListener : ModbusListener
             try
             {
                 // Anything still queued after a complete frame is thrown away, so leftover or
-                // corrupt bytes are never taken as the start of the next request.
-                if (serialPort.IsOpen)
+                // corrupt bytes are never taken as the start of the next request. Only called when
+                // bytes are queued: Mono's ReadExisting waits for data when there is none.
+                if (serialPort.IsOpen && serialPort.BytesToRead > 0)
                     this.serialPort.ReadExisting();
             }
             catch { }
@@ -339,8 +340,8 @@ internal sealed class SerialModbusListener : ModbusListener
                 case eMBFunction.F15_Write_Multiple_Coils:
                 case eMBFunction.F16_Write_Multiple_Registers:
                 case eMBFunction.F23_Read_Write_Multiple_Registers:
-                    // Receive secondFlags:
-                    int expected_read_2nd = 3;
+                    // Receive secondFlags: up to the byte count, at offset 6 (F15/F16) or 10 (F23).
+                    int expected_read_2nd = (eMBFunction)m_received_data[1] == eMBFunction.F23_Read_Write_Multiple_Registers ? 7 : 3;
                     read = 0;
                     data = new byte[expected_read_2nd];
                     while (_doListener && read < expected_read_2nd)
@@ -440,7 +441,7 @@ internal sealed class SerialModbusListener : ModbusListener
             case eMBFunction.F16_Write_Multiple_Registers:
             case eMBFunction.F23_Read_Write_Multiple_Registers:
                 // Byte count plus 2 CRC bytes. The mask keeps the value in the range 0..255.
-                numbersOfBytesToRead = (((0xFF) & myReceiveDatablock[0x06]) + 2);
+                numbersOfBytesToRead = (((0xFF) & myReceiveDatablock[(eMBFunction)myReceiveDatablock[1] == eMBFunction.F23_Read_Write_Multiple_Registers ? 0x0A : 0x06]) + 2);
                 break;
             default:
                 numbersOfBytesToRead = 0;

@@ -260,6 +260,7 @@ internal sealed partial class TcpModbusListener : ModbusListener
             // Add throws ArgumentException if this endpoint string is already present. The catch
             // below then ends accepting, because no new BeginAccept is posted.
             highestConnectedClients.Add(newClient.Client.RemoteEndPoint.ToString(), newConnection);
+            newConnection.myBeginRead();
 
             // A session that is already disconnected is removed again at once.
             if (!newConnection.isConnected())

@@ -16,8 +16,12 @@ namespace BrideNex.Core
         F06_Write_Single_Register = 0x06,
         F07_Read_Exception_status = 0x07,
         F08_Diagnostic = 0x08,
+        F09_Program_host_485 = 0x09,
+        F10_Program_remote_485 = 0x0A,
         F11_Get_Com_event_counter = 0x0B,
         F12_Get_Com_Event_Log = 0x0C,
+        F13_Program_controller = 0x0D,
+        F14_Detect_controller = 0x0E,
         F15_Write_Multiple_Coils = 0x0F,
         F16_Write_Multiple_Registers = 0x10,
         F17_Report_Server_ID = 0x11,
@@ -87,7 +91,8 @@ namespace BrideNex.Core
         connecting,
         connected,
         opening,
-        open
+        open,
+        openingmaintained
     }
     
     /// <summary>
@@ -237,7 +242,12 @@ namespace BrideNex.Core
         TCP,
         UDP,
         RTU,
-        ASCII
+        ASCII,
+        // Names the frame codec uses for its two layouts: MBTCP/MBUDP for the TCP header,
+        // Serial for the ASCII framing beside RTU.
+        MBTCP = TCP,
+        MBUDP = UDP,
+        Serial = ASCII
     }
 
     /// <summary>

@@ -551,60 +551,60 @@ namespace BrideNex.Core
                 else
                 {
                     // Each value here has the byte size given by iOffset. Its position is the
-                    // start address plus the byte index, modulo the register width in bytes.
+                    // byte index modulo the register width in bytes.
                     for (int i = 0; i < ResultQuantity; i++)
                     {
                         switch (ResultDatatype)
                         {
                             case eDataType.BYTE:
                                 {
-                                    resultset.Add(new ReadValue(ByteBuffer[iwai], addressPos, (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ByteBuffer[iwai], addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.SHORT:
                             case eDataType.PLC_INT:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt16(iwai, ByteBuffer, ByteOrder), addressPos, (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt16(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.USHORT:
                             case eDataType.PLC_WORD:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt16(iwai, ByteBuffer, ByteOrder), addressPos, (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt16(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.INTEGER:
                             case eDataType.PLC_DINT:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt32(iwai, ByteBuffer, ByteOrder), addressPos, (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt32(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.UINTEGER:
                             case eDataType.PLC_DWORD:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt32(iwai, ByteBuffer, ByteOrder), addressPos, (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt32(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.LONG:
                             case eDataType.PLC_LINT:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt64(iwai, ByteBuffer, ByteOrder), addressPos, (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt64(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.ULONG:
                             case eDataType.PLC_LWORD:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt64(iwai, ByteBuffer, ByteOrder), addressPos, (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt64(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.FLOAT:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedSingle(iwai, ByteBuffer, ByteOrder), addressPos, (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedSingle(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.DOUBLE:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedDouble(iwai, ByteBuffer, ByteOrder), addressPos, (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedDouble(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.STRING:
@@ -612,7 +612,7 @@ namespace BrideNex.Core
                                     // For text, the whole quantity is read as one string from the
                                     // current byte index, as in getValue.
                                     resultset.Add(new ReadValue(ModbusValueConverter.ReadString(iwai, this.ResultQuantity, ByteBuffer, CodePage, FallBackToCurrentCodepage), addressPos,
-                                                                                        (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                                                                        (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
 
                                     iOffset = (uint)this.ResultQuantity;
                                     // Setting i to the quantity ends the loop after the single
@@ -622,12 +622,12 @@ namespace BrideNex.Core
                                 }
                             case eDataType.PLC_BCD16:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadBcd16(iwai, ByteBuffer, ByteOrder), addressPos, (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadBcd16(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.PLC_BCD32:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadBcd32(iwai, ByteBuffer, ByteOrder), addressPos, (uint)((this.ReadStartAddress + iwai) % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadBcd32(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             default:

@@ -5,7 +5,7 @@ namespace BrideNex.Core
     /// <summary>
     /// Simplified creation of request for transmitting via ModbusMaster API
     /// </summary>
-    public class RequestBuilder
+    public partial class RequestBuilder
     {
 
         #region Function debus Requests

@@ -94,8 +94,8 @@ namespace BrideNex.DataAdapter
 				// Asynchronous delegate invocation; this needs .NET Framework, as BeginInvoke on
 				// delegates throws on newer runtimes.
 				DelConnectionStateChange ItrmOnConnectionStateChange = new DelConnectionStateChange(CallConnectionStateChangeEvents);
-				// The handler receives connectionState when it runs, not e, so a later change can
-				// overtake this one and two events may report the same state.
+				// The handler receives e, the state of this change, even if a later change has
+				// happened by the time it runs.
 				ItrmOnConnectionStateChange.BeginInvoke(e, null, null);
 			}
 		}
@@ -104,7 +104,7 @@ namespace BrideNex.DataAdapter
 		{
 			if (ConnectionStateChange != null)
 			{
-				ConnectionStateChange(this, connectionState);
+				ConnectionStateChange(this, e);
 			}
 		}
 
@@ -160,10 +160,10 @@ namespace BrideNex.DataAdapter
 				result = new ConnectResult();
 				// An invalid licence returns before any port is touched; the finally block then
 				// reports closed because isOpen stays false.
-				if(!LicenseChecker.IsLicenseValid())
+				if(!LicenseState.IsLicenseValid())
 				{
 					result.SetQualityAndLog(OperationResult.eQuality.BAD_LICENSE_ERROR);
-					result.SetInnerException(LicenseChecker.GetLicenseStatus());
+					result.SetInnerException(new Exception(LicenseState.GetLicenseStatus()));
 					return result;
 				}
 				if (IsOpened())

@@ -208,9 +208,8 @@ namespace BrideNex.DataAdapter
         /// Check if the connection (serial port) is open.
         /// </summary>
         /// <returns>serial port is open true/false</returns>
-        internal override bool _isConnected
+        internal override bool IsOpened()
         {
-            get
             {
                 if (this.serialPort != null)
                 {
@@ -267,7 +266,7 @@ namespace BrideNex.DataAdapter
         /// Open the RTU port
         /// </summary>
         /// <returns>result of the operation</returns>
-        internal override ConnectResult _connect()
+        internal override ConnectResult OpenModbusConnection()
         {
             ConnectResult connectResult = new ConnectResult();
 
@@ -334,11 +333,11 @@ namespace BrideNex.DataAdapter
 
                     try
                     {
-                        // On failure the port is closed and the flag forced false, so _isConnected
+                        // On failure the port is closed and the flag forced false, so IsOpened
                         // never reports a half-opened port.
                         if (!connectResult.Quality.Equals(BrideNex.Core.OperationResult.eQuality.GOOD))
                         {
-                            _disconnect();
+                            CloseModbusConnection();
                             SetOpen(false);
                         }
                         else
@@ -379,7 +378,7 @@ namespace BrideNex.DataAdapter
         /// <summary>
         /// Close the serial port
         /// </summary>
-        internal override void _disconnect()
+        internal override void CloseModbusConnection()
         {
             lock (this)
             {
@@ -563,16 +562,16 @@ namespace BrideNex.DataAdapter
                                 bytes++; // function code
 
                                 byte cmd = responseMbap[3];
-                                if (BitHelper.TestBit((int)cmd, (byte)2))
+                                if (ModbusValueConverter.TestBit((int)cmd, (byte)2))
                                 {
                                     bytes++;  // add 1 more
                                 }
-                                if (BitHelper.TestBit((int)cmd, (byte)5))
+                                if (ModbusValueConverter.TestBit((int)cmd, (byte)5))
                                 {
                                     bytes++;  // again add 1
                                 }
 
-                                if (BitHelper.TestBit((int)cmd, (byte)6))
+                                if (ModbusValueConverter.TestBit((int)cmd, (byte)6))
                                 {
                                     bytes++;  // again add	1
                                     v = true;

@@ -1685,9 +1685,10 @@ namespace BrideNex.Slave
             }
             finally
             {
-                // Runs on every return path, so exception replies carry the transaction id of
-                // their request just as data replies do.
+                // Runs on every return path, so exception replies carry the transaction id and
+                // slave address of their request just as data replies do.
                 retVal.SetTransactionId(MBRequest.GetTransactionId());
+                retVal.SetSlaveAddress(MBRequest.SlaveID);
             }
         }
 

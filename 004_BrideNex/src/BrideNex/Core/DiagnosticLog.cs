@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+
+namespace BrideNex.Core
+{
+    /// <summary>
+    /// The log entries collected while an operation ran; every result carries one.
+    /// </summary>
+    internal sealed class DiagnosticLog : List<LogEntry>
+    {
+        /// <summary>Returns the entries as a new list.</summary>
+        internal List<LogEntry> ee()
+        {
+            return new List<LogEntry>(this);
+        }
+
+        /// <summary>Adds an entry.</summary>
+        internal void ee(LogEntry entry)
+        {
+            this.Add(entry);
+        }
+
+        /// <summary>Adds an entry.</summary>
+        internal void addLogEntry(LogEntry entry)
+        {
+            this.Add(entry);
+        }
+    }
+}
