@@ -168,6 +168,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
         public bool Start()
         {
             bool success = DataConnector != null;
+            Stopping = false; // an earlier instance in this process may have stopped
             try
             {
                 _Logic = new LogicPost(DataConnector, this.Settings);
@@ -330,6 +331,12 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
                 {
                     _WebServerDebug.Stop();
                     _WebServerDebug = null;
+                }
+                if (_MemoryFile != null)
+                {
+                    // frees the shared memory name, so the extension can be loaded again in this process
+                    _MemoryFile.Dispose();
+                    _MemoryFile = null;
                 }
             }
             catch (Exception ex)

@@ -69,10 +69,9 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
                 _LogLiveDataProperties.Clear();
                 foreach (var tag in tags.Where(t => !String.IsNullOrEmpty(t)))
                 {
-                    var mappedPropertyTag = tag + "|value";
-                    if (TagMappedProperties.ContainsKey(mappedPropertyTag))
+                    if (TagMappedObjects.ContainsKey(tag) && TagMappedObjects[tag].Properties.ContainsKey(ModbusPropertyIdentifier.Value))
                     {
-                        var valueProperty = TagMappedProperties[mappedPropertyTag] as ObjectValueProperty;
+                        var valueProperty = TagMappedObjects[tag].Properties[ModbusPropertyIdentifier.Value] as ObjectValueProperty;
                         valueProperty.OnValueChange += valueProperty_OnChange;
                         _LogLiveDataProperties.Add(tag, valueProperty);
                     }
@@ -183,7 +182,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
                 lock (this._ConfigurationLock)
                 {
                     var activeProperties = TagMappedProperties.Values
-                        .Where(v => v.PropertyIdentifier == PropertyIdentifiers.Value && v.Active)
+                        .Where(v => v.PropertyIdentifier == ModbusPropertyIdentifier.Value && v.Active)
                         .OrderBy(v => v.Tag)
                         .ToArray();
                     result.SetStringValues(0, activeProperties.Select(p => p.Tag).ToArray());
@@ -366,6 +365,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             {
                 var essentials = JsonConvert.DeserializeObject<ServerEssentials>(serializedEssentials);
                 this.Settings.ModbusTagAddressingScheme = essentials.AddressingScheme;
+                SimpleModbusBase.TagAddressingScheme = essentials.AddressingScheme;
                 result.SetBoolValue(0, Settings.SaveToFile());
             }
             catch (Exception ex)
@@ -510,7 +510,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
                         modbusDevice.StopPolling();
                     }
                 }
-                if (callerId != typeof(ModbusConnector).FullName && somethingChanged && !this.Controller.Stopping)
+                if (callerId != typeof(ModbusConnector).FullName && somethingChanged && !Controller.Stopping)
                 {
                     Subscriptions[clientLocation].Sort(); // Ensure same order for re-connects
                     storeSubscriptions();

@@ -1,5 +1,6 @@
 using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
+using DAE = VALTABEX.Project.Extensions.Connectivity.DAE;
 using VALTABEX.Project.Extensions.Connectivity.EventArguments;
 using VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine.CustomProperties;
 using Newtonsoft.Json;
@@ -86,7 +87,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             ObjectType = objectType;
             // Coils and discrete inputs are single bits, so any configured data type is
             // overridden.
-            if (ObjectType == ModbusObjectType.DigitalInputDiscreteInput || ObjectType == ModbusObjectType.DigitalOutputCoil)
+            if (ObjectType == ModbusObjectType.DigitalInput || ObjectType == ModbusObjectType.DigitalOutputCoil)
             {
                 DataType = ModbusDataType.Boolean;
             }
@@ -111,10 +112,9 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
 
             Identifier = ObjectType.ToString() + Address.ToString();
-            // The raw dataType argument is tested here, not DataType. A coil or discrete input
-            // configured with a non-Boolean type therefore gets no bit suffix, even though
-            // DataType is forced to Boolean.
-            if (dataType == ModbusDataType.Boolean)
+            // DataType is tested, so a coil or discrete input gets the bit suffix whatever type
+            // was configured for it.
+            if (DataType == ModbusDataType.Boolean)
             {
                 Identifier += "." + bitPosition.ToString();
             }

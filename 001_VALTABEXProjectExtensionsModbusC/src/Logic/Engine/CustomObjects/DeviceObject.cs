@@ -10,7 +10,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine.CustomObjects
     public class DeviceObject : SimpleModbusObject
     {
         public DeviceObject(SimpleModbusDevice hostingDevice)
-            : base(hostingDevice, ModbusObjectType.Connection, ModbusDataType.Boolean, 0, ObjectByteOrder.AB_CD, FormulaUse.None, 0, 0, 0, hostingDevice.Name, true, 0, true)
+            : base(hostingDevice, (ModbusObjectType)ValtabexSpecificObjectType.Device, ModbusDataType.Boolean, 0, ObjectByteOrder.AB_CD, FormulaUse.None, 0, 0, 0, hostingDevice.Name, true, 0, true)
         {
             this.IsValtabexSpecific = true;
         }

@@ -70,43 +70,43 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine.Driver
         {
             switch (ValueType)
             {
-                case eDataType.MB_COIL_DATA:
+                case eDataType.BOOLEAN:
                     return typeof(bool);
-                case eDataType.MB_INT8:
+                case eDataType.BYTE:
                     return typeof(byte);
-                case eDataType.MB_INT16:
+                case eDataType.SHORT:
                     return typeof(Int16);
-                case eDataType.MB_UINT16:
+                case eDataType.USHORT:
                     return typeof(UInt16);
-                case eDataType.MB_INT32:
+                case eDataType.INTEGER:
                     return typeof(Int32);
-                case eDataType.MB_UINT32:
+                case eDataType.UINTEGER:
                     return typeof(UInt32);
-                case eDataType.MB_INT64:
+                case eDataType.LONG:
                     return typeof(Int64);
-                case eDataType.MB_UINT64:
+                case eDataType.ULONG:
                     return typeof(UInt64);
-                case eDataType.MB_REAL32:
+                case eDataType.FLOAT:
                     return typeof(float);
-                case eDataType.MB_REAL64:
+                case eDataType.DOUBLE:
                     return typeof(double);
-                case eDataType.MB_STRING:
+                case eDataType.STRING:
                     return typeof(string);
-                case eDataType.MB_SHORT:
+                case eDataType.PLC_INT:
                     return typeof(Int16);
-                case eDataType.MB_LONG:
+                case eDataType.PLC_DINT:
                     return typeof(Int32);
-                case eDataType.MB_INT64_BIN:
+                case eDataType.PLC_LINT:
                     return typeof(Int64);
-                case eDataType.MB_UINT16_BIN:
+                case eDataType.PLC_WORD:
                     return typeof(UInt16);
-                case eDataType.MB_UINT32_BIN:
+                case eDataType.PLC_DWORD:
                     return typeof(UInt32);
-                case eDataType.MB_UINT64_BIN:
+                case eDataType.PLC_LWORD:
                     return typeof(UInt64);
-                case eDataType.MB_DT_TIME:
+                case eDataType.PLC_BCD16:
                     return typeof(UInt16);
-                case eDataType.MB_DT_DATE:
+                case eDataType.PLC_BCD32:
                     return typeof(UInt32);
                 default:
                     return null;
