@@ -115,9 +115,17 @@ internal sealed partial class TcpModbusListener
                     this.RaiseLog(ex.Message, eLogLevel.Error);
             }
 
-            EventHandler<ClosedEventArgs> closed = this.myConnectionClosedEH;
-            if (closed != null)
-                closed(this, new ClosedEventArgs(this.myAdapterID));
+            try
+            {
+                EventHandler<ClosedEventArgs> closed = this.myConnectionClosedEH;
+                if (closed != null)
+                    closed(this, new ClosedEventArgs(this.myAdapterID));
+            }
+            catch (Exception ex)
+            {
+                // The listener may be closing all sessions at the same time.
+                this.RaiseLog(ex.Message, eLogLevel.Error);
+            }
         }
 
         private bool ReadExactly(byte[] buffer)

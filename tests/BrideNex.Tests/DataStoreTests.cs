@@ -46,8 +46,8 @@ namespace BrideNex.Tests
         Assert.Equal(0u, slave.GetValue(65535, eModbusRegion.InputRegister));
 
         Assert.True(done.Wait(5000));
-        Assert.Equal(new ushort[] { 3, 4, 65535 }, reads.ConvertAll(r => r.Address));
-        Assert.Equal(new[] { eModbusRegion.Coil, eModbusRegion.Input, eModbusRegion.InputRegister }, reads.ConvertAll(r => r.ModbusDataType));
+        Assert.Equal(new ushort[] { 3, 4, 65535 }, reads.ConvertAll(r => r.Address).ToArray());
+        Assert.Equal(new[] { eModbusRegion.Coil, eModbusRegion.Input, eModbusRegion.InputRegister }, reads.ConvertAll(r => r.ModbusDataType).ToArray());
         Assert.All(reads, r => Assert.Equal(eDataStoreEventActivator.Directly, r.DataStoreEventActivator));
       }
     }
@@ -92,7 +92,7 @@ namespace BrideNex.Tests
       input.WriteAndNotify(FrameTests.Hex(bytes), eDataStoreEventActivator.Modbus);
       Assert.Equal(expected, input.ReadAndNotify(eDataStoreEventActivator.Directly));
 
-      Assert.Equal(new[] { eModbusRegion.HoldingRegister, eModbusRegion.InputRegister }, changes.ConvertAll(c => c.ModbusRegion));
+      Assert.Equal(new[] { eModbusRegion.HoldingRegister, eModbusRegion.InputRegister }, changes.ConvertAll(c => c.ModbusRegion).ToArray());
       Assert.All(changes, c => Assert.Equal(expected, Convert.ToUInt32(c.NewValue)));
       Assert.All(changes, c => Assert.Equal(0u, Convert.ToUInt32(c.OldValue)));
     }

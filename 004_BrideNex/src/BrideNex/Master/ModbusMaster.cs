@@ -46,6 +46,12 @@ namespace BrideNex.Master
             LicenseState.SetLicenseKey(Serial);
         }
 
+        /// <summary>True when SetUser and SetSerial gave a valid licence, the check every connect makes.</summary>
+        public bool IsLicensed
+        {
+            get { return LicenseState.IsLicenseValid(); }
+        }
+
         /// <summary>
         /// Talks Modbus TCP to the given host and port from now on; the previous connector is closed.
         /// </summary>
