@@ -32,15 +32,18 @@ namespace Stubs.ModbusDevice
     private readonly List<TcpClient> _Clients = new List<TcpClient>();
     private TcpListener _Listener;
     private int _Port;
+    private IPAddress _Address;
     private int _Connections;
 
     #endregion
 
     #region Constructor, start and stop
 
-    public ModbusTcpDevice(int port)
+    /// <summary>A device on the given port of the given loopback address (127.0.0.1 when none).</summary>
+    public ModbusTcpDevice(int port, IPAddress address = null)
     {
       _Port = port;
+      _Address = address ?? IPAddress.Loopback;
     }
 
     /// <summary>The port listened on; after Start the real one when 0 was given.</summary>
@@ -57,7 +60,7 @@ namespace Stubs.ModbusDevice
 
     public void Start()
     {
-      _Listener = new TcpListener(IPAddress.Loopback, _Port);
+      _Listener = new TcpListener(_Address, _Port);
       _Listener.Start();
       _Port = ((IPEndPoint)_Listener.LocalEndpoint).Port;
       Thread acceptThread = new Thread(AcceptLoop);
@@ -367,18 +370,18 @@ namespace Stubs.ModbusDevice
 
     #region Console start
 
-    /// <summary>`ModbusDevice.exe &lt;port&gt;`: serves until the process is stopped (Ctrl+C).</summary>
+    /// <summary>`ModbusDevice.exe &lt;port&gt; [address]`: serves until the process is stopped (Ctrl+C).</summary>
     public static int Main(string[] args)
     {
       int port;
       if (args.Length < 1 || !int.TryParse(args[0], out port))
       {
-        Console.Error.WriteLine("usage: ModbusDevice.exe <port>");
+        Console.Error.WriteLine("usage: ModbusDevice.exe <port> [address]");
         return 2;
       }
-      ModbusTcpDevice device = new ModbusTcpDevice(port);
+      ModbusTcpDevice device = new ModbusTcpDevice(port, args.Length > 1 ? IPAddress.Parse(args[1]) : null);
       device.Start();
-      Console.WriteLine("Modbus TCP device listening on 127.0.0.1:" + device.Port + " (" + Size +
+      Console.WriteLine("Modbus TCP device listening on " + (args.Length > 1 ? args[1] : "127.0.0.1") + ":" + device.Port + " (" + Size +
         " coils, discrete inputs, input and holding registers). Ctrl+C stops it.");
       Thread.Sleep(Timeout.Infinite);
       return 0;
