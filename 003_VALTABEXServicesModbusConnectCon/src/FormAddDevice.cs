@@ -68,13 +68,13 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
         private void buttonOK_Click(object sender, EventArgs e)
         {
             ModbusDevice = new SimpleModbusDevice(null, 
-                                   ModbusDeviceType.Server, 
+                                   ModbusDeviceType.Tcp, 
                                    textIpAddress.Text, 
                                    (int)numPort.Value, 
                                    (int)numUnitId.Value, 
-                                   DeviceByteOrder.SeparateAsIs, (int)numPollingIntervall.Value, 
+                                   DeviceByteOrder.AB_CD, (int)numPollingIntervall.Value, 
                                    textName.Text, true);
-			// The constructor gets DeviceByteOrder.SeparateAsIs, and the checkbox flags are
+			// The constructor gets DeviceByteOrder.AB_CD, and the checkbox flags are
 			// applied afterwards.
 			ModbusDevice.AdoptSeparatedByteOrder(chkSwapWords.Checked, chkSwapBytes.Checked);
             DialogResult = DialogResult.OK;

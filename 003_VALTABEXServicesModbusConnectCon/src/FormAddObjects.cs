@@ -63,17 +63,21 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
                 numBitPosition.Value = _objectTemplate.BitPosition;
 
                 bool swapWords = false, swapBytes = false;
-                if (_objectTemplate.ByteOrder == ObjectByteOrder.HardwareDefault)
+                if (_objectTemplate.ByteOrder == ObjectByteOrder.UseDeviceSetting)
                 {
                     checkByteOrderFromDevice.Checked = true;
                 }
                 else
                 {
-                    _objectTemplate.SeparateByteOrder(ref swapWords, ref swapBytes);
+                    checkByteOrderFromDevice.Checked = false;
+                    _objectTemplate.SeparateByteOrder(out swapWords, out swapBytes);
                     chkSwapWords.Checked = swapWords;
                     chkSwapBytes.Checked = swapBytes;
                 }
             }
+            // The designer ticks "from device" before the handler is attached, so the swap boxes
+            // are brought in line here.
+            checkByteOrderFromDevice_CheckedChanged(sender, e);
         }
 
         private void comboObjectType_Validating(object sender, CancelEventArgs e)
@@ -153,8 +157,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             int ot = comboObjectType.SelectedIndex;
             int dt = comboDataType.SelectedIndex;
             int adr = (int)numAddress.Value;
-            ObjectByteOrder bo = ObjectByteOrder.HardwareDefault;
-            FormulaUse fu = FormulaUse.Primary;
+            ObjectByteOrder bo = ObjectByteOrder.UseDeviceSetting;
+            FormulaUse fu = FormulaUse.None;
             double m = 1.0;
             double b = 0.0;
             int bl = comboDataType.SelectedIndex == 0 ? 1 : 0;
@@ -166,7 +170,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             // Override with user selections if given:
             if (!checkByteOrderFromDevice.Checked)
             {
-                // This is applied after construction, so the byte order stays HardwareDefault
+                // This is applied after construction, so the byte order stays UseDeviceSetting
                 // while the device option is checked.
                 ModbusObject.AdoptSeparatedByteOrder(chkSwapWords.Checked, chkSwapBytes.Checked);
             }

@@ -1,6 +1,5 @@
 using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
-using VALTABEX.Project.Extensions.ModbusConnect;
 using VALTABEX.Project.Extensions.ModbusConnectClient;
 using VALTABEX.Services.ModbusConnect.Configurator.Container;
 using VALTABEX.Services.ModbusConnect.Configurator.Data;
@@ -116,6 +115,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             // Selecting the root after EndUpdate raises AfterSelect with _LoadFinished already
             // true, so the debounce timer rebinds the grid to the new root container and drops
             // handlers on containers from the previous load.
+            mainTreeView.SelectedNode = null;
             mainTreeView.SelectedNode = mainTreeView.Nodes[0]; // [For resources release]
         }
 
@@ -149,14 +149,16 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             Text = string.Format("{0} - {1}", ExtensionMethods.AssemblyProduct, Path.GetFileName(e.ConfigFile));
 
             // Prepare template context menu
+            contextMenuDeviceAddFromTemplate.DropDownItems.Clear();
             if (_ConfigurationEngine.TemplateFileNames.Length > 0) {
                 Dictionary<string, ToolStripMenuItem> vendorCache = new Dictionary<string, ToolStripMenuItem>();
                 // Template paths are expected to look like TemplatesFolder\Company\File. After the
-                // folder prefix is removed, splitting on backslash gives an empty first element,
-                // so parts[1] is the vendor and parts[2] the file. For example,
-                // "<folder>\Acme\meter.xml" yields "", "Acme", "meter.xml".
+                // folder prefix is removed, splitting on either separator gives an empty first
+                // element, so parts[1] is the vendor and parts[2] the file. For example,
+                // "<folder>\Acme\meter.csv" yields "", "Acme", "meter.csv"; other shapes are left out.
                 foreach (string fileName in _ConfigurationEngine.TemplateFileNames.Sort()) {
-                    string[] parts = fileName.Replace(_ConfigurationEngine.TemplatesFolder, string.Empty).Split('\\');
+                    string[] parts = fileName.Replace(_ConfigurationEngine.TemplatesFolder, string.Empty).Split('\\', '/');
+                    if (parts.Length != 3) continue;
                     var     pair = new {Company = parts[1], File = parts[2]};
                     // Each vendor submenu is created once and reused, so every template of the
                     // same company lands under one entry. The full path is kept in Tag for the
@@ -732,7 +734,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
                 {
                     // Remark: Issue already settled when more than one node exists with same name (Verify by '_TreeViewHandler.GetDeviceNodes()'!)
                     if (deviceContainer.Name != mainTreeView.SelectedNode.Text &&
-                        _TreeViewHandler.GetDeviceNodes().Where(n => n.Text.ToLower() == deviceContainer.Name.ToLower()).FirstOrDefault()
+                        _TreeViewHandler.GetDeviceNodes().Where(n => n != mainTreeView.SelectedNode && n.Text.ToLower() == deviceContainer.Name.ToLower()).FirstOrDefault()
                         != null)
                     {
                         MessageBox.Show(string.Format(

@@ -21,7 +21,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
                 if (instance.WindowState == System.Windows.Forms.FormWindowState.Normal)
                 {
                     // The order Top, Left, Width, Height, SplitterDistance must match the indexes
-                    // read in ApplyMetrics, e.g. "100-200-800-600-250".
+                    // read in ApplyMetrics, e.g. "100;200;800;600;250"; a "-" separator would split
+                    // negative positions.
                     int[] windowSettings =
                     {
                         instance.Top,
@@ -32,7 +33,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
                     };
 
                     Properties.Settings.Default.WindowMetrics = string.Join(
-                        "-",
+                        ";",
                         windowSettings.Select(m => m.ToString()));
 
                     Properties.Settings.Default.Save();
@@ -51,7 +52,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             {
                 if (!string.IsNullOrEmpty(Properties.Settings.Default.WindowMetrics))
                 {
-                    string[] splittedConfig = Properties.Settings.Default.WindowMetrics.Split('-');
+                    string[] splittedConfig = Properties.Settings.Default.WindowMetrics.Split(';');
                     int[] windowSettings = splittedConfig.Select(m => Convert.ToInt32(m)).ToArray();
 
                     // Manual is required, or the form's start position would override the restored

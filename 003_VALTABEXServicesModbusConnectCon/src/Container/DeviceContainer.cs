@@ -1,6 +1,5 @@
 using VALTABEX.Project.Extensions.Connectivity.DAE;
 using VALTABEX.Services.ModbusConnect.Configurator.Data;
-using VALTABEX.Services.ModbusConnect.Configurator.Model;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -222,12 +221,13 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
                 using (TcpClient TC = new TcpClient())
                 {
                     IAsyncResult AC = TC.BeginConnect(GridDevice.Location, GridDevice.Port, null, null);
-                    // Waits at most 3 seconds; a timeout is recorded as NonResponding rather than
+                    // Waits at most 3 seconds; a timeout is recorded as Unavailable rather than
                     // thrown.
-                    bool success = AC.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(3));
+                    // A refused connect completes too, so only a connected client counts as available.
+                    bool success = AC.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(3)) && TC.Connected;
                     // The status is written before EndConnect, so a refused or failed connect is
                     // still shown before EndConnect throws.
-                    GridDevice.Availability = DateTime.Now.ToString() + " = " + (success ? DeviceAvailability.Responding : DeviceAvailability.NonResponding);
+                    GridDevice.Availability = DateTime.Now.ToString() + " = " + (success ? DeviceAvailability.Available : DeviceAvailability.Unavailable);
                     TC.EndConnect(AC);
                 }
             }

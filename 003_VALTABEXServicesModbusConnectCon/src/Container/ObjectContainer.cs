@@ -6,7 +6,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
     using System.Diagnostics;
     using System.Reflection;
     using BrideNex.Master;
-    using BrideNex.Core.RequestBuilder;
+    using static BrideNex.Core.RequestBuilder;
     using VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine;
     using VALTABEX.Project.Extensions.Connectivity.DAE;
     using VALTABEX.Services.ModbusConnect.Configurator.Data;
@@ -66,7 +66,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
                     // _ReadRequest is still null before the first SetupReadRequest, and it stays
                     // on the last built request when the new object type matches no case.
                     readResult = _BelbeVikDevice.Read(_ReadRequest);
-                    if (readResult.Quality == OperationResult.eQuality.Success)
+                    if (readResult.Quality == OperationResult.eQuality.GOOD)
                     {
                         // The request asks for one item, so only values[0] is shown.
                         ReadValue[] values = readResult.FetchValues();
@@ -129,24 +129,24 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
                     // flag is still cleared in finally.
                     switch (GridObject.ObjectType)
                     {
-                        case ModbusObjectType.DiscreteInput:
+                        case ModbusObjectType.DigitalInput:
                             // Bit-type reads take no bit position; only the register cases below
                             // pass one.
-                            _ReadRequest = ReadRequestBuilder.Create(hostingDevice.UnitId, BrideNex.Core.eReadFunction.ReadDiscreteInput, (ushort)GridObject.Address, GridObject.DataType, 1);
+                            _ReadRequest = ReadRequestBuilder.Create(hostingDevice.UnitId, BrideNex.Core.eReadFunction.F02_Read_Discrete_Inputs, (ushort)GridObject.Address, (eDataType)GridObject.DataType, 1);
                             break;
 
-                        case ModbusObjectType.Coil:
-                            _ReadRequest = ReadRequestBuilder.Create(hostingDevice.UnitId, BrideNex.Core.eReadFunction.ReadCoil, (ushort)GridObject.Address, GridObject.DataType, 1);
+                        case ModbusObjectType.DigitalOutputCoil:
+                            _ReadRequest = ReadRequestBuilder.Create(hostingDevice.UnitId, BrideNex.Core.eReadFunction.F01_Read_Coils, (ushort)GridObject.Address, (eDataType)GridObject.DataType, 1);
                             break;
 
-                        case ModbusObjectType.InputRegister:
+                        case ModbusObjectType.AnalogInputRegister:
                             // BitPosition is cast to byte, so values outside 0–255 wrap, e.g. 256
                             // becomes 0.
-                            _ReadRequest = ReadRequestBuilder.Create(hostingDevice.UnitId, BrideNex.Core.eReadFunction.ReadInputRegister, (ushort)GridObject.Address, GridObject.DataType, 1, (byte)GridObject.BitPosition);
+                            _ReadRequest = ReadRequestBuilder.Create(hostingDevice.UnitId, BrideNex.Core.eReadFunction.F04_Read_Input_Register, (ushort)GridObject.Address, (eDataType)GridObject.DataType, 1, (byte)GridObject.BitPosition);
                             break;
 
-                        case ModbusObjectType.HoldingRegister:
-                            _ReadRequest = ReadRequestBuilder.Create(hostingDevice.UnitId, BrideNex.Core.eReadFunction.ReadHoldingRegister, (ushort)GridObject.Address, GridObject.DataType, 1, (byte)GridObject.BitPosition);
+                        case ModbusObjectType.AnalogOutputHoldingRegister:
+                            _ReadRequest = ReadRequestBuilder.Create(hostingDevice.UnitId, BrideNex.Core.eReadFunction.F03_Read_Holding_Registers, (ushort)GridObject.Address, (eDataType)GridObject.DataType, 1, (byte)GridObject.BitPosition);
                             break;
                     }
 
@@ -273,10 +273,10 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
             ModbusObject.FormulaOffset = FormulaOffset;
             ModbusObject.CovIncrement = CovIncrement;
 
-            // With ByDevice the grid's swap flags are dropped, so they do not survive accepting.
+            // With UseDeviceSetting the grid's swap flags are dropped, so they do not survive accepting.
             if (ByteOrderFromDevice)
             {
-                ModbusObject.ByteOrder = ObjectByteOrder.ByDevice;
+                ModbusObject.ByteOrder = ObjectByteOrder.UseDeviceSetting;
             }
             else
             {
@@ -299,9 +299,9 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
             FormulaFactor = ModbusObject.FormulaFactor;
             FormulaOffset = ModbusObject.FormulaOffset;
             CovIncrement = ModbusObject.CovIncrement;
-            // ByDevice loads both swap flags as false, so switching ByteOrderFromDevice off later
+            // UseDeviceSetting loads both swap flags as false, so switching ByteOrderFromDevice off later
             // starts from no swapping.
-            if (ModbusObject.ByteOrder == ObjectByteOrder.ByDevice)
+            if (ModbusObject.ByteOrder == ObjectByteOrder.UseDeviceSetting)
             {
                 ByteOrderFromDevice = true;
                 SwapWords = false;

@@ -107,14 +107,14 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
         {
             base.AcceptChanges();
 
-            // NameConvention is always part of the scheme. Each switch that is on adds its flag to
-            // it, and a switch that is off adds None, which leaves the scheme as it is.
+            // UseHyphenatedPropertyName is always part of the scheme. Each switch that is on adds its
+            // flag to it, and a switch that is off adds Default, which leaves the scheme as it is.
             var addressingScheme =
-                ModbusTagAddressingSchemes.NameConvention;
+                ModbusTagAddressingSchemes.UseHyphenatedPropertyName;
             addressingScheme |=
-                UseDeviceName ? ModbusTagAddressingSchemes.DeviceName : ModbusTagAddressingSchemes.None;
+                UseDeviceName ? ModbusTagAddressingSchemes.UseDeviceName : ModbusTagAddressingSchemes.Default;
             addressingScheme |=
-                UseObjectName ? ModbusTagAddressingSchemes.ObjectName : ModbusTagAddressingSchemes.None;
+                UseObjectName ? ModbusTagAddressingSchemes.UseObjectName : ModbusTagAddressingSchemes.Default;
 
             var essentials = new ServerEssentials()
             {
@@ -153,8 +153,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
 
             // When the setting is absent, the default of 0 turns both switches off.
             var schemes = (ModbusTagAddressingSchemes)GetServerSettingsValue<int>("ModbusTagAddressingScheme", 0);
-            UseDeviceName = schemes.HasFlag(ModbusTagAddressingSchemes.DeviceName);
-            UseObjectName = schemes.HasFlag(ModbusTagAddressingSchemes.ObjectName);
+            UseDeviceName = schemes.HasFlag(ModbusTagAddressingSchemes.UseDeviceName);
+            UseObjectName = schemes.HasFlag(ModbusTagAddressingSchemes.UseObjectName);
 
             Name = "Modbus";
         }
