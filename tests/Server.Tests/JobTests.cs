@@ -138,7 +138,7 @@ namespace Server.Tests
     [Fact]
     public void DebugPage_ListsTheObjectsAndLogLiveDataApplyChecksThem()
     {
-      string tag = "127.0.0.11|AnalogOutputHoldingRegister100";
+      string tag = "127.0.0.11#1|AnalogOutputHoldingRegister100";
       _Server.Activate(_Server.ConfigFile, ServerFixture.IniTags[0]);
 
       Assert.Contains("[ModbusConnect.Debug.Output]", _Server.Http("debug/debug-dynamic.html").Item3);

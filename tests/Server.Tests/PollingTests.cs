@@ -19,11 +19,11 @@ namespace Server.Tests
   /// </summary>
   public sealed class PollingTests : IDisposable
   {
-    private const string Level = "127.0.0.1|AnalogOutputHoldingRegister10|Value";
-    private const string Unread = "127.0.0.1|AnalogInputRegister20|Value";
-    private const string Pump = "127.0.0.1|DigitalOutputCoil3.0|Value";
-    private const string Flag = "127.0.0.1|AnalogOutputHoldingRegister30.4|Value";
-    private const string Setpoint = "127.0.0.1|AnalogOutputHoldingRegister40|Value";
+    private const string Level = "127.0.0.1#1|AnalogOutputHoldingRegister10|Value";
+    private const string Unread = "127.0.0.1#1|AnalogInputRegister20|Value";
+    private const string Pump = "127.0.0.1#1|DigitalOutputCoil3.0|Value";
+    private const string Flag = "127.0.0.1#1|AnalogOutputHoldingRegister30.4|Value";
+    private const string Setpoint = "127.0.0.1#1|AnalogOutputHoldingRegister40|Value";
 
     private readonly ModbusTcpDevice _Device = new ModbusTcpDevice(0);
     private readonly ModbusConnector _Connector;
@@ -62,7 +62,7 @@ namespace Server.Tests
 
     private SimpleModbusDevice Plant
     {
-      get { return _Connector.TagMappedDevices["127.0.0.1"]; }
+      get { return _Connector.TagMappedDevices["127.0.0.1#1"]; }
     }
 
     /// <summary>
@@ -139,7 +139,7 @@ namespace Server.Tests
     [InlineData("AnalogOutputHoldingRegister66", 0x0403, 0x0201)]
     public void Integers_AreWrittenAndReadBackInTheObjectsByteOrder(string identifier, int first, int second)
     {
-      string tag = "127.0.0.1|" + identifier + "|Value";
+      string tag = "127.0.0.1#1|" + identifier + "|Value";
       int address = int.Parse(identifier.Substring(identifier.Length - 2));
       OpenConnection();
       Thread.Sleep(300);

@@ -37,7 +37,7 @@ namespace Server.Tests
     public void Storage_SavesAndLoadsDevicesWithTheirObjects(string format)
     {
       var devices = new ConcurrentDictionary<string, SimpleModbusDevice>();
-      foreach (string line in new[] { Boiler, "0\t127.0.0.2\t503\t2\t3\t2000\tMeter\t0" })
+      foreach (string line in new[] { Boiler, "0\t127.0.0.1\t503\t2\t3\t2000\tMeter\t0" })
       {
         var device = SimpleModbusDevice.FromConfigurationString(null, line);
         device.SortIndex = devices.Count;
@@ -69,7 +69,7 @@ namespace Server.Tests
     {
       SimpleModbusBase.TagAddressingScheme = ModbusTagAddressingSchemes.Default;
       var first = SimpleModbusDevice.FromConfigurationString(null, Boiler);
-      var second = SimpleModbusDevice.FromConfigurationString(null, "0\t127.0.0.2\t502\t1\t0\t1000\tMeter\t1");
+      var second = SimpleModbusDevice.FromConfigurationString(null, "0\t127.0.0.1\t502\t2\t0\t1000\tMeter\t1");
       var obj = SimpleModbusObject.FromConfigurationString(null, Temperature);
 
       Assert.Same(obj, first.AddObject(obj));
@@ -77,16 +77,16 @@ namespace Server.Tests
 
       Assert.Same(first, obj.HostingDevice);
       Assert.Same(second, copy.HostingDevice);
-      Assert.Equal("127.0.0.2|AnalogOutputHoldingRegister100", copy.Tag);
+      Assert.Equal("127.0.0.1#2|AnalogOutputHoldingRegister100", copy.Tag);
       Assert.Equal(obj.ToConfigurationString(), copy.ToConfigurationString());
       Assert.False(second.IsObjectIdentifierAvailable(obj));
       Assert.False(second.IsObjectIdentifierAvailable(null));
     }
 
     [Theory]
-    [InlineData(ModbusTagAddressingSchemes.Default, "127.0.0.1|AnalogOutputHoldingRegister100|Value", "127.0.0.1|DigitalInput7.0|Value")]
+    [InlineData(ModbusTagAddressingSchemes.Default, "127.0.0.1#1|AnalogOutputHoldingRegister100|Value", "127.0.0.1#1|DigitalInput7.0|Value")]
     [InlineData(ModbusTagAddressingSchemes.UseDeviceName, "Boiler|AnalogOutputHoldingRegister100|Value", "Boiler|DigitalInput7.0|Value")]
-    [InlineData(ModbusTagAddressingSchemes.UseObjectName, "127.0.0.1|Temperature|Value", "127.0.0.1|Alarm|Value")]
+    [InlineData(ModbusTagAddressingSchemes.UseObjectName, "127.0.0.1#1|Temperature|Value", "127.0.0.1#1|Alarm|Value")]
     [InlineData((ModbusTagAddressingSchemes)7, "Boiler|Temperature|value", "Boiler|Alarm|value")]
     public void Tags_FollowTheAddressingScheme(ModbusTagAddressingSchemes scheme, string registerTag, string inputTag)
     {

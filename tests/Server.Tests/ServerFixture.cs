@@ -34,7 +34,7 @@ namespace Server.Tests
 
     public static readonly string[] IniTags =
     {
-      "127.0.0.11|AnalogOutputHoldingRegister100|Value", "127.0.0.11|DigitalOutputCoil5.0|Value", "127.0.0.12|AnalogInputRegister0|Value"
+      "127.0.0.11#1|AnalogOutputHoldingRegister100|Value", "127.0.0.11#1|DigitalOutputCoil5.0|Value", "127.0.0.12#2|AnalogInputRegister0|Value"
     };
 
     public readonly string Folder = Path.Combine(Path.GetTempPath(), "Server.Tests." + System.Diagnostics.Process.GetCurrentProcess().Id);

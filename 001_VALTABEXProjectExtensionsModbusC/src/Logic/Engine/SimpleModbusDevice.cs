@@ -125,7 +125,9 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             Active = active;
             State = ModbusDeviceState.Uncertain;
 
-            Tag = TagAddressingScheme.HasFlag(ModbusTagAddressingSchemes.UseDeviceName) ? Name : Location;
+            // Without the device name the location and unit id identify the device, as the
+            // configurator's unitized location does: several units may share one address.
+            Tag = TagAddressingScheme.HasFlag(ModbusTagAddressingSchemes.UseDeviceName) ? Name : Location + "#" + UnitId;
         }
 
         /// <summary>
