@@ -2,12 +2,6 @@ using System;
 
 namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
 {
-    public delegate void SubscribeEvent(object sender, SubscribeEventArgs e);
-
-    public delegate void ValueChangeEvent(object sender, ValueChangeEventArgs e);
-
-    public delegate void ValueDistributionEvent(object sender, ValueDistributionEventArgs e);
-
     public class SubscribeEventArgs : EventArgs
     {
         public readonly String Tag;
