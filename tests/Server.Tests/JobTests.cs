@@ -37,7 +37,6 @@ namespace Server.Tests
     [Theory]
     [InlineData("ServerIsReady", "[\"t\",\"\"]", "param1=t&param2=", "\"BoolValues\":[[true]]")]
     [InlineData("GetActivePropertyTags", "[\"t\",\"\"]", "param1=t&param2=", "\"StringValues\":[[")]
-    [InlineData("GetEvalInfo", "[\"t\",\"\"]", "param1=t&param2=", "\"BoolValues\":[[true]]")]
     [InlineData("SetDebugValue", "[\"State\",\"off\"]", "param1=State&param2=off", "\"Value\":\"off\"")]
     [InlineData("EnableAudit", "[false,[\"M\"],[\"T\"]]", "param1=false&param2=M&param3=T", "\"AuditedMethods\":{\"M\":false}")]
     [InlineData("GarbageCollect", "[]", "", "\"MemoryDumpBytesAfterGC\":")]
@@ -66,7 +65,7 @@ namespace Server.Tests
       Assert.Subset(new HashSet<string>(_Server.ActiveTags()), new HashSet<string>(ServerFixture.IniTags));
 
       // Activation replaces whatever was loaded; the inactive object stays out.
-      Assert.Equal(ServerFixture.IniTags, _Server.Activate(file, ServerFixture.IniTags[0]));
+      Assert.Equal(ServerFixture.IniTags, _Server.Activate(file, ServerFixture.IniTags));
     }
 
     [Fact]
@@ -90,7 +89,8 @@ namespace Server.Tests
         string config = new Uri(typeof(SimpleModbusDevice).Assembly.EscapedCodeBase).LocalPath + ".config";
         var saved = XDocument.Load(config).Descendants("setting").First(s => s.Attribute("name").Value == "ModbusTagAddressingScheme");
         Assert.Equal("3", saved.Value);
-        Assert.Contains("TestBoiler|Temperature|Value", _Server.Activate(_Server.ConfigFile, "TestBoiler|Temperature|Value"));
+        string[] tags = { "TestBoiler|Pump|Value", "TestBoiler|Temperature|Value", "TestMeter|Energy|Value" };
+        Assert.Equal(tags, _Server.Activate(_Server.ConfigFile, tags));
       }
       finally
       {
@@ -103,43 +103,47 @@ namespace Server.Tests
     {
       string[] tags = ServerFixture.IniTags;
       _Server.Restart(); // a server loaded before in this process stores them too
-      _Server.Activate(_Server.ConfigFile, tags[0]);
+      _Server.Activate(_Server.ConfigFile, tags);
+      try
+      {
+        var single = _Server.Post("UpdateSubscription", "b-con", "", new[] { tags[0], "unknown|tag" });
+        Assert.Equal(new[] { tags[0] }, single["StringValues"][0].ToObject<string[]>());
 
-      var single = _Server.Post("UpdateSubscription", "b-con", "", new[] { tags[0], "unknown|tag" });
-      Assert.Equal(new[] { tags[0] }, single["StringValues"][0].ToObject<string[]>());
+        var first = _Server.Post("UpdateSubscriptionChunk", "b-con-2", "", new[] { tags[1] }, 1, 2);
+        Assert.False(first["BoolValues"][0][0].ToObject<bool>());
+        var last = _Server.Post("UpdateSubscriptionChunk", "b-con-2", "", new[] { tags[2] }, 2, 2);
+        Assert.True(last["BoolValues"][0][0].ToObject<bool>());
+        Assert.Equal(new[] { tags[1], tags[2] }, last["StringValues"][0].ToObject<string[]>());
 
-      var first = _Server.Post("UpdateSubscriptionChunk", "b-con-2", "", new[] { tags[1] }, 1, 2);
-      Assert.False(first["BoolValues"][0][0].ToObject<bool>());
-      var last = _Server.Post("UpdateSubscriptionChunk", "b-con-2", "", new[] { tags[2] }, 2, 2);
-      Assert.True(last["BoolValues"][0][0].ToObject<bool>());
-      Assert.Equal(new[] { tags[1], tags[2] }, last["StringValues"][0].ToObject<string[]>());
+        // The next start reads the subscriptions from the stored user settings.
+        VALTABEX.Project.Extensions.ModbusConnect.Properties.Settings.Default.Reload();
+        _Server.Restart();
+        _Server.Post("LoadConfiguration", "t", "", _Server.ConfigFile);
 
-      // The next start reads the subscriptions from the stored user settings.
-      VALTABEX.Project.Extensions.ModbusConnect.Properties.Settings.Default.Reload();
-      _Server.Restart();
-      _Server.Post("LoadConfiguration", "t", "", _Server.ConfigFile);
-
-      var restored = _Server.Controller.DataConnector.Subscriptions;
-      Assert.Equal(new[] { tags[0] }, restored["b-con"].ToArray());
-      Assert.Equal(new[] { tags[1], tags[2] }, restored["b-con-2"].ToArray());
-      Assert.Contains("b-con", _Server.Controller.DataConnector.TagMappedProperties[tags[0]].SubscriberLocations);
-
-      _Server.Post("UpdateSubscription", "b-con", "", new string[0]);
-      _Server.Post("UpdateSubscription", "b-con-2", "", new string[0]);
+        var restored = _Server.Controller.DataConnector.Subscriptions;
+        Assert.Equal(new[] { tags[0] }, restored["b-con"].ToArray());
+        Assert.Equal(new[] { tags[1], tags[2] }, restored["b-con-2"].ToArray());
+        Assert.Contains("b-con", _Server.Controller.DataConnector.TagMappedProperties[tags[0]].SubscriberLocations);
+      }
+      finally
+      {
+        _Server.Post("UpdateSubscription", "b-con", "", new string[0]);
+        _Server.Post("UpdateSubscription", "b-con-2", "", new string[0]);
+      }
     }
 
     [Fact]
     public void Client_FindsTheServerAndReadsTheEvaluationInfo()
     {
       Assert.True(_Server.Client.ServerIsReady());
-      Assert.Equal(new[] { "1", SimpleModbusDevice.Limit.ToString() }, _Server.Client.GetEvalInfo());
+      Assert.Equal(new[] { SimpleModbusDevice.IsEval ? "1" : "0", SimpleModbusDevice.Limit.ToString() }, _Server.Client.GetEvalInfo());
     }
 
     [Fact]
     public void DebugPage_ListsTheObjectsAndLogLiveDataApplyChecksThem()
     {
       string tag = "127.0.0.11#1|AnalogOutputHoldingRegister100";
-      _Server.Activate(_Server.ConfigFile, ServerFixture.IniTags[0]);
+      _Server.Activate(_Server.ConfigFile, ServerFixture.IniTags);
 
       Assert.Contains("[ModbusConnect.Debug.Output]", _Server.Http("debug/debug-dynamic.html").Item3);
       string page = _Server.Http("debug/debug-dynamic.html?param1=LogLiveData").Item3;

@@ -106,7 +106,8 @@ namespace Server.Tests
       // 0.5 * 100 + 1; a raw change of 2 stays below the COV increment 5, a change of 10 passes it.
       WaitFor(() => { lock (distributed) return distributed.Contains(51.0); });
       _Device.HoldingRegisters[10] = 102;
-      Thread.Sleep(500);
+      WaitFor(() => Equals(level.Value, 52.0));
+      lock (distributed) Assert.DoesNotContain(52.0, distributed);
       _Device.HoldingRegisters[10] = 110;
       WaitFor(() => { lock (distributed) return distributed.Contains(56.0); });
       lock (distributed) Assert.Equal(new[] { 51.0, 56.0 }, distributed.Distinct());

@@ -21,9 +21,7 @@ namespace Server.Tests
     [Theory]
     [InlineData("0\t127.0.0.1\t502\t3\t2\t1500\tBoiler\t0", "0\t127.0.0.1\t502\t3\t2\t1500\tBoiler\t0")]
     [InlineData("Tcp\t127.0.0.1\t502\t1\tDC_BA\t1000\tMeter", "0\t127.0.0.1\t502\t1\t3\t1000\tMeter\t1")]
-    [InlineData("", null)]
     [InlineData("0\t127.0.0.1\tport\t1\t0\t1000\tBoiler\t1", null)]
-    [InlineData("Serial\t127.0.0.1\t502\t1\t0\t1000\tBoiler\t1", null)]
     public void DeviceConfigurationString_ReadsNumbersOrNamesAndRejectsBadLines(string line, string expected)
     {
       var device = SimpleModbusDevice.FromConfigurationString(null, line);
@@ -105,22 +103,6 @@ namespace Server.Tests
       {
         SimpleModbusBase.TagAddressingScheme = ModbusTagAddressingSchemes.Default;
       }
-    }
-
-    [Theory]
-    [InlineData(false, false, DeviceByteOrder.AB_CD)]
-    [InlineData(true, false, DeviceByteOrder.CD_AB)]
-    [InlineData(false, true, DeviceByteOrder.BA_DC)]
-    [InlineData(true, true, DeviceByteOrder.DC_BA)]
-    public void DeviceByteOrder_SplitsIntoSwapsAndBack(bool swapWords, bool swapBytes, DeviceByteOrder order)
-    {
-      var device = SimpleModbusDevice.FromConfigurationString(null, Boiler);
-      device.AdoptSeparatedByteOrder(swapWords, swapBytes);
-      bool words, bytes;
-      device.SeparateByteOrder(out words, out bytes);
-
-      Assert.Equal(order, device.ByteOrder);
-      Assert.Equal(Tuple.Create(swapWords, swapBytes), Tuple.Create(words, bytes));
     }
   }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -50,8 +51,9 @@ namespace Server.Tests
       File.WriteAllText(ConfigFile, Ini);
 
       var settings = Srv.ExtensionSettings.BuildFromConfig();
-      settings.HttpPort = FreePort();
-      settings.B2ValtabexLocalPort = FreePort();
+      int[] ports = FreePorts(2);
+      settings.HttpPort = ports[0];
+      settings.B2ValtabexLocalPort = ports[1];
       settings.ModbusTagAddressingScheme = 0;
       Assert.True(settings.SaveToFile());
       BaseUrl = string.Format("http://127.0.0.1:{0}/{1}/", settings.HttpPort, settings.VirtualPath);
@@ -86,13 +88,16 @@ namespace Server.Tests
       Directory.Delete(Folder, true);
     }
 
-    private static int FreePort()
+    /// <summary>
+    /// All listeners are held until every port is read, so no port is handed out twice.
+    /// </summary>
+    private static int[] FreePorts(int count)
     {
-      var listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
-      return port;
+      var listeners = Enumerable.Range(0, count).Select(i => new TcpListener(IPAddress.Loopback, 0)).ToArray();
+      foreach (var listener in listeners) listener.Start();
+      int[] ports = listeners.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
+      foreach (var listener in listeners) listener.Stop();
+      return ports;
     }
 
     #region HTTP
@@ -146,16 +151,22 @@ namespace Server.Tests
     }
 
     /// <summary>
-    /// Activates a configuration file (the server loads it on a worker thread) and waits until the tags are there.
+    /// Activates a configuration file (the server clears the old objects and loads the new ones on a worker
+    /// thread) and waits until none of the devices from before is left and the active tags are the expected
+    /// ones; returns the last tags seen.
     /// </summary>
-    public string[] Activate(string file, string expectedTag)
+    public string[] Activate(string file, params string[] expectedTags)
     {
+      var before = Controller.DataConnector.TagMappedDevices.Values.ToArray();
       Assert.True(Client.ActivateConfiguration(file));
       string[] tags = new string[0];
-      for (int i = 0; i < 50 && !tags.Contains(expectedTag); i++)
+      for (int i = 0; i < 50; i++)
       {
         System.Threading.Thread.Sleep(100);
+        // The devices first: once the old ones are gone, the tags (read under the server's lock) are new.
+        if (Controller.DataConnector.TagMappedDevices.Values.Intersect(before).Any()) continue;
         tags = ActiveTags();
+        if (new HashSet<string>(tags).SetEquals(expectedTags)) break;
       }
       return tags;
     }

@@ -64,13 +64,16 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
 
         #region fields and properties
 
-        private ModbusConnector _Connector;
         private Timer _PollingTimer;
         private readonly object _PollingLock = new object();
         /// <summary>
         /// Held by a running tick: a tick that cannot take it returns, and Release waits for it.
         /// </summary>
         private readonly object _TickLock = new object();
+        /// <summary>
+        /// Set by Release under the tick lock: a tick queued before the timer was disposed returns.
+        /// </summary>
+        private bool _Released;
         private ModbusMaster _Master;
         private readonly Dictionary<string, SimpleModbusObject> _Objects = new Dictionary<string, SimpleModbusObject>();
 
@@ -114,7 +117,6 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             string name,
             bool active)
         {
-            _Connector = connector;
             DeviceType = type;
             Location = location;
             Port = port;
@@ -270,7 +272,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
         /// </summary>
         private static bool EvaluationExpired
         {
-            get { return IsEval && DateTime.Now > Limit; }
+            get { return DateTime.Now > Limit && IsEval; }
         }
 
         /// <summary>
@@ -336,7 +338,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
 
             try
             {
-                if (EvaluationExpired)
+                if (_Released || EvaluationExpired)
                 {
                     return;
                 }
@@ -587,6 +589,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
 
                 lock (_TickLock)
                 {
+                    _Released = true;
                     foreach (var modbusObject in _Objects.Values)
                     {
                         modbusObject.Release();
