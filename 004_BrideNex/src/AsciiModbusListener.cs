@@ -3,13 +3,12 @@ using BrideNex.Core.Base;
 using BrideNex.DataAdapter;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.IO.Ports;
 using System.Text;
 using System.Threading;
 
 /// <summary>
-/// Modbus-ASCII-Listener für die serielle Schnittstelle
+/// Modbus ASCII listener on a serial port
 /// </summary>
 internal sealed class AsciiModbusListener : ModbusListener
 {
@@ -27,10 +26,10 @@ internal sealed class AsciiModbusListener : ModbusListener
     private Statistics _statistics;
     #endregion Private Member
 
-    #region Konstruktoren
+    #region Constructors
 
     /// <summary>
-    /// Initialisiert eine neue Instanz der AsciiModbusListener - Klasse.
+    /// Initializes a new instance of the AsciiModbusListener class.
     /// </summary>
     internal AsciiModbusListener(string name, string com, Statistics statistics)
     {
@@ -46,7 +45,7 @@ internal sealed class AsciiModbusListener : ModbusListener
     }
 
     /// <summary>
-    /// Initialisiert eine neue Instanz der AsciiModbusListener - Klasse.
+    /// Initializes a new instance of the AsciiModbusListener class.
     /// </summary>
     internal AsciiModbusListener(string name, string com, eBaudrate baudrate, eDataBits dataBits, Parity parity, StopBits stopBits, Handshake handshake, Statistics statistics)
         : this(name, com, statistics)
@@ -67,7 +66,7 @@ internal sealed class AsciiModbusListener : ModbusListener
     }
 
     /// <summary>
-    /// Gib den Aktuelle Parameter wieder wie COM Port,....
+    /// Returns the current parameters such as the COM port, ...
     /// </summary>
     public override string GetListenerParameterString()
     {
@@ -99,12 +98,12 @@ internal sealed class AsciiModbusListener : ModbusListener
         };
     }
 
-    #endregion Konstruktoren
+    #endregion Constructors
 
     #region Listener connect, disconnect and receive ASCII
 
     /// <summary>
-    /// Startet die ASCII Communication
+    /// Starts the ASCII communication.
     /// </summary>
     internal override void Open(eRegisterMode registerMode)
     {
@@ -142,7 +141,7 @@ internal sealed class AsciiModbusListener : ModbusListener
     }
 
     /// <summary>
-    /// Stopt die ASCII Communiction.
+    /// Stops the ASCII communication.
     /// </summary>
     internal override void Close()
     {
@@ -162,7 +161,7 @@ internal sealed class AsciiModbusListener : ModbusListener
     }
 
     /// <summary>
-    /// Startet den Empfang des nächsten Requests in einem eigenen Thread.
+    /// Starts receiving the next request on its own thread.
     /// </summary>
     internal override bool StartReceive(object connectionSender)
     {
@@ -174,7 +173,7 @@ internal sealed class AsciiModbusListener : ModbusListener
     }
 
     /// <summary>
-    /// Empfängt einen Request, prüft ihn und gibt ihn weiter.
+    /// Receives one request, checks it and passes it on.
     /// </summary>
     internal void ProcessIncomingFrame()
     {
@@ -225,7 +224,7 @@ internal sealed class AsciiModbusListener : ModbusListener
     }
 
     /// <summary>
-    /// Empfängt den Request von Modbus Master: ':' , hex digits, CR LF.
+    /// Receives the request from the Modbus master: ':', hex digits, CR LF.
     /// </summary>
     /// <returns>Frame bytes including the LRC, empty when nothing valid arrived</returns>
     private byte[] ReceiveDataFromEndDevice()
@@ -284,7 +283,7 @@ internal sealed class AsciiModbusListener : ModbusListener
     #region SendResponse
 
     /// <summary>
-    /// Sendet die Antwort an den Modbus Master.
+    /// Sends the response to the Modbus master.
     /// </summary>
     internal override bool SendResponse(object connectionSender, ModbusResult modbusRequestResult)
     {

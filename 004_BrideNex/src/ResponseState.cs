@@ -21,7 +21,7 @@ internal sealed class TransactionResult
     /// </summary>
     internal List<LogEntry> logEntries = new List<LogEntry> { };
     /// <summary>
-    /// Initializes a new instance of the <see cref="ResponseState"/> class.
+    /// Initializes a new instance of the <see cref="TransactionResult"/> class.
     /// </summary>
     public TransactionResult()
     { }

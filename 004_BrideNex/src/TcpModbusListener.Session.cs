@@ -1,7 +1,6 @@
 using BrideNex.Core;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -117,13 +116,14 @@ internal sealed partial class TcpModbusListener
 
             try
             {
+                // A session the listener closed itself is removed there, so only a close from the
+                // master is reported.
                 EventHandler<ClosedEventArgs> closed = this.myConnectionClosedEH;
-                if (closed != null)
+                if (closed != null && !this.myClosed)
                     closed(this, new ClosedEventArgs(this.myAdapterID));
             }
             catch (Exception ex)
             {
-                // The listener may be closing all sessions at the same time.
                 this.RaiseLog(ex.Message, eLogLevel.Error);
             }
         }

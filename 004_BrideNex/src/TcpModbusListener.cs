@@ -260,7 +260,6 @@ internal sealed partial class TcpModbusListener : ModbusListener
             // Add throws ArgumentException if this endpoint string is already present. The catch
             // below then ends accepting, because no new BeginAccept is posted.
             highestConnectedClients.Add(newClient.Client.RemoteEndPoint.ToString(), newConnection);
-            newConnection.myBeginRead();
 
             // A session that is already disconnected is removed again at once.
             if (!newConnection.isConnected())
@@ -271,6 +270,8 @@ internal sealed partial class TcpModbusListener : ModbusListener
                 newConnection.myEventConnectionClosed -= new EventHandler<ClosedEventArgs>(OnComingEventConnectionClosed);
                 highestConnectedClients.Remove(newConnection.myEndPoint_string);
             }
+            else
+                newConnection.myBeginRead();
 
             // next client connection
             this.tcpListener.Server.BeginAccept(new AsyncCallback(OnClientConnect), null);

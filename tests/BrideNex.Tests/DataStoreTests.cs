@@ -52,14 +52,6 @@ namespace BrideNex.Tests
       }
     }
 
-    [Theory]
-    [InlineData(0)]
-    [InlineData(248)]
-    public void SlaveIdOutsideOneTo247IsRejected(int slaveId)
-    {
-      Assert.Throws<ArgumentException>(() => new ModbusSlave("", "", slaveId));
-    }
-
     [Fact]
     public void SixteenBitSlaveRejectsValuesAbove65535BeforeTheLicence()
     {

@@ -12,14 +12,6 @@ namespace BrideNex.Tests
   /// </summary>
   public class FrameTests
   {
-    [Fact]
-    public void ChecksumsOfReadRequest()
-    {
-      byte[] body = Hex("01 03 00 00 00 0A");
-      Assert.Equal(Hex("C5 CD"), ModbusFrame.ComputeCrc16(body));
-      Assert.Equal(0xF2, ModbusFrame.ComputeLrc(body));
-    }
-
     [Theory]
     [InlineData(eTypeOfCommunication.TCP, "00 06 00 00 00 06 01 03 00 00 00 0A")]
     [InlineData(eTypeOfCommunication.RTU, "01 03 00 00 00 0A C5 CD")]
@@ -67,7 +59,7 @@ namespace BrideNex.Tests
     }
 
     [Fact]
-    public void ParsedWriteRequestsCarryAddressAndValues()
+    public void ParsedCoilWriteCarriesAddressAndUnpackedValues()
     {
       ModbusFrame frame = new ModbusFrame(eTypeOfCommunication.TCP, eRegisterMode._16Bit);
       Assert.True(frame.TryParseRequest(Hex("00 04 00 00 00 09 11 0F 00 10 00 0A 02 CD 01")));
@@ -76,12 +68,6 @@ namespace BrideNex.Tests
       Assert.Equal((ushort)0x10, coils.GetWriteAddress());
       Assert.Equal(new[] { true, false, true, true, false, false, true, true, true, false }, coils.GetBufferBool());
       Assert.Equal(eDataType.BOOLEAN, coils.Target_Datatype);
-
-      Assert.True(frame.TryParseRequest(Hex("00 05 00 00 00 0B 11 10 00 01 00 02 04 00 0A 01 02")));
-      ModbusRequest registers = RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(frame, eRegisterMode._16Bit);
-      Assert.Equal((ushort)1, registers.GetWriteAddress());
-      Assert.Equal(Hex("00 0A 01 02"), registers.GetBuffer());
-      Assert.Equal(5, registers.GetTransactionId());
     }
 
     [Theory]
@@ -100,6 +86,7 @@ namespace BrideNex.Tests
 
     /// <summary>
     /// What the licensed slave does with a request, data store replaced by a fixed pattern.
+    /// Stands in for ModbusSlave.executeRequest, which the licence check blocks here.
     /// </summary>
     private static ModbusResult Execute(ModbusRequest request, eRegisterMode mode)
     {

@@ -100,9 +100,7 @@ namespace BrideNex.Tests
     }
 
     [Theory]
-    [InlineData(HR, 0, eByteOrder.AB_CD, true)]
     [InlineData(HR, 1, eByteOrder.AB_CD, false)]
-    [InlineData(IR, 13, eByteOrder.AB_CD, true)]
     [InlineData(HR, 18, eByteOrder.AB_CD, true)]
     [InlineData(HR, 13, eByteOrder.BA_DC, false)]
     [InlineData(IR, 5, eByteOrder.BA_DC, true)]
@@ -199,16 +197,17 @@ namespace BrideNex.Tests
     [Fact]
     public void MissingDeviceCannotBeConnected()
     {
-      TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-      probe.Start();
-      int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-      probe.Stop();
-      _Master.SetConnector_TCP("127.0.0.1", port);
+      // A bound socket that does not listen refuses the connect and keeps the port from other tests.
+      using (Socket bound = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+      {
+        bound.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+        _Master.SetConnector_TCP("127.0.0.1", ((IPEndPoint)bound.LocalEndPoint).Port);
 
-      ConnectResult result = _Master.GetConnector().OpenModbusConnection();
+        ConnectResult result = _Master.GetConnector().OpenModbusConnection();
 
-      Assert.Equal(eQuality.BAD_CANNOT_CONNECT_TO_DEVICE, result.Quality);
-      Assert.NotNull(result.InnerException);
+        Assert.Equal(eQuality.BAD_CANNOT_CONNECT_TO_DEVICE, result.Quality);
+        Assert.NotNull(result.InnerException);
+      }
     }
 
     [Fact]

@@ -19,10 +19,9 @@ namespace BrideNex.Tests
     [Fact]
     public void TcpListenerAnswersReadWithException06()
     {
-      int port = FreePort(SocketType.Stream, ProtocolType.Tcp);
       using (ModbusSlave slave = new ModbusSlave("", "", Unit))
       {
-        slave.AddOrReplaceListener_TCP("tcp", port);
+        int port = Listen(SocketType.Stream, ProtocolType.Tcp, free => slave.AddOrReplaceListener_TCP("tcp", free));
         using (TcpClient client = new TcpClient("127.0.0.1", port))
         {
           NetworkStream stream = client.GetStream();
@@ -38,11 +37,10 @@ namespace BrideNex.Tests
     [Fact]
     public void UdpListenerAnswersReadWithException06()
     {
-      int port = FreePort(SocketType.Dgram, ProtocolType.Udp);
       using (ModbusSlave slave = new ModbusSlave("", "", Unit))
       using (UdpClient client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
       {
-        slave.AddOrReplaceListener_UDP("udp", port);
+        int port = Listen(SocketType.Dgram, ProtocolType.Udp, free => slave.AddOrReplaceListener_UDP("udp", free));
         client.Client.ReceiveTimeout = 5000;
         byte[] request = { 0, 7, 0, 0, 0, 6, Unit, 4, 0, 0, 0, 1 };
         client.Send(request, request.Length, new IPEndPoint(IPAddress.Loopback, port));
@@ -99,6 +97,26 @@ namespace BrideNex.Tests
         done += n;
       }
       return buffer;
+    }
+
+    /// <summary>
+    /// Opens a listener on a free port. Another test may take the port before the slave binds it,
+    /// so a failed bind is tried once more on a new port.
+    /// </summary>
+    private static int Listen(SocketType type, ProtocolType protocol, Action<int> open)
+    {
+      for (int attempt = 1; ; attempt++)
+      {
+        int port = FreePort(type, protocol);
+        try
+        {
+          open(port);
+          return port;
+        }
+        catch (SocketException) when (attempt < 2)
+        {
+        }
+      }
     }
 
     internal static int FreePort(SocketType type, ProtocolType protocol)

@@ -1,5 +1,3 @@
-using System;
-
 namespace BrideNex.Core
 {
     public partial class RequestBuilder

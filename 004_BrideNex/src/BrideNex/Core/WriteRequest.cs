@@ -30,20 +30,7 @@ namespace BrideNex.Core
             }
         }
 
-        /// <summary>First coil or holding register to write.</summary>
-        public ushort WriteAddress
-        {
-            get
-            {
-                return this.mWriteAddress;
-            }
-            set
-            {
-                this.mWriteAddress = value;
-            }
-        }
-
-        /// <summary>Coil states to write, one per coil starting at WriteAddress.</summary>
+        /// <summary>Coil states to write, one per coil starting at the write address.</summary>
         public void SetValues(bool[] Values)
         {
             this.SetBufferBool(Values);

@@ -29,8 +29,8 @@ namespace BrideNex.DataAdapter
 		internal Stopwatch stopwatch = new Stopwatch();
 		internal object syncLock = new object();
 		/// <summary>
-		/// Stored in milliseconds; a getter and setter hold it here but nothing in these files
-		/// reads it for timing.
+		/// Stored in milliseconds; the ConnectionMonitor reads it through GetMaxIdleTime() and
+		/// closes the connection once it has been idle longer.
 		/// </summary>
 		private uint maximumModbusConnectionIdleTimeInMilliseconds = 10000; //default 10 Sec.
 

@@ -5,7 +5,6 @@ namespace BrideNex.DataAdapter
 	using System.Diagnostics;
 	using System.IO;
 	using System.Net.Sockets;
-	using System.Text;
 
 	using BrideNex.Core;
 
@@ -25,15 +24,6 @@ namespace BrideNex.DataAdapter
 			connectionMonitor = new ConnectionMonitor(this);
 			hostName = HostName;
 			port = Port;
-		}
-
-		public override string ToString()
-		{
-			StringBuilder builder = new StringBuilder("ModbusConnectorTCP=");
-			builder.Append(hostName);
-			builder.Append(':');
-			builder.Append(port.ToString());
-			return String.Format(System.Globalization.CultureInfo.InvariantCulture, builder.ToString());
 		}
 
 		public override eTypeOfCommunication TypeOfCommunication
