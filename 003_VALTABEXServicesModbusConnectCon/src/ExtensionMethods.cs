@@ -1,5 +1,4 @@
 using VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine;
-using VALTABEX.Services.ModbusConnect.Configurator.Container;
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -122,8 +121,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
         #region Tree nodes
 
         /// <summary>
-        /// Moves the node one place up among its siblings and swaps the sort indexes of the two
-        /// containers. Returns false when the node is already first.
+        /// Moves the node one place up among its siblings. Returns false when the node is already
+        /// first.
         /// </summary>
         public static bool MoveUp(this TreeNode instance, bool reselect, bool keepExpanded)
         {
@@ -148,19 +147,11 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             TreeNodeCollection siblings = instance.Parent != null ? instance.Parent.Nodes : treeView?.Nodes;
             if (siblings == null || newIndex < 0 || newIndex >= siblings.Count) return false;
 
-            TreeNode other = siblings[newIndex];
             bool expanded = instance.IsExpanded;
             instance.Remove();
             siblings.Insert(newIndex, instance);
             if (keepExpanded && expanded) instance.Expand();
             if (reselect && treeView != null) treeView.SelectedNode = instance;
-
-            if (instance.Tag is ContainerBase moved && other.Tag is ContainerBase swapped)
-            {
-                int sortIndex = moved.SortIndex;
-                moved.SortIndex = swapped.SortIndex;
-                swapped.SortIndex = sortIndex;
-            }
             return true;
         }
 

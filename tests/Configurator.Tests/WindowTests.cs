@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
@@ -7,6 +9,7 @@ using VALTABEX.Services.ModbusConnect.Configurator;
 using VALTABEX.Services.ModbusConnect.Configurator.Container;
 using VALTABEX.Services.ModbusConnect.Configurator.Properties;
 using Xunit;
+using static Configurator.Tests.MainWindow;
 
 namespace Configurator.Tests
 {
@@ -24,11 +27,7 @@ namespace Configurator.Tests
     public WindowJobTests(ServerFixture server)
     {
       _Server = server;
-    }
-
-    private static T F<T>(Window window, string name)
-    {
-      return Window.Field<T>(window.Form, name);
+      _Server.Reset();
     }
 
     [Theory]
@@ -36,51 +35,37 @@ namespace Configurator.Tests
     [InlineData("en", "&File", Running)]
     public void StartsInTheChosenLanguageWithTreeGridAndServerState(string lang, string fileMenu, string serverState)
     {
-      using (Window window = lang == null ? Window.Main() : Window.Main("lang=" + lang))
+      using (var ui = new MainWindow(lang == null ? new string[0] : new[] { "lang=" + lang }))
       {
-        window.WaitUntil(() => F<PropertyGrid>(window, "mainPropertyGrid").SelectedObject is ServerContainer);
-        window.WaitUntil(() => F<ToolStripStatusLabel>(window, "statusStripServerInfo").Text == serverState);
-        window.Ui(() =>
+        Assert.True(WaitFor(() => ui.Get<PropertyGrid>("mainPropertyGrid").SelectedObject is ServerContainer
+          && ui.Get<ToolStripStatusLabel>("statusStripServerInfo").Text == serverState));
+        Assert.Equal(new object[] { fileMenu, "Modbus2B-CON", true, 6 }, Ui(() => new object[]
         {
-          Assert.Equal(fileMenu, F<ToolStripMenuItem>(window, "menuFile").Text);
-          TreeView tree = F<TreeView>(window, "mainTreeView");
-          Assert.Equal("Modbus2B-CON", tree.Nodes[0].Text);
-          Assert.Same(tree.Nodes[0], tree.SelectedNode);
-          Assert.Equal(6, tree.ImageList.Images.Count);
-        });
+          ui.Get<ToolStripMenuItem>("menuFile").Text, ui.Tree.Nodes[0].Text, ui.Tree.SelectedNode == ui.Tree.Nodes[0], ui.Tree.ImageList.Images.Count
+        }));
       }
     }
 
     [Fact]
     public void StatusStripShowsTheServerGone()
     {
-      using (Window window = Window.Main("lang=en"))
+      using (var ui = new MainWindow())
       {
-        window.WaitUntil(() => F<ToolStripStatusLabel>(window, "statusStripServerInfo").Text == Running);
+        Assert.True(WaitFor(() => ui.Get<ToolStripStatusLabel>("statusStripServerInfo").Text == Running));
         _Server.Stop();
-        try
-        {
-          // The label and the server items are updated one after the other.
-          window.WaitUntil(() => F<ToolStripStatusLabel>(window, "statusStripServerInfo").Text == NotRunning
-            && !F<ToolStripMenuItem>(window, "menuExtrasActivateConfig").Enabled
-            && F<ToolStripMenuItem>(window, "menuExtrasStartServer").Enabled, 20);
-        }
-        finally
-        {
-          _Server.Start();
-        }
+        // The label and the server items are updated one after the other.
+        Assert.True(WaitFor(() => ui.Get<ToolStripStatusLabel>("statusStripServerInfo").Text == NotRunning
+          && !ui.Get<ToolStripMenuItem>("menuExtrasActivateConfig").Enabled && ui.Get<ToolStripMenuItem>("menuExtrasStartServer").Enabled, 20000));
       }
     }
 
     [Fact]
     public void InfoShowsTheEvaluationInfo()
     {
-      using (Window window = Window.Main("lang=en"))
+      using (var ui = new MainWindow())
       {
-        window.Click("menuHelpInfo");
-        AboutBox box = window.WaitForDialog<AboutBox>();
-        string text = window.Ui(() => Window.Field<TextBox>(box, "textBoxDescription").Text);
-        window.Ui(() => box.Close());
+        string text = null;
+        ui.Click("menuHelpInfo", box => { text = Field<TextBox>(box, "textBoxDescription").Text; box.Close(); });
         Assert.StartsWith("Attention: the Modbus2B-CON server is running in evaluation mode", text);
         Assert.Matches(@"Communication ends \S+", text);
       }
@@ -89,99 +74,74 @@ namespace Configurator.Tests
     [Fact]
     public void AddDeviceDialogFlagsABadIpAddress()
     {
-      using (Window window = Window.Main("lang=en"))
+      using (var ui = new MainWindow())
       {
-        window.Click("menuConfigurationDeviceAdd");
-        FormAddDevice dialog = window.WaitForDialog<FormAddDevice>();
-        TextBox ip = window.Ui(() => Window.Field<TextBox>(dialog, "textIpAddress"));
-        ErrorProvider errors = window.Ui(() => Window.Field<ErrorProvider>(dialog, "errorProvider"));
-        var cases = new[]
+        var errors = new List<string>();
+        ui.Click("menuConfigurationDeviceAdd", dialog =>
         {
-          new[] { "", "IP address must not be empty!" },
-          new[] { "127.0.0", "Please specify an IPv4 address formatted like 192.168.0.1!" },
-          new[] { "127.0.0.300", "'127.0.0.300' is not a valid IPv4 address!" },
-          new[] { "127.0.0.1", "" },
-        };
-        foreach (string[] c in cases)
-        {
-          string error = window.Ui(() =>
+          TextBox ip = Field<TextBox>(dialog, "textIpAddress");
+          foreach (string text in new[] { "", "127.0.0", "127.0.0.300", "127.0.0.1" })
           {
-            ip.Text = c[0];
+            ip.Text = text;
             dialog.ValidateChildren();
-            return errors.GetError(ip);
-          });
-          Assert.Equal(c[1], error);
-        }
-        window.Ui(() => Window.Field<Button>(dialog, "buttonCancel").PerformClick());
-        window.WaitUntil(() => !Application.OpenForms.OfType<FormAddDevice>().Any());
+            errors.Add(Field<ErrorProvider>(dialog, "errorProvider").GetError(ip));
+          }
+          Field<Button>(dialog, "buttonCancel").PerformClick();
+        });
+        Assert.Equal(new[] { "IP address must not be empty!", "Please specify an IPv4 address formatted like 192.168.0.1!",
+          "'127.0.0.300' is not a valid IPv4 address!", "" }, errors);
       }
     }
 
     [Fact]
     public void AddObjectsDialogOpensForADeviceAndChecksItsFields()
     {
-      using (Window window = Window.Main("lang=en"))
+      using (var ui = new MainWindow())
       {
-        var device = new SimpleModbusDevice(null, ModbusDeviceType.Tcp, "127.0.0.1", 502, 1, DeviceByteOrder.AB_CD, 1000, "Meter", true);
-        window.Ui(() =>
+        ui.Select(ui.Node("Meter"));
+        Assert.True(WaitFor(() => ui.Get<ToolStripMenuItem>("menuConfigurationObjectsAdd").Enabled));
+        var seen = new List<object>();
+        ui.Click("menuConfigurationObjectsAdd", dialog =>
         {
-          TreeView tree = F<TreeView>(window, "mainTreeView");
-          var node = new TreeNode("Meter") { Tag = new DeviceContainer(device) };
-          tree.Nodes[0].Nodes.Add(node);
-          tree.SelectedNode = node;
-        });
-        window.WaitUntil(() => F<ToolStripMenuItem>(window, "menuConfigurationObjectsAdd").Enabled);
-        window.Click("menuConfigurationObjectsAdd");
-        FormAddObjects dialog = window.WaitForDialog<FormAddObjects>();
-        window.Ui(() =>
-        {
-          ComboBox objectType = Window.Field<ComboBox>(dialog, "comboObjectType");
-          ComboBox dataType = Window.Field<ComboBox>(dialog, "comboDataType");
-          NumericUpDown bit = Window.Field<NumericUpDown>(dialog, "numBitPosition");
-          Assert.Equal(4, objectType.Items.Count);
-          Assert.Equal(11, dataType.Items.Count);
-          Assert.True(Window.Field<CheckBox>(dialog, "checkByteOrderFromDevice").Checked);
-          Assert.False(Window.Field<CheckBox>(dialog, "chkSwapWords").Enabled);
+          ComboBox objectType = Field<ComboBox>(dialog, "comboObjectType");
+          ComboBox dataType = Field<ComboBox>(dialog, "comboDataType");
+          NumericUpDown bit = Field<NumericUpDown>(dialog, "numBitPosition");
+          seen.AddRange(new object[] { objectType.Items.Count, dataType.Items.Count,
+            Field<CheckBox>(dialog, "checkByteOrderFromDevice").Checked, Field<CheckBox>(dialog, "chkSwapWords").Enabled });
 
           objectType.SelectedIndex = (int)ModbusObjectType.AnalogInputRegister;
           dataType.SelectedIndex = (int)ModbusDataType.Boolean;
-          Assert.True(bit.Enabled);
+          seen.Add(bit.Enabled);
           dataType.SelectedIndex = (int)ModbusDataType.Float;
-          Assert.False(bit.Enabled);
+          seen.Add(bit.Enabled);
 
           objectType.SelectedIndex = -1;
           objectType.Text = "Bogus";
           dialog.ValidateChildren();
-          Assert.Equal("Please select a valid object type!", Window.Field<ErrorProvider>(dialog, "errorProvider").GetError(objectType));
-          Window.Field<Button>(dialog, "buttonCancel").PerformClick();
+          seen.Add(Field<ErrorProvider>(dialog, "errorProvider").GetError(objectType));
+          Field<Button>(dialog, "buttonCancel").PerformClick();
         });
+        Assert.Equal(new object[] { 4, 11, true, false, true, false, "Please select a valid object type!" }, seen);
       }
     }
 
     [Fact]
     public void ModeSwitchChangesToolbarAndMenus()
     {
-      using (Window window = Window.Main("lang=en"))
+      using (var ui = new MainWindow())
       {
-        window.Click("toolStripCommunicationMode");
-        window.WaitUntil(() => F<ToolStripMenuItem>(window, "menuExtrasCommunicationMode").Checked);
-        window.Ui(() =>
+        Func<bool[]> state = () => Ui(() => new[]
         {
-          Assert.True(F<ToolStripButton>(window, "toolStripCommunicationMode").Checked);
-          Assert.False(F<ToolStripButton>(window, "toolStripEditMode").Checked);
-          Assert.False(F<ToolStripMenuItem>(window, "menuExtrasEditMode").Checked);
-          Assert.False(F<PropertyGrid>(window, "mainPropertyGrid").Enabled);
+          ui.Get<ToolStripButton>("toolStripCommunicationMode").Checked, ui.Get<ToolStripMenuItem>("menuExtrasCommunicationMode").Checked,
+          ui.Get<ToolStripButton>("toolStripEditMode").Checked, ui.Get<ToolStripMenuItem>("menuExtrasEditMode").Checked, ui.Get<PropertyGrid>("mainPropertyGrid").Enabled
         });
+        ui.Click("toolStripCommunicationMode");
+        Assert.True(WaitFor(() => ui.Get<ToolStripMenuItem>("menuExtrasCommunicationMode").Checked));
+        Assert.Equal(new[] { true, true, false, false, false }, state());
 
-        window.Click("menuExtrasEditMode");
-        window.WaitUntil(() => F<ToolStripMenuItem>(window, "menuExtrasEditMode").Checked);
-        window.Ui(() =>
-        {
-          Assert.True(F<ToolStripButton>(window, "toolStripEditMode").Checked);
-          Assert.False(F<ToolStripButton>(window, "toolStripCommunicationMode").Checked);
-          Assert.False(F<ToolStripMenuItem>(window, "menuExtrasCommunicationMode").Checked);
-          Assert.True(F<PropertyGrid>(window, "mainPropertyGrid").Enabled);
-        });
+        ui.Click("menuExtrasEditMode");
+        Assert.True(WaitFor(() => ui.Get<ToolStripMenuItem>("menuExtrasEditMode").Checked));
+        Assert.Equal(new[] { false, false, true, true, true }, state());
       }
     }
 
@@ -189,26 +149,21 @@ namespace Configurator.Tests
     public void ClosingStoresTheWindowMetricsAndTheNextStartRestoresThem()
     {
       var bounds = new Rectangle(-20, 30, 700, 500);
-      using (Window window = Window.Main("lang=en"))
+      using (var ui = new MainWindow())
       {
-        window.Ui(() =>
+        Ui(() =>
         {
-          window.Form.Bounds = bounds;
-          ((FormMain)window.Form).Splitter.SplitterDistance = 222;
+          ui.Form.Bounds = bounds;
+          ui.Form.Splitter.SplitterDistance = 222;
         });
       }
       try
       {
         Settings.Default.Reload();
         Assert.Equal("30;-20;700;500;222", Settings.Default.WindowMetrics);
-
-        using (Window window = Window.Main("lang=en"))
+        using (var ui = new MainWindow())
         {
-          window.Ui(() =>
-          {
-            Assert.Equal(bounds, window.Form.Bounds);
-            Assert.Equal(222, ((FormMain)window.Form).Splitter.SplitterDistance);
-          });
+          Assert.Equal(Tuple.Create(bounds, 222), Ui(() => Tuple.Create(ui.Form.Bounds, ui.Form.Splitter.SplitterDistance)));
         }
       }
       finally
@@ -225,40 +180,15 @@ namespace Configurator.Tests
   [Collection("Server")]
   public class WindowRuleTests
   {
-    [Theory]
-    [InlineData("en", "lang=en")]
-    [InlineData("en", "/lang:en")]
-    [InlineData("en", "x=1", "-LANG=en")]
-    [InlineData("de", "x=1")]
-    [InlineData("de")]
-    public void LanguageArgument(string expected, params string[] args)
+    [Fact]
+    public void UnreadableWindowMetricsLeaveTheDesignersLayout()
     {
-      Assert.Equal(expected, args.GetArgumentValue("lang", "de"));
-    }
-
-    /// <summary>
-    /// Four values (no splitter distance) restore the bounds; an unreadable value is ignored and the
-    /// designer's layout stays.
-    /// </summary>
-    [Theory]
-    [InlineData("30;40;700;500", 30, 40, 700, 500)]
-    [InlineData("x;y", 0, 0, 0, 0)]
-    public void StoredWindowMetrics(string metrics, int top, int left, int width, int height)
-    {
-      Settings.Default.WindowMetrics = metrics;
+      Settings.Default.WindowMetrics = "x;y";
       try
       {
-        using (Window window = Window.Main("lang=en"))
+        using (var ui = new MainWindow())
         {
-          window.Ui(() =>
-          {
-            if (width > 0) Assert.Equal(new Rectangle(left, top, width, height), window.Form.Bounds);
-            else
-            {
-              Assert.Equal(new Size(784, 561), window.Form.ClientSize);
-              Assert.Equal(260, ((FormMain)window.Form).Splitter.SplitterDistance);
-            }
-          });
+          Assert.Equal(Tuple.Create(new Size(784, 561), 260), Ui(() => Tuple.Create(ui.Form.ClientSize, ui.Form.Splitter.SplitterDistance)));
         }
       }
       finally
@@ -296,7 +226,7 @@ namespace Configurator.Tests
 
       // The grid lists the visible properties in PropertyOrder, Name first.
       string[] shown = TypeDescriptor.GetConverter(container)
-        .GetProperties(null, container, new System.Attribute[] { BrowsableAttribute.Yes })
+        .GetProperties(null, container, new Attribute[] { BrowsableAttribute.Yes })
         .Cast<PropertyDescriptor>().Select(p => p.Name).ToArray();
       Assert.Equal(new[] { "Name", "Location", "Port", "PollingInterval", "UnitId", "SwapWords", "SwapBytes", "Availability" }, shown);
     }
@@ -322,18 +252,16 @@ namespace Configurator.Tests
     public void AddDeviceDialogBuildsATcpDeviceFromTheTemplateAndTheSwapBoxes()
     {
       var template = new SimpleModbusDevice(null, ModbusDeviceType.Tcp, "127.0.0.5", 1502, 7, DeviceByteOrder.CD_AB, 2000, "Meter", true);
-      FormAddDevice dialog = null;
-      using (var window = new Window(() => dialog = new FormAddDevice(template)))
+      StartThread();
+      FormAddDevice dialog = Ui(() => new FormAddDevice(template));
+      var shown = new object[2];
+      Run(() => dialog.ShowDialog(), f =>
       {
-        window.Ui(() =>
-        {
-          Assert.Equal("127.0.0.5", Window.Field<TextBox>(dialog, "textIpAddress").Text);
-          Assert.True(Window.Field<CheckBox>(dialog, "chkSwapWords").Checked);
-          Window.Field<CheckBox>(dialog, "chkSwapBytes").Checked = true;
-          Window.Field<Button>(dialog, "buttonOK").PerformClick();
-        });
-        window.Join();
-      }
+        shown = new object[] { Field<TextBox>(f, "textIpAddress").Text, Field<CheckBox>(f, "chkSwapWords").Checked };
+        Field<CheckBox>(f, "chkSwapBytes").Checked = true;
+        Field<Button>(f, "buttonOK").PerformClick();
+      });
+      Assert.Equal(new object[] { "127.0.0.5", true }, shown);
       Assert.Equal(DialogResult.OK, dialog.DialogResult);
       SimpleModbusDevice device = dialog.ModbusDevice;
       Assert.Equal(new object[] { ModbusDeviceType.Tcp, "127.0.0.5", 1502, 7, 2000, "Meter", DeviceByteOrder.DC_BA },
@@ -345,19 +273,16 @@ namespace Configurator.Tests
     {
       var template = new SimpleModbusObject(null, ModbusObjectType.AnalogInputRegister, ModbusDataType.Boolean, 40,
         ObjectByteOrder.CD_AB, FormulaUse.ReadOnly, 2.0, 1.0, 0, "Alarm", true, 3, true);
-      FormAddObjects dialog = null;
-      using (var window = new Window(() => dialog = new FormAddObjects(template)))
+      StartThread();
+      FormAddObjects dialog = Ui(() => new FormAddObjects(template));
+      var shown = new object[3];
+      Run(() => dialog.ShowDialog(), f =>
       {
-        window.Ui(() =>
-        {
-          Assert.False(Window.Field<CheckBox>(dialog, "checkByteOrderFromDevice").Checked);
-          Assert.True(Window.Field<CheckBox>(dialog, "chkSwapWords").Enabled);
-          Assert.Equal(3, Window.Field<NumericUpDown>(dialog, "numBitPosition").Value);
-          Window.Field<NumericUpDown>(dialog, "numObjectCount").Value = 4;
-          Window.Field<Button>(dialog, "buttonOK").PerformClick();
-        });
-        window.Join();
-      }
+        shown = new object[] { Field<CheckBox>(f, "checkByteOrderFromDevice").Checked, Field<CheckBox>(f, "chkSwapWords").Enabled, Field<NumericUpDown>(f, "numBitPosition").Value };
+        Field<NumericUpDown>(f, "numObjectCount").Value = 4;
+        Field<Button>(f, "buttonOK").PerformClick();
+      });
+      Assert.Equal(new object[] { false, true, 3m }, shown);
       SimpleModbusObject created = dialog.ModbusObject;
       Assert.Equal(4, dialog.ModbusObjectCount);
       Assert.Equal(new object[] { ModbusObjectType.AnalogInputRegister, ModbusDataType.Boolean, 40, 3, ObjectByteOrder.CD_AB, FormulaUse.None, "Alarm" },

@@ -24,7 +24,6 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Handler
         private const int _ObjectImageIndex = 2;
 
         private TreeView _TreeView;
-        private ConfigurationEngine _Configuration;
         private ContextMenuStrip _DeviceMenu;
         private ContextMenuStrip _ObjectMenu;
 
@@ -52,7 +51,6 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Handler
         public TreeViewHandler(TreeView treeView, ConfigurationEngine configuration, ContextMenuStrip deviceMenu, ContextMenuStrip objectMenu)
         {
             _TreeView = treeView;
-            _Configuration = configuration;
             _DeviceMenu = deviceMenu;
             _ObjectMenu = objectMenu;
             _RootText = RootNode.Text;
@@ -73,7 +71,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Handler
         /// <summary>
         /// True while nodes are hidden by the type-to-filter.
         /// </summary>
-        public bool IsFiltered
+        private bool IsFiltered
         {
             get { return _Filter.Length > 0; }
         }
