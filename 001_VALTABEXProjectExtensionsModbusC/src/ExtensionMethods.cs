@@ -5,89 +5,89 @@ using System.Xml.Linq;
 
 namespace VALTABEX.Project.Extensions.ModbusConnect
 {
-  /// <summary>
-  /// Reads and writes the settings in VALTABEX.Project.Extensions.ModbusConnect.dll.config, the same
-  /// way as the client library does with its own .dll.config.
-  /// </summary>
-  public static class ExtensionMethods
-  {
-    internal static T GetSettingsValue<T>(this XDocument configFile, string elementName, T defaultValue)
-    {
-      // Matches only setting elements under applicationSettings and the section named after
-      // Extension.Namespace plus ".Properties.Settings". A setting with no name attribute throws
-      // NullReferenceException, and one with no value child makes First() throw.
-      var query1 =
-        from setting in configFile.Descendants("applicationSettings")
-          .Descendants(VALTABEX.Project.Extensions.ModbusConnect.Extension.Namespace + ".Properties.Settings")
-          .Descendants("setting")
-        where setting.Attribute("name").Value == elementName
-        select setting.Descendants("value").First();
-
-      // Count() and First() each re-run the query, so the document is searched twice. The raw text
-      // goes through Convert.ChangeType, so a value of "abc" read as int throws FormatException
-      // instead of falling back to the default.
-      return query1.Count() > 0 ? (T)Convert.ChangeType(query1.First().Value, typeof(T)) : defaultValue;
-    }
-    internal static string ReadString(this VALTABEX.Project.Extensions.ModbusConnect.Properties.Settings instance, string settingName, string defaultValue)
-    {
-      // Each call reloads the .config file next to this assembly, so edits on disk show up on the
-      // next read and nothing is cached between reads.
-      var configFile = XDocument.Load(Assembly.GetExecutingAssembly().EscapedCodeBase + ".config");
-      return configFile.GetSettingsValue(settingName, defaultValue);
-    }
-
-    internal static int ReadNumber(this VALTABEX.Project.Extensions.ModbusConnect.Properties.Settings instance, string settingName, int defaultValue)
-    {
-      var configFile = XDocument.Load(Assembly.GetExecutingAssembly().EscapedCodeBase + ".config");
-      return configFile.GetSettingsValue(settingName, defaultValue);
-    }
-
-    internal static bool ReadBool(this VALTABEX.Project.Extensions.ModbusConnect.Properties.Settings instance, string settingName, bool defaultValue)
-    {
-      var configFile = XDocument.Load(Assembly.GetExecutingAssembly().EscapedCodeBase + ".config");
-      return configFile.GetSettingsValue(settingName, defaultValue);
-    }
-
     /// <summary>
-    /// Only the XDocument in memory changes. The caller has to save it.
+    /// Reads and writes the settings in VALTABEX.Project.Extensions.ModbusConnect.dll.config, the same
+    /// way as the client library does with its own .dll.config.
     /// </summary>
-    internal static bool SetSettingsValue<T>(this XDocument configFile, string elementName, T newValue, bool createIfMissing)
+    public static class ExtensionMethods
     {
-      var result = true;
-      var query1 =
-        from setting in configFile.Descendants("applicationSettings")
-          .Descendants(VALTABEX.Project.Extensions.ModbusConnect.Extension.Namespace + ".Properties.Settings")
-          .Descendants("setting")
-        where setting.Attribute("name").Value == elementName
-        select setting.Descendants("value").First();
-
-      if (query1.Count() > 0)
-      {
-        query1.First().SetValue(newValue);
-      }
-      else
-      {
-        if (createIfMissing)
+        internal static T GetSettingsValue<T>(this XDocument configFile, string elementName, T defaultValue)
         {
-          var tag = new XElement("setting", new XAttribute("name", elementName), new XAttribute("serializeAs", "String"));
-          tag.Add(new XElement("value"));
-          // Needs the settings section to exist already. Without it FirstOrDefault() returns null
-          // and Add throws.
-          configFile.Descendants("applicationSettings").
-            Descendants(VALTABEX.Project.Extensions.ModbusConnect.Extension.Namespace + ".Properties.Settings").FirstOrDefault().Add(tag);
-          // The recursive call passes false, so it never adds a second element. It writes the
-          // value into the new value element through the lookup above.
-          result = configFile.SetSettingsValue(elementName, newValue, false);
+            // Matches only setting elements under applicationSettings and the section named after
+            // Extension.Namespace plus ".Properties.Settings". A setting with no name attribute throws
+            // NullReferenceException, and one with no value child makes First() throw.
+            var query1 =
+                from setting in configFile.Descendants("applicationSettings")
+                    .Descendants(VALTABEX.Project.Extensions.ModbusConnect.Extension.Namespace + ".Properties.Settings")
+                    .Descendants("setting")
+                where setting.Attribute("name").Value == elementName
+                select setting.Descendants("value").First();
+
+            // Count() and First() each re-run the query, so the document is searched twice. The raw text
+            // goes through Convert.ChangeType, so a value of "abc" read as int throws FormatException
+            // instead of falling back to the default.
+            return query1.Count() > 0 ? (T)Convert.ChangeType(query1.First().Value, typeof(T)) : defaultValue;
         }
-        else result = false;
-      }
+        internal static string ReadString(this VALTABEX.Project.Extensions.ModbusConnect.Properties.Settings instance, string settingName, string defaultValue)
+        {
+            // Each call reloads the .config file next to this assembly, so edits on disk show up on the
+            // next read and nothing is cached between reads.
+            var configFile = XDocument.Load(Assembly.GetExecutingAssembly().EscapedCodeBase + ".config");
+            return configFile.GetSettingsValue(settingName, defaultValue);
+        }
 
-      return result;
-    }
+        internal static int ReadNumber(this VALTABEX.Project.Extensions.ModbusConnect.Properties.Settings instance, string settingName, int defaultValue)
+        {
+            var configFile = XDocument.Load(Assembly.GetExecutingAssembly().EscapedCodeBase + ".config");
+            return configFile.GetSettingsValue(settingName, defaultValue);
+        }
 
-    internal static bool SetSettingsValue<T>(this XDocument configFile, string elementName, T newValue)
-    {
-      return configFile.SetSettingsValue(elementName, newValue, true);
+        internal static bool ReadBool(this VALTABEX.Project.Extensions.ModbusConnect.Properties.Settings instance, string settingName, bool defaultValue)
+        {
+            var configFile = XDocument.Load(Assembly.GetExecutingAssembly().EscapedCodeBase + ".config");
+            return configFile.GetSettingsValue(settingName, defaultValue);
+        }
+
+        /// <summary>
+        /// Only the XDocument in memory changes. The caller has to save it.
+        /// </summary>
+        internal static bool SetSettingsValue<T>(this XDocument configFile, string elementName, T newValue, bool createIfMissing)
+        {
+            var result = true;
+            var query1 =
+                from setting in configFile.Descendants("applicationSettings")
+                    .Descendants(VALTABEX.Project.Extensions.ModbusConnect.Extension.Namespace + ".Properties.Settings")
+                    .Descendants("setting")
+                where setting.Attribute("name").Value == elementName
+                select setting.Descendants("value").First();
+
+            if (query1.Count() > 0)
+            {
+                query1.First().SetValue(newValue);
+            }
+            else
+            {
+                if (createIfMissing)
+                {
+                    var tag = new XElement("setting", new XAttribute("name", elementName), new XAttribute("serializeAs", "String"));
+                    tag.Add(new XElement("value"));
+                    // Needs the settings section to exist already. Without it FirstOrDefault() returns null
+                    // and Add throws.
+                    configFile.Descendants("applicationSettings").
+                        Descendants(VALTABEX.Project.Extensions.ModbusConnect.Extension.Namespace + ".Properties.Settings").FirstOrDefault().Add(tag);
+                    // The recursive call passes false, so it never adds a second element. It writes the
+                    // value into the new value element through the lookup above.
+                    result = configFile.SetSettingsValue(elementName, newValue, false);
+                }
+                else result = false;
+            }
+
+            return result;
+        }
+
+        internal static bool SetSettingsValue<T>(this XDocument configFile, string elementName, T newValue)
+        {
+            return configFile.SetSettingsValue(elementName, newValue, true);
+        }
     }
-  }
 }

@@ -94,14 +94,14 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
 
 
         /// <summary>
-        /// Reads a start argument of the form "name=value" (also "/name:value" or "-name=value");
-        /// the name is matched without case. Returns defaultValue when the argument is not given.
+        /// Reads a start argument of the form "name=value"; the name is matched without case.
+        /// Returns defaultValue when the argument is not given.
         /// </summary>
         public static string GetArgumentValue(this string[] args, string name, string defaultValue)
         {
             foreach (string arg in args ?? new string[0])
             {
-                string[] parts = arg.TrimStart('-', '/').Split(new[] { '=', ':' }, 2);
+                string[] parts = arg.Split(new[] { '=' }, 2);
                 if (parts.Length == 2 && string.Equals(parts[0], name, StringComparison.OrdinalIgnoreCase))
                     return parts[1];
             }

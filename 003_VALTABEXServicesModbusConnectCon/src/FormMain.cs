@@ -153,12 +153,11 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             if (_ConfigurationEngine.TemplateFileNames.Length > 0) {
                 Dictionary<string, ToolStripMenuItem> vendorCache = new Dictionary<string, ToolStripMenuItem>();
                 // Template paths are expected to look like TemplatesFolder\Company\File. After the
-                // folder prefix is removed, splitting on either separator gives an empty first
-                // element, so parts[1] is the vendor and parts[2] the file. For example,
-                // "<folder>\Acme\meter.csv" yields "", "Acme", "meter.csv"; other shapes are left out.
+                // folder prefix is removed, splitting on either separator gives an empty first element,
+                // so parts[1] is the vendor and parts[2] the file. For example,
+                // "<folder>\Acme\meter.xml" yields "", "Acme", "meter.xml".
                 foreach (string fileName in _ConfigurationEngine.TemplateFileNames.Sort()) {
                     string[] parts = fileName.Replace(_ConfigurationEngine.TemplatesFolder, string.Empty).Split('\\', '/');
-                    if (parts.Length != 3) continue;
                     var     pair = new {Company = parts[1], File = parts[2]};
                     // Each vendor submenu is created once and reused, so every template of the
                     // same company lands under one entry. The full path is kept in Tag for the

@@ -4,7 +4,9 @@ namespace BrideNex.Tests
   using System.Globalization;
   using System.Net;
   using System.Net.Sockets;
+  using System.Reflection;
   using BrideNex.Core;
+  using BrideNex.DataAdapter;
   using BrideNex.Master;
   using Stubs.ModbusDevice;
   using Xunit;
@@ -35,9 +37,15 @@ namespace BrideNex.Tests
       _Device.Dispose();
     }
 
+    /// <summary>The master's connector, which the product does not hand out.</summary>
+    private static ModbusConnector ConnectorOf(ModbusMaster master)
+    {
+      return (ModbusConnector)typeof(ModbusMaster).GetField("_Connector", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(master);
+    }
+
     private void Open(ModbusMaster master)
     {
-      Assert.Equal(eQuality.GOOD, master.GetConnector().OpenModbusConnection().Quality);
+      Assert.Equal(eQuality.GOOD, ConnectorOf(master).OpenModbusConnection().Quality);
     }
 
     /// <summary>Puts hex wire bytes ("3FC00000") into consecutive registers.</summary>
@@ -203,7 +211,7 @@ namespace BrideNex.Tests
         bound.Bind(new IPEndPoint(IPAddress.Loopback, 0));
         _Master.SetConnector_TCP("127.0.0.1", ((IPEndPoint)bound.LocalEndPoint).Port);
 
-        ConnectResult result = _Master.GetConnector().OpenModbusConnection();
+        ConnectResult result = ConnectorOf(_Master).OpenModbusConnection();
 
         Assert.Equal(eQuality.BAD_CANNOT_CONNECT_TO_DEVICE, result.Quality);
         Assert.NotNull(result.InnerException);
@@ -218,13 +226,13 @@ namespace BrideNex.Tests
       try
       {
         _Master.SetConnector_TCP("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port);
-        _Master.GetConnector().Readtimeout = 300;
+        ConnectorOf(_Master).Readtimeout = 300;
         Open(_Master);
 
         ReadResult result = _Master.Read(ReadRequestBuilder.Create(1, HR, 0, eDataType.USHORT, 1));
 
         Assert.Equal(eQuality.BAD_TIMEOUT, result.Quality);
-        Assert.False(_Master.GetConnector().IsOpened());
+        Assert.False(ConnectorOf(_Master).IsOpened());
       }
       finally
       {
@@ -239,7 +247,7 @@ namespace BrideNex.Tests
 
       Assert.Equal(eQuality.BAD_LICENSE_ERROR, result.Quality);
       Assert.False(string.IsNullOrEmpty(result.InnerException.Message));
-      Assert.False(_Master.GetConnector().IsOpened());
+      Assert.False(ConnectorOf(_Master).IsOpened());
       Assert.Equal(0, _Device.Connections);
     }
   }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Stubs.ModbusDevice;
 using VALTABEX.Project.Extensions.Connectivity.B2Valtabex;
@@ -70,7 +71,9 @@ namespace Server.Tests
     /// </summary>
     private void OpenConnection()
     {
-      Assert.Equal(BrideNex.Core.OperationResult.eQuality.GOOD, Plant.Master.GetConnector().OpenModbusConnection().Quality);
+      var connector = (BrideNex.DataAdapter.ModbusConnector)typeof(BrideNex.Master.ModbusMaster)
+        .GetField("_Connector", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Plant.Master);
+      Assert.Equal(BrideNex.Core.OperationResult.eQuality.GOOD, connector.OpenModbusConnection().Quality);
     }
 
     /// <summary>

@@ -150,14 +150,6 @@ namespace BrideNex.Master
         #region Internal Methods
 
         /// <summary>
-        /// The connector, so that tests can open it with OpenModbusConnection before calling Read.
-        /// </summary>
-        internal ModbusConnector GetConnector()
-        {
-            return _Connector;
-        }
-
-        /// <summary>
         /// The read transaction after the connect: request frame, send, receive, checks, values.
         /// </summary>
         internal void ExecuteRead(ReadRequest Request, ReadResult Result)
