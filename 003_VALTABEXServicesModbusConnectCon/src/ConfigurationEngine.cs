@@ -1,4 +1,3 @@
-using VALTABEX.Project.Extensions.Connectivity;
 using VALTABEX.Project.Extensions.Connectivity.DAE;
 using VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine;
 using VALTABEX.Project.Extensions.ModbusConnect.Storage;

@@ -2,7 +2,6 @@ using BrideNex.Core;
 using BrideNex.Core.Base;
 using BrideNex.DataAdapter;
 using System;
-using System.Collections.Generic;
 using System.IO.Ports;
 using System.Text;
 using System.Threading;
@@ -83,19 +82,6 @@ internal sealed class AsciiModbusListener : ModbusListener
         sb.Append("; Handshake=");
         sb.Append(this.handshake.ToString());
         return sb.ToString();
-    }
-
-    public override Dictionary<string, object> GetListenerParameter()
-    {
-        return new Dictionary<string, object>()
-        {
-            {"com",this.portName},
-            {"baudrate",this.baudrate},
-            {"databits", this.dataBits},
-            {"parity",this.parity},
-            {"stopbits", this.stopBits},
-            {"handshake",this.handshake}
-        };
     }
 
     #endregion Constructors

@@ -2,7 +2,6 @@ using BrideNex.Core;
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 
 internal sealed partial class TcpModbusListener

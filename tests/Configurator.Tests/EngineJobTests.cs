@@ -370,9 +370,8 @@ namespace Configurator.Tests
 
           // Behind the licence check: the connector opened as the tests of the library do
           var master = (BrideNex.Master.ModbusMaster)typeof(ObjectContainer).GetField("_BelbeVikDevice", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-          var connector = (BrideNex.DataAdapter.ModbusConnector)typeof(BrideNex.Master.ModbusMaster)
-            .GetField("_Connector", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(master);
-          connector.OpenModbusConnection();
+          ((BrideNex.DataAdapter.ModbusConnector)master.GetType().GetField("_Connector", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(master)).OpenModbusConnection();
           Assert.True(WaitFor(() => level.Value.EndsWith("= 1234")), level.Value);
 
           var plc = (DeviceContainer)ui.Node("Plc").Tag;

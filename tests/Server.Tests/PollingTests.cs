@@ -71,7 +71,7 @@ namespace Server.Tests
     /// </summary>
     private void OpenConnection()
     {
-      var connector = (BrideNex.DataAdapter.ModbusConnector)typeof(BrideNex.Master.ModbusMaster)
+      var connector = (BrideNex.DataAdapter.ModbusConnector)Plant.Master.GetType()
         .GetField("_Connector", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Plant.Master);
       Assert.Equal(BrideNex.Core.OperationResult.eQuality.GOOD, connector.OpenModbusConnection().Quality);
     }

@@ -10,12 +10,6 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Properties {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Resources() {
-        }
-        
         /// <summary>
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
@@ -31,25 +25,11 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Properties {
         }
         
         /// <summary>
-        ///   Overrides the current thread's CurrentUICulture property for all
-        ///   resource lookups using this strongly typed resource class.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Icon.
         /// </summary>
         internal static System.Drawing.Icon Start {
             get {
-                object obj = ResourceManager.GetObject("Start", resourceCulture);
+                object obj = ResourceManager.GetObject("Start");
                 return ((System.Drawing.Icon)(obj));
             }
         }
@@ -59,7 +39,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Properties {
         /// </summary>
         internal static System.Drawing.Icon Start_active {
             get {
-                object obj = ResourceManager.GetObject("Start_active", resourceCulture);
+                object obj = ResourceManager.GetObject("Start_active");
                 return ((System.Drawing.Icon)(obj));
             }
         }
@@ -69,7 +49,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Properties {
         /// </summary>
         internal static System.Drawing.Icon Tool {
             get {
-                object obj = ResourceManager.GetObject("Tool", resourceCulture);
+                object obj = ResourceManager.GetObject("Tool");
                 return ((System.Drawing.Icon)(obj));
             }
         }
@@ -79,7 +59,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Properties {
         /// </summary>
         internal static System.Drawing.Icon Tool_active {
             get {
-                object obj = ResourceManager.GetObject("Tool_active", resourceCulture);
+                object obj = ResourceManager.GetObject("Tool_active");
                 return ((System.Drawing.Icon)(obj));
             }
         }

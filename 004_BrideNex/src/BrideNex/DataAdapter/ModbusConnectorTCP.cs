@@ -1,7 +1,6 @@
 namespace BrideNex.DataAdapter
 {
 	using System;
-	using System.Collections.Generic;
 	using System.Diagnostics;
 	using System.IO;
 	using System.Net.Sockets;

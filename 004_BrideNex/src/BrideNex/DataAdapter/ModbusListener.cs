@@ -70,7 +70,10 @@ namespace BrideNex.DataAdapter
 
         public abstract string GetListenerParameterString();
 
-        public abstract Dictionary<string, object> GetListenerParameter();
+        public virtual Dictionary<string, object> GetListenerParameter()
+        {
+            return null;
+        }
 
         internal abstract void Open(eRegisterMode registerMode);
 

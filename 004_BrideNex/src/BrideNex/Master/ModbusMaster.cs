@@ -24,14 +24,6 @@ namespace BrideNex.Master
 
         #endregion Private Fields
 
-        #region Public Constructors
-
-        public ModbusMaster()
-        {
-        }
-
-        #endregion Public Constructors
-
         #region Public Methods
 
         /// <summary>Licence user; shared by every master and slave in the process.</summary>
