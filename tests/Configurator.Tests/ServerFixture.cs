@@ -23,7 +23,9 @@ namespace Configurator.Tests
   /// Runs the server in this process as the host does (Extension.LoadInstance) on free ports, written into this
   /// output folder's copies of the server's and the client's .dll.config, which the configurator reads as it does
   /// beside its exe. The server's configuration file is written where server and configurator look for it: the
-  /// common data folder, else the assembly folder. Files and folders are put back as they were at the end.
+  /// common data folder, else the assembly folder. Mono's file dialog falls back to the desktop folder when the
+  /// folder it remembers is gone, so that folder exists while the windows run. Files and folders are put back as
+  /// they were at the end.
   /// </summary>
   public sealed class ServerFixture : IDisposable
   {
@@ -47,6 +49,7 @@ namespace Configurator.Tests
     public readonly string ConfigFile;
     public readonly string TemplatesFolder;
     private readonly string _CreatedFolder;
+    private readonly string _CreatedDesktop;
     private readonly bool _TemplatesExisted;
     private readonly byte[] _SavedConfig;
     private readonly string[] _SavedSettings = { File.ReadAllText(SettingsFile), File.ReadAllText(ClientSettingsFile) };
@@ -64,6 +67,8 @@ namespace Configurator.Tests
       TemplatesFolder = Path.Combine(folder, "Templates");
       _TemplatesExisted = Directory.Exists(TemplatesFolder);
       _SavedConfig = File.Exists(ConfigFile) ? File.ReadAllBytes(ConfigFile) : null;
+      string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+      _CreatedDesktop = Directory.Exists(desktop) ? null : Directory.CreateDirectory(desktop).FullName;
 
       var settings = Srv.ExtensionSettings.BuildFromConfig();
       settings.HttpPort = FreePort();
@@ -126,6 +131,7 @@ namespace Configurator.Tests
       Stop();
       if (_SavedConfig != null) File.WriteAllBytes(ConfigFile, _SavedConfig);
       else File.Delete(ConfigFile);
+      if (_CreatedDesktop != null) Directory.Delete(_CreatedDesktop, true);
       if (_CreatedFolder != null) Directory.Delete(_CreatedFolder, true);
       else if (!_TemplatesExisted && Directory.Exists(TemplatesFolder)) Directory.Delete(TemplatesFolder, true);
       File.WriteAllText(SettingsFile, _SavedSettings[0]);
