@@ -237,7 +237,12 @@ namespace VALTABEX.Project.Extensions.ModbusConnectClient
       try
       {
         _AvailabilityTimer.Enabled = false;
-        ServerAvailable = ServerIsReady();
+        bool ready = ServerIsReady();
+        // A Stop during the check has cleared the flag, which stays cleared.
+        if (_AvailabilityTimer != null)
+        {
+          ServerAvailable = ready;
+        }
       }
       catch (Exception ex)
       {

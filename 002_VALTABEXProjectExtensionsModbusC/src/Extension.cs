@@ -34,7 +34,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnectClient
             AssemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             string codeBaseAsString = Assembly.GetExecutingAssembly().CodeBase;
-            FileInfo fileInfo = new FileInfo(codeBaseAsString.Replace(@"file:///", string.Empty).Replace(@"/", @"\"));
+            FileInfo fileInfo = new FileInfo(new Uri(codeBaseAsString).LocalPath);
             AssemblyFolder = fileInfo.DirectoryName;
             ExecutingAssembly = fileInfo.FullName;
         }
