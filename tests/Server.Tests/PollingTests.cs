@@ -7,6 +7,7 @@ using System.Threading;
 using Stubs.ModbusDevice;
 using VALTABEX.Project.Extensions.Connectivity.B2Valtabex;
 using VALTABEX.Project.Extensions.Connectivity.Enums;
+using VALTABEX.Project.Extensions.Connectivity.Webserver.Carrier;
 using VALTABEX.Project.Extensions.ModbusConnect;
 using VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine;
 using Xunit;
@@ -79,9 +80,9 @@ namespace Server.Tests
     /// <summary>
     /// The caller id of the server's own restore, so these subscriptions are not stored in the settings.
     /// </summary>
-    private void Subscribe(params string[] tags)
+    private ValueWrapper Subscribe(params string[] tags)
     {
-      _Connector.updateSubscription("PollingTests", typeof(ModbusConnector).FullName, tags, true);
+      return _Connector.updateSubscription("PollingTests", typeof(ModbusConnector).FullName, tags, true);
     }
 
     private bool Write(string tag, string value)
@@ -117,6 +118,21 @@ namespace Server.Tests
       Assert.Equal(ModbusDeviceState.Online, Plant.State);
       Assert.Equal(ValueQuality.Good, level.Quality);
       Assert.Null(_Connector.TagMappedProperties[Unread].Value);
+    }
+
+    [Fact]
+    public void Subscribing_WithoutTheB2Adapter_ReturnsTheCurrentValues()
+    {
+      _Device.HoldingRegisters[10] = 100;
+      _Connector.DefaultValueDistributor = null;
+      var level = _Connector.TagMappedProperties[Level];
+      OpenConnection();
+      Subscribe(Level);
+      WaitFor(() => level.Value != null);
+
+      var result = Subscribe(Level);
+      Assert.Equal(new[] { Level }, result.StringValues[0]);
+      Assert.Contains("|~°" + Level + "|#°51|", Assert.Single(result.StringValues[1]));
     }
 
     [Fact]

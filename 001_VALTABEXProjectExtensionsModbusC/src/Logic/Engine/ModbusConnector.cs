@@ -98,7 +98,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
 
             public DataLogEntry(String tag, Object value)
             {
-                this.Count = _Count++;
+                this.Count = Interlocked.Increment(ref _Count) - 1;
                 this.TimeStamp = DateTime.Now.ToString("yyyy-MM-dd_HH:mm:ss");
                 this.Tag = tag;
                 this.Value = value;
@@ -519,7 +519,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
                 var b2bCon = DefaultValueDistributor as B2ValtabexAdapter;
                 var current = withinCache
                     .Where(tag => TagMappedProperties[tag].Value != null)
-                    .Select(tag => TagMappedProperties[tag].AssembleValueString(b2bCon.SenderIP));
+                    .Select(tag => TagMappedProperties[tag].AssembleValueString(b2bCon == null ? String.Empty : b2bCon.SenderIP));
                 result.SetStringValues(1, current.ToArray());
                 if (DebugEngine.WantMethodAudit("updateSubscription")) DebugEngine.CreateLogEntry("updateSubscription\tEND\t" + clientLocation, EventLogEntryType.SuccessAudit);
                 return result;
