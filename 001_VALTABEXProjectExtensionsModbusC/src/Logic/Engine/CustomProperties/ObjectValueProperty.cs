@@ -120,19 +120,21 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine.CustomPropertie
         }
 
         /// <summary>
-        /// Unlike the base version this takes no lock, so two threads can both pass the latency
-        /// check.
+        /// Unlike the base version the lock covers only the latency check, not the device write.
         /// </summary>
         internal override bool WriteValue(object value)
         {
-            if ((DateTime.UtcNow - this._LastWrite).TotalMilliseconds < this._MinWriteLatency)
+            lock (this._ValueLock)
             {
-                return false;
+                if ((DateTime.UtcNow - this._LastWrite).TotalMilliseconds < this._MinWriteLatency)
+                {
+                    return false;
+                }
+
+                // The timestamp advances before the device write, so a failed write still blocks the
+                // next one for 250 ms.
+                _LastWrite = DateTime.UtcNow;
             }
-            
-            // The timestamp advances before the device write, so a failed write still blocks the
-            // next one for 250 ms.
-            _LastWrite = DateTime.UtcNow;
 
             // The formula is applied to the outgoing value before the device write, not to the
             // stored value.
