@@ -275,14 +275,16 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic
 
             try
             {
-                ServiceController winService =
-                    new ServiceController("Modbus2B-CON");
-                winService.Stop();
-                valueTable.SetBoolValue(0, false); // No restart required
+                using (ServiceController winService =
+                    new ServiceController("Modbus2B-CON"))
+                {
+                    winService.Stop();
+                }
+                valueTable.SetBoolValue(0, true); // Stopped
             }
             catch
             {
-                valueTable.SetBoolValue(0, false); // No restart required
+                valueTable.SetBoolValue(0, false); // Not stopped
             }            
             return new { Value = valueTable };
         }
@@ -301,14 +303,16 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic
 
             try
             {
-                ServiceController winService =
-                    new ServiceController("Modbus2B-CON");
-                winService.Start();
-                valueTable.SetBoolValue(0, false); // No restart required
+                using (ServiceController winService =
+                    new ServiceController("Modbus2B-CON"))
+                {
+                    winService.Start();
+                }
+                valueTable.SetBoolValue(0, true); // Started
             }
             catch
             {
-                valueTable.SetBoolValue(0, false); // No restart required
+                valueTable.SetBoolValue(0, false); // Not started
             }
             return new { Value = valueTable };
         }
