@@ -342,6 +342,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine(ex.Message);
+                success = false;
             }
 
             return success;
@@ -463,7 +464,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
                 if (mi != null)
                 {
                     // aggregate all values with keys like param(x) that have been included in the query string
-                    SortedDictionary<string, string> unSortedParams = new SortedDictionary<string, string>(); // should be sorted by its key, allowed by using a sorted dictionary
+                    SortedDictionary<string, string> unSortedParams = new SortedDictionary<string, string>(Comparer<string>.Create((a, b) => a.Length != b.Length ? a.Length - b.Length : string.CompareOrdinal(a, b))); // sorted by its key, shorter keys first, so param10 follows param9
                     if (rsrcName.Contains("?"))
                     {
                         string queryString = rsrcName.Split(new char[] { '?' })[1];
