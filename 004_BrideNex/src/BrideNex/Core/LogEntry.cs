@@ -37,7 +37,7 @@ namespace BrideNex.Core
         /// <summary>
         /// A text providing information about the event
         /// </summary>
-        public string getText() { return mText + ", " + mMessage; }
+        public string getText() { return mMessage == null ? mText : mText + ", " + mMessage; }
 
         /// <summary>
         /// Tyoe of the LogEntry object.
@@ -53,8 +53,7 @@ namespace BrideNex.Core
         /// <summary>Internal Constructor</summary>
         internal LogEntry(DateTime created, string sender, string text, eLogLevel level)
         {
-            // Text-only entries leave mMessage null, so getText returns the text followed by ", "
-            // with nothing after it.
+            // Text-only entries leave mMessage null, so getText returns the text alone.
             mLevel = level;
             mCreated = created;
             mText = text;

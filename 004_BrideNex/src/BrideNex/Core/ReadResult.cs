@@ -700,7 +700,7 @@ namespace BrideNex.Core
         {
             // Formats with the invariant culture, so the output does not depend on the caller's
             // locale settings.
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", this._valueObject.ToString());
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", this._valueObject);
         }
     }
 }

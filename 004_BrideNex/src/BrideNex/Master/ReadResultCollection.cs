@@ -35,7 +35,7 @@ namespace BrideNex.Master
                 sb.Append(this.GetType().ToString());
             }
 
-            return String.Format(System.Globalization.CultureInfo.InvariantCulture, sb.ToString());
+            return sb.ToString();
         }
 
         #region Public Methods
