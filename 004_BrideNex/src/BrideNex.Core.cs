@@ -673,18 +673,18 @@ internal sealed class ModbusValueConverter
         byte[] buf = new byte[_len];
         Array.Copy(Message, Pos, buf, 0, _len);
 
-        // For BCD, the order only decides whether the four bytes are fully reversed. After this
-        // step buf[3] holds the two most significant decimal digits and buf[0] the two least
-        // significant.
+        // The reordering is the same as ReadOrderedInt32. After this step buf[3] holds the two
+        // most significant decimal digits and buf[0] the two least significant.
         switch (order)
         {
             case eByteOrder.AB_CD:
                 Array.Reverse(buf);
                 break;
             case eByteOrder.CD_AB:
-                Array.Reverse(buf);
+                buf = new byte[] { buf[1], buf[0], buf[3], buf[2] };
                 break;
             case eByteOrder.BA_DC:
+                buf = new byte[] { buf[2], buf[3], buf[0], buf[1] };
                 break;
             case eByteOrder.DC_BA:
 

@@ -73,6 +73,7 @@ namespace BrideNex.Tests
     [InlineData(IR, eDataType.LONG, eByteOrder.CD_AB, "0004000300020001", "281483566841860")]
     [InlineData(HR, eDataType.ULONG, eByteOrder.DC_BA, "0100000000000000", "1")]
     [InlineData(HR, eDataType.PLC_BCD16, eByteOrder.AB_CD, "1234", "1234")]
+    [InlineData(HR, eDataType.PLC_BCD32, eByteOrder.CD_AB, "56781234", "12345678")]
     public void ReadsRegistersAsTheRequestedTypeAndByteOrder(eReadFunction function, eDataType type, eByteOrder order, string wire, string expected)
     {
       // An odd start address: the value's position inside its address is still 0.
