@@ -251,5 +251,33 @@ namespace BrideNex.Tests
       Assert.False(ConnectorOf(_Master).IsOpened());
       Assert.Equal(0, _Device.Connections);
     }
+
+    [Fact]
+    public void DescriptionsTakeBracesOfFreeTextAsText()
+    {
+      ReadRequest read = ReadRequestBuilder.Create(1, HR, 7, eDataType.USHORT, 1);
+      read.RequestKey = "pump {1}";
+      CANopenTransportRequest sdo = CANopenTransportRequestBuilder.Create(1, new byte[] { 0, 0, 5, 0x10, 0x18, 1, 0, 0, 0, 1 });
+      sdo.RequestKey = "node {5}";
+      OperationResult result = new OperationResult();
+      result.SetErrorDetail("pump {1}");
+
+      Assert.StartsWith("pump {1}; Read", read.ToString());
+      Assert.StartsWith("node {5};CANopen SDO", sdo.ToString());
+      Assert.EndsWith("using pump {1}", result.ToString());
+    }
+
+    [Fact]
+    public void CANopenReplyEndingAfterItsIndexClearsTheLaterFields()
+    {
+      CANopenTransportResult result = new CANopenTransportResult(CANopenTransportRequestBuilder.Create(1, new byte[] { 0, 0, 5, 0x10, 0x18, 1, 0, 0x64, 0, 1 }));
+
+      result.SetResultData(new byte[] { 0, 0, 5, 0x10, 0x18 });
+
+      Assert.Equal(0x1018, result.Index);
+      Assert.Equal(0, result.Subindex);
+      Assert.Equal(0, result.StartingAddress);
+      Assert.Empty(result.ReadingData);
+    }
   }
 }

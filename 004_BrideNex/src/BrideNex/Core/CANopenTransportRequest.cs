@@ -179,11 +179,11 @@ namespace BrideNex.Core {
                 #region CANopen SPECIFIC FIELDS
                 // Every later field is shifted by the number of optional bytes. A length check
                 // that fails leaves that field at 0 instead of throwing.
-                this.mNodeID = (Byte)((iInitialCANopenRequest.Length >= 2 + optionalFieldsBytesCounter) ? iInitialCANopenRequest[2 + optionalFieldsBytesCounter] : 0);
-                this.mIndex = (UInt16)((iInitialCANopenRequest.Length >= (4 + optionalFieldsBytesCounter)) ? (iInitialCANopenRequest[3+optionalFieldsBytesCounter] * 256) + iInitialCANopenRequest[4+optionalFieldsBytesCounter] : 0);
-                this.mSubindex = (Byte)((iInitialCANopenRequest.Length >= (5 + optionalFieldsBytesCounter)) ? iInitialCANopenRequest[5 + optionalFieldsBytesCounter] : 0);
-                this.mStartingAddress = (UInt16)((iInitialCANopenRequest.Length >= (7 + optionalFieldsBytesCounter)) ? (iInitialCANopenRequest[6 + optionalFieldsBytesCounter] * 256) + iInitialCANopenRequest[7 + optionalFieldsBytesCounter] : 0);
-                this.mNumberOfDataValues = (UInt16)((iInitialCANopenRequest.Length >= (9 + optionalFieldsBytesCounter)) ? (iInitialCANopenRequest[8 + optionalFieldsBytesCounter] * 256) + iInitialCANopenRequest[9 + optionalFieldsBytesCounter] : 0);
+                this.mNodeID = (Byte)((iInitialCANopenRequest.Length > 2 + optionalFieldsBytesCounter) ? iInitialCANopenRequest[2 + optionalFieldsBytesCounter] : 0);
+                this.mIndex = (UInt16)((iInitialCANopenRequest.Length > (4 + optionalFieldsBytesCounter)) ? (iInitialCANopenRequest[3+optionalFieldsBytesCounter] * 256) + iInitialCANopenRequest[4+optionalFieldsBytesCounter] : 0);
+                this.mSubindex = (Byte)((iInitialCANopenRequest.Length > (5 + optionalFieldsBytesCounter)) ? iInitialCANopenRequest[5 + optionalFieldsBytesCounter] : 0);
+                this.mStartingAddress = (UInt16)((iInitialCANopenRequest.Length > (7 + optionalFieldsBytesCounter)) ? (iInitialCANopenRequest[6 + optionalFieldsBytesCounter] * 256) + iInitialCANopenRequest[7 + optionalFieldsBytesCounter] : 0);
+                this.mNumberOfDataValues = (UInt16)((iInitialCANopenRequest.Length > (9 + optionalFieldsBytesCounter)) ? (iInitialCANopenRequest[8 + optionalFieldsBytesCounter] * 256) + iInitialCANopenRequest[9 + optionalFieldsBytesCounter] : 0);
 
                 // remaining fields are data bytes
                 if(iInitialCANopenRequest.Length-optionalFieldsBytesCounter-10 > 0) {
@@ -223,11 +223,11 @@ namespace BrideNex.Core {
             strMsg.Append(" on node: ");
             strMsg.Append(this.mNodeID.ToString());
             strMsg.Append(" index 0x");
-            strMsg.Append(this.mIndex.ToString());
+            strMsg.Append(this.mIndex.ToString("X4"));
             strMsg.Append(" subindex 0x");
-            strMsg.Append(this.mSubindex.ToString());
+            strMsg.Append(this.mSubindex.ToString("X2"));
             strMsg.Append(" starting address 0x");
-            strMsg.Append(this.mStartingAddress.ToString());
+            strMsg.Append(this.mStartingAddress.ToString("X4"));
 
             try {
                 // The length is printed only for writes. Null protocol control or null data is
@@ -243,7 +243,7 @@ namespace BrideNex.Core {
 
             strMsg.Append(" for slave ");
             strMsg.Append(this.SlaveID.ToString());
-            return string.Format(CultureInfo.InvariantCulture, strMsg.ToString(), new object[0]);
+            return strMsg.ToString();
         }
 
 

@@ -108,10 +108,10 @@ namespace BrideNex.Core
         public void GetDiagnosticLog(string FileNameWithPath)
         {
             StringBuilder builder;
-            // The file is created or overwritten. The writer and stream are not in a using block,
-            // so an exception before Close leaves the file handle open.
-            System.IO.FileStream stream = System.IO.File.Create(FileNameWithPath);
-            BinaryWriter writer = new BinaryWriter(stream);
+            // The file is created or overwritten. Writer and stream are disposed on leaving, so an
+            // exception before Close does not leave the file handle open.
+            using System.IO.FileStream stream = System.IO.File.Create(FileNameWithPath);
+            using BinaryWriter writer = new BinaryWriter(stream);
 
             builder = new StringBuilder();
             foreach (LogEntry entry in this.Diagnostics.ee())
@@ -155,7 +155,7 @@ namespace BrideNex.Core
             {
                 builder.Append(this.GetType().ToString());
             }
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, builder.ToString());
+            return builder.ToString();
         }
 
         /// <summary>Unit- (for TCP) or Slave- (for RTU or ASCII) ID used in the operation</summary>

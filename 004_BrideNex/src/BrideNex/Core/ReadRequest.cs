@@ -122,7 +122,7 @@ namespace BrideNex.Core
             builder.Append((this.mReadAddress).ToString());
             builder.Append("] at Slave#");
             builder.Append(this.SlaveID.ToString());
-            return string.Format(CultureInfo.InvariantCulture, builder.ToString());
+            return builder.ToString();
         }
 
         /// <summary>This key can be used by the application developer to populate it with an unique adresse for the request. The result of this requesst will contain the exact same string for this request. Along the lines of this property, it is relatively easy to identify this specific result as an answer to the specific request made earlier.</summary>
