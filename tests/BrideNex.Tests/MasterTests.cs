@@ -279,5 +279,18 @@ namespace BrideNex.Tests
       Assert.Equal(0, result.StartingAddress);
       Assert.Empty(result.ReadingData);
     }
+
+    [Fact]
+    public void OptimizedBuildKeepsEachReadWithin125Registers()
+    {
+      ReadRequestCollection requests = new ReadRequestCollection();
+      requests.Optmize = true;
+      requests.AddReadRequest("a", ReadRequestBuilder.Create(1, HR, 0, eDataType.USHORT, 100));
+      requests.AddReadRequest("b", ReadRequestBuilder.Create(1, HR, 100, eDataType.FLOAT, 20));
+
+      requests.BuildRequests(eRegisterMode._16Bit);
+
+      Assert.Equal(new[] { 100, 40 }, Array.ConvertAll(requests.GetBuiltRequests(), r => r.Quantity));
+    }
   }
 }

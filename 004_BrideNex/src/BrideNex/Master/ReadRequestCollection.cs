@@ -235,21 +235,28 @@ namespace BrideNex.Master
                             {
                                 int a = 0;
                                 int b = 0;
+                                // c is the register count of this request, as the merge below
+                                // counts it: booleans by the bytes their bits span.
+                                bool bits = request3.mTarget_Datatype == eDataType.BOOLEAN;
+                                int c = bits ? ModbusValueConverter.CountBytesForBits(request3.StartBit, request3.Quantity) : request3.Quantity;
                                 switch (ModeType)
                                 {
                                     case eRegisterMode._16Bit:
                                         b = ModbusValueConverter.ToRegisterCount(this.activeRequest[index - 1].Target_Datatype, this.activeRequest[index - 1].Quantity);
+                                        c = ModbusValueConverter.ToRegisterCount(bits ? eDataType.BYTE : request3.mTarget_Datatype, c);
                                         break;
                                     case eRegisterMode._32Bit:
                                         b = ModbusValueConverter.ToAlignedRegisterCount(this.activeRequest[index - 1].Target_Datatype, this.activeRequest[index - 1].Quantity);
+                                        c = ModbusValueConverter.ToAlignedRegisterCount(bits ? eDataType.BYTE : request3.mTarget_Datatype, c);
                                         break;
                                 }
                                 a = this.activeRequest[index - 1].ReadAddress + b;
                                 // Same check for registers, using the register count from the
-                                // mode. For a previous read at 100 with 10 registers: 110 - 10 =
-                                // 100, so addresses up to 226 are merged.
+                                // mode, and keeping the merged read within 125 registers. For a
+                                // previous read at 100 with 10 registers: 110 - 10 = 100, so a
+                                // request that ends by 225 is merged.
                                 a -= b % 126;
-                                if (request3.ReadAddress <= (a + 126))
+                                if (request3.ReadAddress + c <= (a + 125))
                                 {
                                     state = true;
                                 }                                                           
