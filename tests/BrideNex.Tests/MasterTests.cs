@@ -2,6 +2,7 @@ namespace BrideNex.Tests
 {
   using System;
   using System.Globalization;
+  using System.IO.Ports;
   using System.Net;
   using System.Net.Sockets;
   using System.Reflection;
@@ -16,6 +17,7 @@ namespace BrideNex.Tests
   /// <summary>
   /// ModbusMaster against the in-memory device stand-in. Traffic starts behind the licence check:
   /// the connector is opened through its internal OpenModbusConnection, so Connect finds it open.
+  /// The serial connectors are driven the same way over a pty pair, the test playing the device.
   /// </summary>
   public class MasterTests : IDisposable
   {
@@ -55,6 +57,17 @@ namespace BrideNex.Tests
       {
         registers[address + i / 4] = ushort.Parse(hex.Substring(i, 4), NumberStyles.HexNumber);
       }
+    }
+
+    /// <summary>Hex ("01A0") to bytes.</summary>
+    private static byte[] Bytes(string hex)
+    {
+      byte[] bytes = new byte[hex.Length / 2];
+      for (int i = 0; i < bytes.Length; i++)
+      {
+        bytes[i] = byte.Parse(hex.Substring(2 * i, 2), NumberStyles.HexNumber);
+      }
+      return bytes;
     }
 
     private static string Text(object value)
@@ -156,11 +169,7 @@ namespace BrideNex.Tests
     [InlineData(eWriteFunction.Auto_Write_Register, "3FF8000000000000", eDataType.DOUBLE, eByteOrder.AB_CD, "1.5")]
     public void WritesRegistersAndReadsThemBack(eWriteFunction function, string wire, eDataType type, eByteOrder order, string expected)
     {
-      byte[] bytes = new byte[wire.Length / 2];
-      for (int i = 0; i < bytes.Length; i++)
-      {
-        bytes[i] = byte.Parse(wire.Substring(2 * i, 2), NumberStyles.HexNumber);
-      }
+      byte[] bytes = Bytes(wire);
       WriteRequest write = WriteRequestBuilder.Create(1, function, 70);
       write.SetValues(bytes);
       Open(_Master);
@@ -291,6 +300,45 @@ namespace BrideNex.Tests
       requests.BuildRequests(eRegisterMode._16Bit);
 
       Assert.Equal(new[] { 100, 40 }, Array.ConvertAll(requests.GetBuiltRequests(), r => r.Quantity));
+    }
+
+    [Theory]
+    [InlineData("0116000400F2002567EE")]
+    [InlineData("010B00000008A5CD")]
+    public void RtuConnectorTakesInFixedLengthReplies(string reply)
+    {
+      byte[] bytes = Bytes(reply);
+      using (PtyPair pty = new PtyPair())
+      using (SerialPort device = pty.OpenMaster())
+      {
+        ModbusConnectorRTU connector = new ModbusConnectorRTU(pty.SlavePath, eBaudrate.b9600, eDataBits.DataBits8, Parity.None, StopBits.One, Handshake.None);
+        connector.Readtimeout = 1000;
+        Assert.Equal(eQuality.GOOD, connector.OpenModbusConnection().Quality);
+        device.Write(bytes, 0, bytes.Length);
+
+        TransactionResult received = connector.ReceiveResponse(null);
+        connector.Dispose();
+
+        Assert.Equal(0, received.GetIndex());
+        Assert.Equal(bytes, received.emptyBuffer);
+      }
+    }
+
+    [Fact]
+    public void DisposedSerialConnectorsLeaveTheirPortClosed()
+    {
+      using (PtyPair pty = new PtyPair())
+      {
+        ModbusConnector[] connectors = {
+          new ModbusConnectorRTU(pty.SlavePath, eBaudrate.b9600, eDataBits.DataBits8, Parity.None, StopBits.One, Handshake.None),
+          new ModbusConnectorASCII(pty.SlavePath, eBaudrate.b9600, eDataBits.DataBits8, Parity.None, StopBits.One, Handshake.None) };
+        foreach (ModbusConnector connector in connectors)
+        {
+          Assert.Equal(eQuality.GOOD, connector.OpenModbusConnection().Quality);
+          connector.Dispose();
+          Assert.False(connector.IsOpened());
+        }
+      }
     }
   }
 }

@@ -142,12 +142,13 @@ namespace BrideNex.DataAdapter
 		}
 
 		/// <summary>
-		/// Stops the monitor only; the serial port itself is not closed here.
+		/// Stops the monitor and closes the serial port.
 		/// </summary>
 		public override void Dispose()
 		{
 			connectionMonitor.Stop();
 			connectionMonitor.Dispose();
+			sp.Close();
 		}
 
 		///<summary>Opens the serial connection and allocates all resources.</summary>
@@ -334,10 +335,12 @@ namespace BrideNex.DataAdapter
 						// ReadTimeout, so the loop can run past readTimeoutMs by that amount.
 						sp.Read(buf, 0, 1);
 						receivedByteList.AddRange(buf);
-						// The ':' start marker (0x3A) is dropped, so only hex digits and CR LF
-						// collect in the buffer; any ':' is dropped, even inside a frame.
+						// The ':' start marker (0x3A) starts the buffer anew, so only the hex digits
+						// and CR LF after the last ':' are parsed; stray bytes before it are dropped.
 						if (buf[0] != 0x3A)
 							sb.Append(System.Text.Encoding.ASCII.GetChars(buf));
+						else
+							sb.Clear();
 						string AsciiResponse = sb.ToString();
 						if (AsciiResponse.EndsWith("\r\n"))
 						{

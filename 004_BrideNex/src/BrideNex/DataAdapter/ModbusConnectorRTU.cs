@@ -261,6 +261,7 @@ namespace BrideNex.DataAdapter
         {
             connectionMonitor.Stop();
             connectionMonitor.Dispose();
+            this.serialPort.Close();
         }
         /// <summary>
         /// Open the RTU port
@@ -805,7 +806,7 @@ namespace BrideNex.DataAdapter
                     case eMBFunction.F08_Diagnostic: //0x08
                         return 3;
                     case eMBFunction.F11_Get_Com_event_counter:   //0x0B
-                        return 4;
+                        return 3;
                     case eMBFunction.F12_Get_Com_Event_Log:		//0x0C
                         return ((header[2]));
                     case eMBFunction.F15_Write_Multiple_Coils:		//0x0F
@@ -814,7 +815,7 @@ namespace BrideNex.DataAdapter
                     case eMBFunction.F17_Report_Server_ID:				//0x11
                         return (header[2]);
                     case eMBFunction.F22_Mask_Write_Register:			//0x16
-                        return 6;
+                        return 5;
                     case eMBFunction.F23_Read_Write_Multiple_Registers:	//0x17
                         return (header[2]);
                     default:
