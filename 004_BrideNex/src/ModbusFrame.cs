@@ -211,7 +211,7 @@ internal sealed class ModbusFrame : IDisposable
 
     internal void IncrementTransactionId()
     {
-        this.AdvanceTransactionId(0);
+        this.AdvanceTransactionId(1);
     }
     /// <summary>
     /// 增加数值
@@ -301,6 +301,7 @@ internal sealed class ModbusFrame : IDisposable
                     switch (this.subFunction)
                     {
                         case 13:
+                        default:
                             size = 9 + this.payload.Length;
                             break;
                     }
@@ -424,13 +425,10 @@ internal sealed class ModbusFrame : IDisposable
                     Array.Copy(this.payload, 0, packet, 17, quan * this.registerSize);
                     break;
                 case 43:
-                    // Only the low byte of the sub-function is sent. Data follows only for
-                    // sub-function 13, matching the size computed above.
+                    // Only the low byte of the sub-function is sent. Its data follows for every
+                    // sub-function, matching the size computed above.
                     packet[8] = (byte)(this.GetSubFunction() % 256);
-                    if (this.GetSubFunction() == 0x0D)
-                    {
-                        Array.Copy(this.payload, 0, packet, 9, this.payload.Length);
-                    }
+                    Array.Copy(this.payload, 0, packet, 9, this.payload.Length);
                     break;
                 case 8: // Diagnostic	
                         // add sub function code
@@ -508,6 +506,7 @@ internal sealed class ModbusFrame : IDisposable
                 switch (this.subFunction)
                 {
                     case 13:
+                    default:
                         size = 3 + this.payload.Length;
                         break;
                 }
@@ -622,10 +621,7 @@ internal sealed class ModbusFrame : IDisposable
                 break;
             case 43:
                 sendtemp[2] = (byte)(this.GetSubFunction() % 256);
-                if (this.GetSubFunction() == 0x0D)
-                {
-                    Array.Copy(this.payload, 0, sendtemp, 3, this.payload.Length);
-                }
+                Array.Copy(this.payload, 0, sendtemp, 3, this.payload.Length);
                 break;
             case 8: // Diagnostic	
                     // add sub function code
@@ -988,9 +984,9 @@ internal sealed class ModbusFrame : IDisposable
                     this.payload = new byte[this.GetItemCount()];
                     //data restore
                     Array.Copy(packet, 3, this.payload, 0, this.GetItemCount());
-                    // Converts the byte count to a register count by dividing by 2. Example: 4
-                    // bytes give 2.
-                    this.SetItemCount(this.GetItemCount() / 2);
+                    // Converts the byte count to registers. Example: 8 bytes in 32-bit mode give
+                    // 2.
+                    this.SetItemCount(this.GetItemCount() / this.registerSize);
                 }
                 else
                 {

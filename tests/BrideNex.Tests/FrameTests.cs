@@ -12,16 +12,22 @@ namespace BrideNex.Tests
   public class FrameTests
   {
     [Theory]
-    [InlineData(eTypeOfCommunication.TCP, "00 06 00 00 00 06 01 03 00 00 00 0A")]
-    [InlineData(eTypeOfCommunication.RTU, "01 03 00 00 00 0A C5 CD")]
-    [InlineData(eTypeOfCommunication.ASCII, "01 03 00 00 00 0A F2")]
-    public void ReadRequestIsBuiltPerTransport(eTypeOfCommunication type, string expected)
+    [InlineData(eTypeOfCommunication.TCP, 3, "00 06 00 00 00 06 01 03 00 00 00 0A")]
+    [InlineData(eTypeOfCommunication.RTU, 3, "01 03 00 00 00 0A C5 CD")]
+    [InlineData(eTypeOfCommunication.ASCII, 3, "01 03 00 00 00 0A F2")]
+    // F43 with a sub-function other than 13 (0x0E, device identification) carries its data too
+    [InlineData(eTypeOfCommunication.TCP, 43, "00 06 00 00 00 05 01 2B 0E 01 00")]
+    [InlineData(eTypeOfCommunication.RTU, 43, "01 2B 0E 01 00 70 77")]
+    public void RequestIsBuiltPerTransport(eTypeOfCommunication type, int function, string expected)
     {
       ModbusFrame frame = new ModbusFrame(type, eRegisterMode._16Bit);
       frame.SetSlaveId(1);
-      frame.SetFunctionCode(3);
+      frame.SetFunctionCode(function);
       frame.SetStartAddress(0);
       frame.SetItemCount(10);
+      // F43's sub-function and data: read device identification code 01, object 00
+      frame.SetSubFunction(0x0E);
+      frame.SetPayload(Hex("01 00"));
       int transaction = 5;
       frame.BuildRequest(ref transaction);
       Assert.Equal(Hex(expected), frame.GetPayload());
@@ -35,9 +41,10 @@ namespace BrideNex.Tests
     // reads: coils packed into bits, registers as bytes
     [InlineData(eTypeOfCommunication.TCP, eRegisterMode._16Bit, "00 01 00 00 00 06 11 01 00 10 00 0A", "00 01 00 00 00 05 11 01 02 55 01")]
     [InlineData(eTypeOfCommunication.RTU, eRegisterMode._16Bit, "11 03 00 0A 00 02 E6 99", "11 03 04 01 02 03 04 4A FD")]
-    // F05 echoes FF 00; F06 in 32 bit mode echoes all four value bytes
+    // F05 echoes FF 00; F06 in 32 bit mode echoes all four value bytes (TCP and RTU)
     [InlineData(eTypeOfCommunication.TCP, eRegisterMode._16Bit, "00 02 00 00 00 06 11 05 00 07 FF 00", "00 02 00 00 00 06 11 05 00 07 FF 00")]
     [InlineData(eTypeOfCommunication.TCP, eRegisterMode._32Bit, "00 03 00 00 00 08 11 06 00 07 12 34 56 78", "00 03 00 00 00 08 11 06 00 07 12 34 56 78")]
+    [InlineData(eTypeOfCommunication.RTU, eRegisterMode._32Bit, "11 06 00 07 12 34 56 78 28 3F", "11 06 00 07 12 34 56 78 28 3F")]
     // F15/F16 answer address and quantity
     [InlineData(eTypeOfCommunication.TCP, eRegisterMode._16Bit, "00 04 00 00 00 09 11 0F 00 10 00 0A 02 CD 01", "00 04 00 00 00 06 11 0F 00 10 00 0A")]
     [InlineData(eTypeOfCommunication.ASCII, eRegisterMode._16Bit, "11 10 00 01 00 02 04 00 0A 01 02 CB", "11 10 00 01 00 02 DC")]
@@ -67,6 +74,14 @@ namespace BrideNex.Tests
       Assert.Equal((ushort)0x10, coils.GetWriteAddress());
       Assert.Equal(new[] { true, false, true, true, false, false, true, true, true, false }, coils.GetBufferBool());
       Assert.Equal(eDataType.BOOLEAN, coils.Target_Datatype);
+    }
+
+    [Fact]
+    public void SerialReadWriteReplyCountsRegistersOfTheRegisterMode()
+    {
+      ModbusFrame frame = new ModbusFrame(eTypeOfCommunication.RTU, eRegisterMode._32Bit);
+      Assert.True(frame.TryParseFrame(Hex("11 17 08 01 02 03 04 05 06 07 08 00 00")));
+      Assert.Equal(2, frame.GetItemCount());
     }
 
     [Theory]
