@@ -110,14 +110,16 @@ internal sealed class DataStore
 
     private void OnItemRead(DataStoreItemReadEventArgs e)
     {
-        if (readHandler != null)
-            readHandler(e);
+        DataStoreReadHandler handler = readHandler;
+        if (handler != null)
+            handler(e);
     }
 
     private void OnItemChanged(DataStoreItemChangeEventArgs e)
     {
-        if (changeHandler != null)
-            changeHandler(e);
+        DataStoreChangeHandler handler = changeHandler;
+        if (handler != null)
+            handler(e);
     }
     
     /// <summary>

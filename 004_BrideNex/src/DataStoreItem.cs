@@ -80,10 +80,9 @@ internal sealed class DataStoreItem
     internal bool ReadValue(BrideNex.Core.eDataStoreEventActivator act)
     {
         // The read event carries the value as it is before being returned, so listeners see
-        // exactly what the caller receives. The activator is always reported as Directly,
-        // regardless of the act argument.
+        // exactly what the caller receives, and the activator given as act.
         DataStoreItemReadEventArgs e = new DataStoreItemReadEventArgs(this.Address, this.Region,
-            this._boolV, BrideNex.Core.eDataStoreEventActivator.Directly);
+            this._boolV, act);
         // Handlers run synchronously before the value is returned. An exception from a handler
         // therefore prevents the read from completing.
         OnRead(e);
@@ -188,9 +187,11 @@ internal sealed class DataStoreItem
     internal void OnChanged(DataStoreItemChangeEventArgs e)
     {
         // The null check skips the call when no handler is subscribed, because invoking a null
-        // delegate throws.
-        if (stateChangedHandler != null)
-            stateChangedHandler(e);
+        // delegate throws. The field is read once, so a handler removed meanwhile cannot leave
+        // null at the call.
+        ChangeHandler handler = stateChangedHandler;
+        if (handler != null)
+            handler(e);
     }
 
     /// <summary>
@@ -200,8 +201,9 @@ internal sealed class DataStoreItem
     internal void OnRead(DataStoreItemReadEventArgs e)
     {
         // Read handlers run on the calling thread, inside ReadValue.
-        if (stateReadHandler != null)
-            stateReadHandler(e);
+        ReadHandler handler = stateReadHandler;
+        if (handler != null)
+            handler(e);
     }
 
     #endregion

@@ -79,7 +79,7 @@ internal sealed class ModbusRegister
 
         // The read event carries a boxed ushort or a boxed uint depending on the mode, so handlers
         // must cast to match.
-        RaiseRead(new DataStoreItemReadEventArgs(this.address, this.region, (object)(this.registerMode == eRegisterMode._16Bit ? value16 : value32), activator));
+        RaiseRead(new DataStoreItemReadEventArgs(this.address, this.region, this.registerMode == eRegisterMode._16Bit ? (object)value16 : (object)value32, activator));
 
         if (this.registerMode != eRegisterMode._16Bit)
             return value32;
@@ -103,7 +103,7 @@ internal sealed class ModbusRegister
                 break;
         }
 
-        RaiseRead(new DataStoreItemReadEventArgs(this.address, this.region, (object)(this.registerMode == eRegisterMode._16Bit ? value16 : value32), eDataStoreEventActivator.Modbus));
+        RaiseRead(new DataStoreItemReadEventArgs(this.address, this.region, this.registerMode == eRegisterMode._16Bit ? (object)value16 : (object)value32, eDataStoreEventActivator.Modbus));
         // The internal array itself is returned, so a caller that writes to it changes the
         // register without any change event.
         return this.registerBytes;
@@ -135,8 +135,8 @@ internal sealed class ModbusRegister
         }
 
         RaiseChange(new DataStoreItemChangeEventArgs(this.address, this.region,
-            (object)(this.registerMode == eRegisterMode._16Bit ? oldValue16 : oldValue32),
-            (object)(this.registerMode == eRegisterMode._16Bit ? newValue16 : newValue32),
+            this.registerMode == eRegisterMode._16Bit ? (object)oldValue16 : (object)oldValue32,
+            this.registerMode == eRegisterMode._16Bit ? (object)newValue16 : (object)newValue32,
             activator));
     }
 
@@ -250,15 +250,17 @@ internal sealed class ModbusRegister
 
     internal void RaiseChange(DataStoreItemChangeEventArgs e)
     {
-        // Field read twice: a handler removed in between could leave null at the call.
-        if (this.changeCallback != null)
-            this.changeCallback(e);
+        // The field is read once, so a handler removed meanwhile cannot leave null at the call.
+        ChangeCallback handler = this.changeCallback;
+        if (handler != null)
+            handler(e);
     }
 
     internal void RaiseRead(DataStoreItemReadEventArgs e)
     {
-        if (this.readCallback != null)
-            this.readCallback(e);
+        ReadCallback handler = this.readCallback;
+        if (handler != null)
+            handler(e);
     }
 
     public override string ToString()

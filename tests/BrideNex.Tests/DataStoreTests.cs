@@ -90,6 +90,20 @@ namespace BrideNex.Tests
     }
 
     [Fact]
+    public void SixteenBitRegisterEventsCarryUshortValues()
+    {
+      List<ushort> values = new List<ushort>();
+      ModbusRegister register = new ModbusRegister(3, eRegisterMode._16Bit, eByteOrder.AB_CD);
+      register.AddChangeHandler(e => values.AddRange(new[] { (ushort)e.OldValue, (ushort)e.NewValue }));
+      register.AddReadHandler(e => values.Add((ushort)e.Value));
+
+      register.SetBytes(FrameTests.Hex("12 34"), eDataStoreEventActivator.Modbus);
+      register.ReadValue(eDataStoreEventActivator.Directly);
+      register.GetBytes();
+      Assert.Equal(new ushort[] { 0, 0x1234, 0x1234, 0x1234 }, values.ToArray());
+    }
+
+    [Fact]
     public void CoilItemStoresTheValueAndReportsTheChange()
     {
       List<DataStoreItemChangeEventArgs> changes = new List<DataStoreItemChangeEventArgs>();
