@@ -27,12 +27,12 @@ internal sealed class ConnectionMonitor : IDisposable
         // time.
         this.connector.stopwatch.Reset();
         this.connector.stopwatch.Start();
-        if (!this.running)
+        lock (this.connector.syncLock)
         {
-            // A new thread is created only when none is running. If the old thread has just
-            // exited, running is already false.
-            if (this.monitorThread == null || this.monitorThread.ThreadState != System.Threading.ThreadState.Running)
+            if (!this.running)
             {
+                // A stopped monitor always gets a new thread. An old thread that is still sleeping
+                // or leaving its loop is no longer the monitor thread: it ends and closes nothing.
                 this.monitorThread = new Thread(new ThreadStart(Run));
                 this.monitorThread.IsBackground = true;
                 this.running = true;
@@ -48,7 +48,7 @@ internal sealed class ConnectionMonitor : IDisposable
 
     private void Run()
     {
-        while (this.running)
+        while (this.running && this.monitorThread == Thread.CurrentThread)
         {
             lock (this.connector.syncLock)
             {
@@ -66,8 +66,13 @@ internal sealed class ConnectionMonitor : IDisposable
         }
 
         // When stopped through Stop or Dispose, the connection is also closed if it is still open.
-        if (this.connector.IsOpened())
-            this.connector.CloseModbusConnection();
+        // This runs under the lock and only while no Start has come since, so a session started
+        // meanwhile keeps its connection.
+        lock (this.connector.syncLock)
+        {
+            if (!this.running && this.monitorThread == Thread.CurrentThread && this.connector.IsOpened())
+                this.connector.CloseModbusConnection();
+        }
     }
 
     public void Dispose()

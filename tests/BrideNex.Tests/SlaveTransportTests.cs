@@ -2,7 +2,9 @@ using System;
 using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using BrideNex.Slave;
 using Xunit;
 
@@ -82,6 +84,32 @@ namespace BrideNex.Tests
           master.Write(request, 0, request.Length);
           Assert.Equal(":11830666\r\n", Encoding.ASCII.GetString(ReadExactly(master.Read, 11)));
         }
+      }
+    }
+
+    /// <summary>
+    /// The idle monitor of a connection: stopped and started again while its thread sleeps, the
+    /// old thread ends and only the new one watches.
+    /// </summary>
+    [Fact]
+    public void IdleMonitorStartedAgainLeavesOneThread()
+    {
+      ConnectionMonitor monitor = new BrideNex.DataAdapter.ModbusConnectorTCP("127.0.0.1", 1).connectionMonitor;
+      FieldInfo thread = typeof(ConnectionMonitor).GetField("monitorThread", BindingFlags.NonPublic | BindingFlags.Instance);
+      try
+      {
+        monitor.Start();
+        Thread first = (Thread)thread.GetValue(monitor);
+        Thread.Sleep(50);
+        monitor.Stop();
+        monitor.Start();
+
+        Assert.NotSame(first, thread.GetValue(monitor));
+        Assert.True(first.Join(1000));
+      }
+      finally
+      {
+        monitor.Dispose();
       }
     }
 
