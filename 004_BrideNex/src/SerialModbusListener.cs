@@ -402,12 +402,13 @@ internal sealed class SerialModbusListener : ModbusListener
     {
         try
         {
-            // A closed port yields 0 bytes. The read loops then spin until _doListener turns
-            // false.
+            // A closed port yields 0 bytes. A port that closed on its own (device unplugged)
+            // closes the listener, so the read loops end instead of spinning.
             if (serialPort.IsOpen)
                 return serialPort.Read(buffer, offset, count);
-            else
-                return 0;
+            if (_doListener)
+                this.Close();
+            return 0;
         }
         catch (IOException e)
         {

@@ -164,27 +164,31 @@ internal sealed partial class TcpModbusListener : ModbusListener
     internal override bool StartReceive(object connectionSender)
     {
         // Lookups use the sender object as the key, while entries are stored under the remote
-        // endpoint string. Both must compare equal for the lookup to succeed.
-        if (this.highestConnectedClients.ContainsKey(connectionSender))
+        // endpoint string. Both must compare equal for the lookup to succeed. The sessions are
+        // touched from several threads, so only under the lock.
+        lock (this)
         {
-            TcpSession _myConnection = highestConnectedClients[connectionSender];
-            if (!_myConnection.isConnected())
+            if (this.highestConnectedClients.ContainsKey(connectionSender))
             {
-                _myConnection.myClose();
-                // Handlers are detached so the closed session no longer calls back into this
-                // listener.
-                _myConnection.myConnectionResponse -= new EventHandler<RequestEventArgs>(OnComingResponse);
-                _myConnection.myEventLog -= new EventHandler<LogEntry>(OnComingEventLog);
-                _myConnection.myEventConnectionClosed -= new EventHandler<ClosedEventArgs>(OnComingEventConnectionClosed);
-                highestConnectedClients.Remove(_myConnection.myEndPoint_string);
+                TcpSession _myConnection = highestConnectedClients[connectionSender];
+                if (!_myConnection.isConnected())
+                {
+                    _myConnection.myClose();
+                    // Handlers are detached so the closed session no longer calls back into this
+                    // listener.
+                    _myConnection.myConnectionResponse -= new EventHandler<RequestEventArgs>(OnComingResponse);
+                    _myConnection.myEventLog -= new EventHandler<LogEntry>(OnComingEventLog);
+                    _myConnection.myEventConnectionClosed -= new EventHandler<ClosedEventArgs>(OnComingEventConnectionClosed);
+                    highestConnectedClients.Remove(_myConnection.myEndPoint_string);
 
-                return false;
+                    return false;
+                }
+
+                return true;
             }
 
-            return true;
+            return false;
         }
-
-        return false;
     }
 
     /// <summary>
@@ -203,10 +207,15 @@ internal sealed partial class TcpModbusListener : ModbusListener
                 mbap.BuildResponse(modbusRequestResult);
 
                 // A response for an unknown or already removed connection is dropped and reports
-                // false.
-                if (this.highestConnectedClients.ContainsKey(connectionSender))
+                // false. The session is looked up under the lock and sent to outside it.
+                TcpSession myConn = null;
+                lock (this)
                 {
-                    TcpSession myConn = this.highestConnectedClients[connectionSender];
+                    if (this.highestConnectedClients.ContainsKey(connectionSender))
+                        myConn = this.highestConnectedClients[connectionSender];
+                }
+                if (myConn != null)
+                {
                     // A failed send is treated as a dead connection, which is closed and removed.
                     if (myConn.SendData(mbap.GetPayload()))
                     {
@@ -218,7 +227,8 @@ internal sealed partial class TcpModbusListener : ModbusListener
                         myConn.myConnectionResponse -= new EventHandler<RequestEventArgs>(OnComingResponse);
                         myConn.myEventLog -= new EventHandler<LogEntry>(OnComingEventLog);
                         myConn.myEventConnectionClosed -= new EventHandler<ClosedEventArgs>(OnComingEventConnectionClosed);
-                        highestConnectedClients.Remove(myConn.myEndPoint_string);
+                        lock (this)
+                            highestConnectedClients.Remove(myConn.myEndPoint_string);
                         return false;
                     }
 
@@ -246,10 +256,11 @@ internal sealed partial class TcpModbusListener : ModbusListener
     [DebuggerStepThrough]
     private void OnClientConnect(IAsyncResult ar)
     {
+        TcpClient newClient = null;
         try
         {
             System.Net.Sockets.Socket clientSocket = this.tcpListener.Server.EndAccept(ar);
-            TcpClient newClient = new TcpClient();
+            newClient = new TcpClient();
             newClient.Client = clientSocket;
             this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION005) + newClient.Client.RemoteEndPoint, eLogLevel.Information));
 
@@ -258,8 +269,9 @@ internal sealed partial class TcpModbusListener : ModbusListener
             newConnection.myEventLog += new EventHandler<LogEntry>(OnComingEventLog);
             newConnection.myEventConnectionClosed += new EventHandler<ClosedEventArgs>(OnComingEventConnectionClosed);
             // Add throws ArgumentException if this endpoint string is already present. The catch
-            // below then ends accepting, because no new BeginAccept is posted.
-            highestConnectedClients.Add(newClient.Client.RemoteEndPoint.ToString(), newConnection);
+            // below then closes the new client and accepting goes on.
+            lock (this)
+                highestConnectedClients.Add(newClient.Client.RemoteEndPoint.ToString(), newConnection);
 
             // A session that is already disconnected is removed again at once.
             if (!newConnection.isConnected())
@@ -268,7 +280,8 @@ internal sealed partial class TcpModbusListener : ModbusListener
                 newConnection.myConnectionResponse -= new EventHandler<RequestEventArgs>(OnComingResponse);
                 newConnection.myEventLog -= new EventHandler<LogEntry>(OnComingEventLog);
                 newConnection.myEventConnectionClosed -= new EventHandler<ClosedEventArgs>(OnComingEventConnectionClosed);
-                highestConnectedClients.Remove(newConnection.myEndPoint_string);
+                lock (this)
+                    highestConnectedClients.Remove(newConnection.myEndPoint_string);
             }
             else
                 newConnection.myBeginRead();
@@ -277,8 +290,19 @@ internal sealed partial class TcpModbusListener : ModbusListener
             this.tcpListener.Server.BeginAccept(new AsyncCallback(OnClientConnect), null);
         }
         catch (ObjectDisposedException) { }
-        catch (NullReferenceException) { }
-        catch (ArgumentException) { }
+        catch (Exception)
+        {
+            // A client that failed while being taken in (a duplicate endpoint, a reset before the
+            // accept ran) is closed, and the next client is still accepted. A listener stopped
+            // meanwhile refuses the new accept, which ends accepting.
+            if (newClient != null)
+                newClient.Close();
+            try
+            {
+                this.tcpListener.Server.BeginAccept(new AsyncCallback(OnClientConnect), null);
+            }
+            catch (Exception) { }
+        }
     }
 
     private void OnComingEventLog(object sender, LogEntry e)
@@ -309,17 +333,20 @@ internal sealed partial class TcpModbusListener : ModbusListener
     {
         // Entries are keyed by the endpoint string, so the adapter id is converted with ToString
         // to find the entry.
-        if (highestConnectedClients.ContainsKey(e.GetAdapterId().ToString()))
+        lock (this)
         {
-            TcpSession myConn = highestConnectedClients[e.GetAdapterId().ToString()];
-            // unsubscribe
-            myConn.myConnectionResponse -= new EventHandler<RequestEventArgs>(OnComingResponse);
-            myConn.myEventLog -= new EventHandler<LogEntry>(OnComingEventLog);
-            myConn.myEventConnectionClosed -= new EventHandler<ClosedEventArgs>(OnComingEventConnectionClosed);
+            if (highestConnectedClients.ContainsKey(e.GetAdapterId().ToString()))
+            {
+                TcpSession myConn = highestConnectedClients[e.GetAdapterId().ToString()];
+                // unsubscribe
+                myConn.myConnectionResponse -= new EventHandler<RequestEventArgs>(OnComingResponse);
+                myConn.myEventLog -= new EventHandler<LogEntry>(OnComingEventLog);
+                myConn.myEventConnectionClosed -= new EventHandler<ClosedEventArgs>(OnComingEventConnectionClosed);
 
-            // remove
-            myConn.myClose();
-            highestConnectedClients.Remove(e.GetAdapterId().ToString());
+                // remove
+                myConn.myClose();
+                highestConnectedClients.Remove(e.GetAdapterId().ToString());
+            }
         }
     }
 
