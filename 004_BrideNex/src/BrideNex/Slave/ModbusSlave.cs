@@ -262,7 +262,8 @@ namespace BrideNex.Slave
                         else
                         {
                             // With no subscriber, pending change notifications are thrown away.
-                            mEventsDataStoreItemChange.Clear();
+                            lock (mEventsDataStoreItemChange)
+                                mEventsDataStoreItemChange.Clear();
                         }
                     }
 
@@ -1236,11 +1237,10 @@ namespace BrideNex.Slave
                     if (MBRequest is ReadRequest || MBRequest is ReadWriteRegisterRequest)
                     {
                         // Reads are range-checked before any data store access. Example: address
-                        // 65530 with quantity 10 gives 65540, which is above 65535, so the reply
-                        // is exception 02 (illegal data address). The highest address a read can
-                        // reach is 65534, because address plus quantity must stay at or below
-                        // 65535.
-                        if (MBRequest.mReadAddress + MBRequest.mQuantity > ushort.MaxValue)
+                        // 65530 with quantity 10 reaches 65539, which is above 65535, so the reply
+                        // is exception 02 (illegal data address). The last address read,
+                        // address plus quantity minus 1, must stay at or below 65535.
+                        if (MBRequest.mReadAddress + MBRequest.mQuantity - 1 > ushort.MaxValue)
                         {
                             retVal = new IntegerResult(
                                 (int)MBRequest.Function,
@@ -1254,13 +1254,15 @@ namespace BrideNex.Slave
                     if (MBRequest is WriteRequest || MBRequest is ReadWriteRegisterRequest)
                     {
                         // Writes use the same limit, checked against whichever buffer the request
-                        // carries. Unlike reads, a failure here gives exception 03 (illegal data
-                        // value). Example: write address 65534 with two coils gives 65536, so the
+                        // carries: coils one a value, registers one per 2 bytes (4 in 32-bit mode).
+                        // Unlike reads, a failure here gives exception 03 (illegal data value).
+                        // Example: write address 65535 with two coils reaches 65536, so the
                         // request is rejected.
+                        int width = GetRegisterMode().Equals(eRegisterMode._32Bit) ? 4 : 2;
                         if (
-                            (MBRequest.mWriteAddress + MBRequest.mBufferbool.Count > ushort.MaxValue)
+                            (MBRequest.mWriteAddress + MBRequest.mBufferbool.Count - 1 > ushort.MaxValue)
                             ||
-                            (MBRequest.mWriteAddress + MBRequest.mBuffer.Count > ushort.MaxValue))
+                            (MBRequest.mWriteAddress + (MBRequest.mBuffer.Count + width - 1) / width - 1 > ushort.MaxValue))
                         {
                             retVal = new IntegerResult(
                                 (int)MBRequest.Function,
@@ -1883,6 +1885,7 @@ namespace BrideNex.Slave
             // An unknown name is ignored without a log entry.
             if (mListener.ContainsKey(ListenerName))
             {
+                mListener[ListenerName].OnIncomingLogEntry -= putLogEntryToQueue;
                 mListener[ListenerName].OnIncomingModbusRequest -= setupModbusRequestExecution;
                 mListener[ListenerName].OnConnectionStateChange -= listener_OnConnectionStateChange;
                 closeAdapter(mListener[ListenerName]);
