@@ -15,6 +15,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Data
         private Timer _PollingTimer;
         private PollingTimerCallback _Callback;
         private bool _WaitForCallback;
+        private bool _Enabled;
 
         public delegate void PollingTimerCallback();
 
@@ -64,9 +65,9 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Data
             }
             finally
             {
-                // re-enable polling if we disabled it before
+                // re-enable polling if we disabled it before and it was not stopped meanwhile
 
-                if (_WaitForCallback)
+                if (_WaitForCallback && _Enabled)
                 {
                     _PollingTimer.Enabled = true;
                 }
@@ -79,6 +80,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Data
             {
                 // Turning on also polls immediately instead of waiting one full interval; e with
                 // null marks this direct call.
+                _Enabled = value;
                 _PollingTimer.Enabled = value;
 
                 if (_PollingTimer.Enabled == true)
@@ -94,7 +96,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Data
 
         /// <summary>
         /// When true, each tick pauses the timer for the duration of the callback and restarts it
-        /// afterwards.
+        /// afterwards, unless Enabled was set to false meanwhile.
         /// </summary>
         public bool WaitForCallback
         {
