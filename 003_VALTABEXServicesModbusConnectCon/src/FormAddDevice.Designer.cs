@@ -108,7 +108,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             this.errorProvider.SetIconAlignment(this.numPort, ((System.Windows.Forms.ErrorIconAlignment)(resources.GetObject("numPort.IconAlignment"))));
             this.errorProvider.SetIconPadding(this.numPort, ((int)(resources.GetObject("numPort.IconPadding"))));
             this.numPort.Maximum = new decimal(new int[] {
-            99999,
+            65535,
             0,
             0,
             0});

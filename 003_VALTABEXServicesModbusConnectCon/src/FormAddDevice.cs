@@ -29,7 +29,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             if (_deviceTemplate != null){
                 textName.Text = _deviceTemplate.Name;
                 // NumericUpDown throws if the template value is outside the designer range (unit
-                // 1–255, port 1–99999, interval 500–60000).
+                // 1–255, port 1–65535, interval 500–60000).
                 numUnitId.Value = _deviceTemplate.UnitId;
                 textIpAddress.Text = _deviceTemplate.Location;
                 numPort.Value = _deviceTemplate.Port;
@@ -67,6 +67,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
         
         private void buttonOK_Click(object sender, EventArgs e)
         {
+            // The IP box validates on losing focus only, so OK checks it again.
+            if (!ValidateChildren()) return;
             ModbusDevice = new SimpleModbusDevice(null, 
                                    ModbusDeviceType.Tcp, 
                                    textIpAddress.Text, 
