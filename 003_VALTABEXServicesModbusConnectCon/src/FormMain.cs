@@ -185,8 +185,14 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
                     Localization.Fetch(Localization.Context.MessageBox, "ConfirmConfigSave"),
                     ExtensionMethods.AssemblyProduct, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
                 // Yes saves and closes, No closes without saving, and Cancel keeps the form open.
-                // A failed Save is not checked here, so closing still goes ahead.
-                if (result == DialogResult.Yes) _ConfigurationEngine.Save();
+                // A failed Save is shown and keeps the form open too.
+                if (result == DialogResult.Yes && !_ConfigurationEngine.Save())
+                {
+                    MessageBox.Show(
+                        Localization.Fetch(Localization.Context.MessageBox, "CouldNotSaveConfigB"),
+                        ExtensionMethods.AssemblyProduct, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    e.Cancel = true;
+                }
                 else if (result == DialogResult.Cancel) e.Cancel = true;
             }
 
