@@ -249,6 +249,20 @@ namespace Configurator.Tests
     }
 
     [Fact]
+    public void ClosingWithAFailedSaveWarnsAndKeepsTheWindowOpen()
+    {
+      using (var ui = new MainWindow())
+      {
+        ui.Pick("Meter");
+        ui.Click("contextMenuDeviceDelete");
+        _Server.Stop();
+        var messages = Run(() => ui.Form.Close(), Answer(DialogResult.Yes), Answer(DialogResult.OK));
+        Assert.StartsWith("The configuration could not be saved.", messages[1]);
+        Assert.False(Ui(() => ui.Form.IsDisposed));
+      }
+    }
+
+    [Fact]
     public void ActivateMakesTheServerLoadTheSavedFile()
     {
       using (var ui = new MainWindow())

@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine;
 using VALTABEX.Services.ModbusConnect.Configurator;
 using VALTABEX.Services.ModbusConnect.Configurator.Container;
+using VALTABEX.Services.ModbusConnect.Configurator.Data;
 using VALTABEX.Services.ModbusConnect.Configurator.Properties;
 using Xunit;
 using static Configurator.Tests.MainWindow;
@@ -77,6 +79,7 @@ namespace Configurator.Tests
       using (var ui = new MainWindow())
       {
         var errors = new List<string>();
+        DialogResult afterOk = DialogResult.None;
         ui.Click("menuConfigurationDeviceAdd", dialog =>
         {
           TextBox ip = Field<TextBox>(dialog, "textIpAddress");
@@ -86,10 +89,16 @@ namespace Configurator.Tests
             dialog.ValidateChildren();
             errors.Add(Field<ErrorProvider>(dialog, "errorProvider").GetError(ip));
           }
+          // OK checks the address too, though the box never lost the focus
+          ip.Text = "";
+          Field<Button>(dialog, "buttonOK").PerformClick();
+          afterOk = dialog.DialogResult;
+          errors.Add(Field<ErrorProvider>(dialog, "errorProvider").GetError(ip));
           Field<Button>(dialog, "buttonCancel").PerformClick();
         });
         Assert.Equal(new[] { "IP address must not be empty!", "Please specify an IPv4 address formatted like 192.168.0.1!",
-          "'127.0.0.300' is not a valid IPv4 address!", "" }, errors);
+          "'127.0.0.300' is not a valid IPv4 address!", "", "IP address must not be empty!" }, errors);
+        Assert.Equal(DialogResult.None, afterOk);
       }
     }
 
@@ -196,6 +205,23 @@ namespace Configurator.Tests
         Settings.Default.WindowMetrics = string.Empty;
         Settings.Default.Save();
       }
+    }
+
+    [Fact]
+    public void PollingTimerStoppedDuringACallbackStaysStopped()
+    {
+      var running = new ManualResetEvent(false);
+      var release = new ManualResetEvent(false);
+      int calls = 0;
+      var timer = new PollingTimer(50, () => { if (Interlocked.Increment(ref calls) == 2) { running.Set(); release.WaitOne(); } });
+      timer.WaitForCallback = true;
+      timer.Enabled = true;
+      Assert.True(running.WaitOne(2000));
+      timer.Enabled = false;
+      release.Set();
+      Thread.Sleep(300);
+      Assert.Equal(2, calls);
+      Assert.False(timer.Enabled);
     }
 
     [Fact]
