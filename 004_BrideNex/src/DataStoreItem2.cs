@@ -121,7 +121,7 @@ internal sealed class DataStoreItem2
         }
         // Subscribers are notified before the value is returned, so a handler that throws prevents
         // the caller from getting the value.
-        RaiseRead(new DataStoreItemReadEventArgs(Address, Region, (RegisterMode.Equals(eRegisterMode._16Bit) ? val16 : val32), m));
+        RaiseRead(new DataStoreItemReadEventArgs(Address, Region, (RegisterMode.Equals(eRegisterMode._16Bit) ? (object)val16 : (object)val32), m));
         return (RegisterMode.Equals(eRegisterMode._16Bit) ? val16 : val32);
     }
 
@@ -144,7 +144,7 @@ internal sealed class DataStoreItem2
                 break;
         }
         // The activator is always reported as Modbus here, whatever path requested the bytes.
-        RaiseRead(new DataStoreItemReadEventArgs(Address, Region, (RegisterMode.Equals(eRegisterMode._16Bit) ? val16 : val32), eDataStoreEventActivator.Modbus));
+        RaiseRead(new DataStoreItemReadEventArgs(Address, Region, (RegisterMode.Equals(eRegisterMode._16Bit) ? (object)val16 : (object)val32), eDataStoreEventActivator.Modbus));
 
         // The stored array itself is returned, not a copy, so a caller that writes into it changes
         // the item without raising a change event.
@@ -181,8 +181,8 @@ internal sealed class DataStoreItem2
         }
 
         // The change event is raised even when the new bytes equal the old ones.
-        RaiseChanged(new DataStoreItemChangeEventArgs(Address, Region, (RegisterMode.Equals(eRegisterMode._16Bit) ? oldval16 : oldval32),
-                          (RegisterMode.Equals(eRegisterMode._16Bit) ? newval16 : newval32), m));
+        RaiseChanged(new DataStoreItemChangeEventArgs(Address, Region, (RegisterMode.Equals(eRegisterMode._16Bit) ? (object)oldval16 : (object)oldval32),
+                          (RegisterMode.Equals(eRegisterMode._16Bit) ? (object)newval16 : (object)newval32), m));
     }
 
     /// <summary>

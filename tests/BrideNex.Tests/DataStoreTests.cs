@@ -101,6 +101,16 @@ namespace BrideNex.Tests
       register.ReadValue(eDataStoreEventActivator.Directly);
       register.GetBytes();
       Assert.Equal(new ushort[] { 0, 0x1234, 0x1234, 0x1234 }, values.ToArray());
+
+      values.Clear();
+      DataStoreItem2 inputRegister = new DataStoreItem2(3, eRegisterMode._16Bit, eByteOrder.AB_CD);
+      inputRegister.AddChangeHandler(e => values.AddRange(new[] { (ushort)e.OldValue, (ushort)e.NewValue }));
+      inputRegister.AddReadHandler(e => values.Add((ushort)e.Value));
+
+      inputRegister.WriteAndNotify(FrameTests.Hex("12 34"), eDataStoreEventActivator.Modbus);
+      inputRegister.ReadAndNotify(eDataStoreEventActivator.Directly);
+      inputRegister.GetBytesAndNotify();
+      Assert.Equal(new ushort[] { 0, 0x1234, 0x1234, 0x1234 }, values.ToArray());
     }
 
     [Fact]
