@@ -36,6 +36,12 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
         /// </summary>
         static int _IsInReadSetup = 0;
 
+        /// <summary>
+        /// Held by a read and by SetupReadRequest, so a read that has passed the flag check never
+        /// runs while the connector and request are being replaced.
+        /// </summary>
+        static readonly object _ReadLock = new object();
+
         public ObjectContainer(SimpleModbusObject modbusObject)
             : base(modbusObject)
         {
@@ -61,7 +67,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
             {
                 // Skipping rather than waiting keeps a pool thread from blocking on setup; the
                 // next tick retries.
-                if (_IsInReadSetup == 0)
+                if (_IsInReadSetup == 0 && Monitor.TryEnter(_ReadLock))
                 {
                     // _ReadRequest is still null before the first SetupReadRequest, and it stays
                     // on the last built request when the new object type matches no case.
@@ -84,6 +90,10 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
             {
                 message = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
                 DebugEngine.CreateLogEntry(message + e.Message, EventLogEntryType.Error);
+            }
+            finally
+            {
+                if (Monitor.IsEntered(_ReadLock)) Monitor.Exit(_ReadLock);
             }
         }
 
@@ -120,6 +130,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
                 try
                 {
                     Interlocked.Exchange(ref _IsInReadSetup, 1);
+                    // Waits for a read that is already running.
+                    Monitor.Enter(_ReadLock);
 
                     // The connector is reset to the hosting device's address and port before each
                     // rebuild, so polling follows the device the point belongs to.
@@ -167,6 +179,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
                 finally
                 {
                     // Cleared in finally so a failed setup never blocks polling for good.
+                    if (Monitor.IsEntered(_ReadLock)) Monitor.Exit(_ReadLock);
                     Interlocked.Exchange(ref _IsInReadSetup, 0);
                 }
             }
