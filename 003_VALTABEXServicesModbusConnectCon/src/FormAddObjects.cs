@@ -151,6 +151,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
 
         private void buttonOK_Click(object sender, EventArgs e)
         {
+            // The object type validates on losing focus only, so OK checks it again.
+            if (!ValidateChildren()) return;
             // The designer minimum of 1 keeps the count at least 1.
             ModbusObjectCount = (int)numObjectCount.Value;
 

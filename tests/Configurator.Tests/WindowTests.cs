@@ -128,9 +128,12 @@ namespace Configurator.Tests
           objectType.Text = "Bogus";
           dialog.ValidateChildren();
           seen.Add(Field<ErrorProvider>(dialog, "errorProvider").GetError(objectType));
+          // OK checks the object type too, though the box never lost the focus
+          Field<Button>(dialog, "buttonOK").PerformClick();
+          seen.Add(dialog.DialogResult);
           Field<Button>(dialog, "buttonCancel").PerformClick();
         });
-        Assert.Equal(new object[] { 4, 11, true, false, true, false, "Please select a valid object type!" }, seen);
+        Assert.Equal(new object[] { 4, 11, true, false, true, false, "Please select a valid object type!", DialogResult.None }, seen);
       }
     }
 
