@@ -12,7 +12,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnectClient
       // Matches only setting elements under applicationSettings and the section named after
       // Extension.Namespace plus ".Properties.Settings". A setting with no name attribute throws
       // NullReferenceException, and one with no value child makes First() throw.
-      var query1 =
+      var valueElements =
         from setting in configFile.Descendants("applicationSettings")
           .Descendants(VALTABEX.Project.Extensions.ModbusConnectClient.Extension.Namespace + ".Properties.Settings")
           .Descendants("setting")
@@ -22,7 +22,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnectClient
       // Count() and First() each re-run the query, so the document is searched twice. The raw text
       // goes through Convert.ChangeType, so a value of "abc" read as int throws FormatException
       // instead of falling back to the default.
-      return query1.Count() > 0 ? (T)Convert.ChangeType(query1.First().Value, typeof(T)) : defaultValue;
+      return valueElements.Count() > 0 ? (T)Convert.ChangeType(valueElements.First().Value, typeof(T)) : defaultValue;
     }
     internal static string ReadString(this VALTABEX.Project.Extensions.ModbusConnectClient.Properties.Settings instance, string settingName, string defaultValue)
     {
@@ -36,7 +36,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnectClient
     {
       var configFile = XDocument.Load(Assembly.GetExecutingAssembly().EscapedCodeBase + ".config");
 
-      var query1 =
+      var valueElements =
         from setting in configFile.Descendants("applicationSettings")
           .Descendants(VALTABEX.Project.Extensions.ModbusConnectClient.Extension.Namespace + ".Properties.Settings")
           .Descendants("setting")
@@ -45,7 +45,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnectClient
 
       // Reads the string children of the matching value element, as in a serialized string array.
       // An empty array gives the default, the same as a missing setting.
-      var result = from item in query1.Descendants("string") select item.Value;
+      var result = from item in valueElements.Descendants("string") select item.Value;
 
       return result.Count() > 0 ? result.ToArray() : defaultValue;
     }
@@ -68,16 +68,16 @@ namespace VALTABEX.Project.Extensions.ModbusConnectClient
     internal static bool SetSettingsValue<T>(this XDocument configFile, string elementName, T newValue, bool createIfMissing)
     {
       var result = true;
-      var query1 =
+      var valueElements =
         from setting in configFile.Descendants("applicationSettings")
           .Descendants(VALTABEX.Project.Extensions.ModbusConnectClient.Extension.Namespace + ".Properties.Settings")
           .Descendants("setting")
         where setting.Attribute("name").Value == elementName
         select setting.Descendants("value").First();
 
-      if (query1.Count() > 0)
+      if (valueElements.Count() > 0)
       {
-        query1.First().SetValue(newValue);
+        valueElements.First().SetValue(newValue);
       }
       else
       {
