@@ -209,7 +209,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnectClient
           ResponseCarrier responseCarrier = serializer.DeserializeResponse(responseContent);
           // The result's "Value" object is turned back into JSON text and read again as a
           // ValueWrapper.
-          string jsonResult = ((JToken)((JObject)responseCarrier.Method.Result).Value<JObject>(@"Value")).ToString();
+          string jsonResult = ((JObject)responseCarrier.Method.Result).Value<JObject>(@"Value").ToString();
           result = JsonConvert.DeserializeObject<ValueWrapper>(jsonResult);
         }
       }
