@@ -43,7 +43,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnectClient
         {
             get
             {
-                string result = string.Concat(@"B-CON extension as client for ModbusConnect data access server.");
+                string result = @"B-CON extension as client for ModbusConnect data access server.";
 
                 object[] attributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyDescriptionAttribute), false);
                 if (attributes.Length > 0)
