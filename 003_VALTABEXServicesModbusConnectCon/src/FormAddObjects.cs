@@ -102,10 +102,10 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
 
         private void comboObjectType_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (comboObjectType.SelectedIndex == 0 || comboObjectType.SelectedIndex == 1)
+            if (comboObjectType.SelectedIndex == (int)ModbusObjectType.DigitalInput || comboObjectType.SelectedIndex == (int)ModbusObjectType.DigitalOutputCoil)
             {
                 // Coil or Discrete Input - populate/lock to bit
-                comboDataType.SelectedIndex = 0;
+                comboDataType.SelectedIndex = (int)ModbusDataType.Boolean;
                 comboDataType.Enabled = false;
             }
             else
@@ -121,7 +121,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
         private void comboDataType_SelectedIndexChanged(object sender, EventArgs e)
         {
             //Input Register, Holding Register only
-            if((comboObjectType.SelectedIndex == 2 || comboObjectType.SelectedIndex == 3) && comboDataType.SelectedIndex == 0)
+            if((comboObjectType.SelectedIndex == (int)ModbusObjectType.AnalogInputRegister || comboObjectType.SelectedIndex == (int)ModbusObjectType.AnalogOutputHoldingRegister) && comboDataType.SelectedIndex == (int)ModbusDataType.Boolean)
             {
                 numBitPosition.Enabled = true;
             }
@@ -156,17 +156,17 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             // The designer minimum of 1 keeps the count at least 1.
             ModbusObjectCount = (int)numObjectCount.Value;
 
-            int ot = comboObjectType.SelectedIndex;
-            int dt = comboDataType.SelectedIndex;
-            int adr = (int)numAddress.Value;
-            ObjectByteOrder bo = ObjectByteOrder.UseDeviceSetting;
-            FormulaUse fu = FormulaUse.None;
-            double m = 1.0;
-            double b = 0.0;
-            int bl = comboDataType.SelectedIndex == 0 ? 1 : 0;
+            int objectType = comboObjectType.SelectedIndex;
+            int dataType = comboDataType.SelectedIndex;
+            int address = (int)numAddress.Value;
+            ObjectByteOrder byteOrder = ObjectByteOrder.UseDeviceSetting;
+            FormulaUse formulaUse = FormulaUse.None;
+            double formulaFactor = 1.0;
+            double formulaOffset = 0.0;
+            int covIncrement = comboDataType.SelectedIndex == (int)ModbusDataType.Boolean ? 1 : 0;
 
             // Create accepted object:
-            ModbusObject = new SimpleModbusObject(null, (ModbusObjectType)ot, (ModbusDataType)dt, adr, bo, fu, m, b, bl,
+            ModbusObject = new SimpleModbusObject(null, (ModbusObjectType)objectType, (ModbusDataType)dataType, address, byteOrder, formulaUse, formulaFactor, formulaOffset, covIncrement,
                                               textName.Text, true, (int) numBitPosition.Value, true);
 
             // Override with user selections if given:
