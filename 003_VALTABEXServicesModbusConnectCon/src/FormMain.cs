@@ -513,34 +513,34 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
                 // The old selection is unhooked before the grid switches objects, so
                 // PropertyChanged from a container that is no longer shown cannot trigger grid
                 // refreshes; the static GridDevice and GridObject are cleared for the same reason.
-                DeviceContainer configContainer = mainPropertyGrid.SelectedObject as DeviceContainer;
-                if (configContainer != null)
+                DeviceContainer deviceContainer = mainPropertyGrid.SelectedObject as DeviceContainer;
+                if (deviceContainer != null)
                 {
                     DeviceContainer.GridDevice = null;
-                    configContainer.PropertyChanged -= configContainer_PropertyChanged;
+                    deviceContainer.PropertyChanged -= configContainer_PropertyChanged;
                 }
-                ObjectContainer obisContainer = mainPropertyGrid.SelectedObject as ObjectContainer;
-                if (obisContainer != null)
+                ObjectContainer objectContainer = mainPropertyGrid.SelectedObject as ObjectContainer;
+                if (objectContainer != null)
                 {
                     ObjectContainer.GridObject = null;
-                    obisContainer.PropertyChanged -= configContainer_PropertyChanged;
+                    objectContainer.PropertyChanged -= configContainer_PropertyChanged;
                 }
                 // SelectedObject is assigned on the UI thread; the node's Tag becomes the edited
                 // object, so level 0 shows the ServerContainer, level 1 a device and level 2 an
                 // object.
                 mainPropertyGrid.Invoke((MethodInvoker)delegate { mainPropertyGrid.SelectedObject = node.Tag; });
 
-                configContainer = mainPropertyGrid.SelectedObject as DeviceContainer;
-                if (configContainer != null)
+                deviceContainer = mainPropertyGrid.SelectedObject as DeviceContainer;
+                if (deviceContainer != null)
                 {
-                    configContainer.PropertyChanged += configContainer_PropertyChanged;
-                    DeviceContainer.GridDevice = configContainer;
+                    deviceContainer.PropertyChanged += configContainer_PropertyChanged;
+                    DeviceContainer.GridDevice = deviceContainer;
                 }
-                obisContainer = mainPropertyGrid.SelectedObject as ObjectContainer;
-                if (obisContainer != null)
+                objectContainer = mainPropertyGrid.SelectedObject as ObjectContainer;
+                if (objectContainer != null)
                 {
-                    obisContainer.PropertyChanged += configContainer_PropertyChanged;
-                    ObjectContainer.GridObject = obisContainer;
+                    objectContainer.PropertyChanged += configContainer_PropertyChanged;
+                    ObjectContainer.GridObject = objectContainer;
                     // An object node's parent is its device node, so the read request is set up
                     // against the owning device; this relies on objects only ever sitting at level
                     // 2.
@@ -668,8 +668,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
                     ObjectContainer objectContainer = e.Node.Tag as ObjectContainer;
                     if (objectContainer != null)
                     {
-                        bool active = objectContainer.Active;
-                        if (active != e.Node.Checked)
+                        if (objectContainer.Active != e.Node.Checked)
                         {
                             objectContainer.Active = e.Node.Checked;
                             objectContainer.IsChanged = true;
