@@ -41,8 +41,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             }
             catch (Exception ex)
             {
-                string Prefix = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(Prefix + ex.Message, EventLogEntryType.Error);
+                string prefix = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(prefix + ex.Message, EventLogEntryType.Error);
             }
         }
         
@@ -72,8 +72,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
             }
             catch (Exception ex)
             {
-                string Prefix = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(Prefix + ex.Message, EventLogEntryType.Error);
+                string prefix = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(prefix + ex.Message, EventLogEntryType.Error);
             }
         }
     }

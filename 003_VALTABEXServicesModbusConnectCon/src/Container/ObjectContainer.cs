@@ -60,7 +60,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
 
         private static void valueWorker(object state)
         {
-            string message;
+            string prefix;
             ReadResult readResult;
 
             try
@@ -88,8 +88,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
             }
             catch (Exception e)
             {
-                message = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(message + e.Message, EventLogEntryType.Error);
+                prefix = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(prefix + e.Message, EventLogEntryType.Error);
             }
             finally
             {
@@ -173,8 +173,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
                 }
                 catch (Exception e)
                 {
-                    string message = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-                    DebugEngine.CreateLogEntry(message + e.Message, EventLogEntryType.Error);
+                    string prefix = string.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+                    DebugEngine.CreateLogEntry(prefix + e.Message, EventLogEntryType.Error);
                 }
                 finally
                 {

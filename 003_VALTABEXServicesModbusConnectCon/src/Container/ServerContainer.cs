@@ -69,8 +69,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
             { ResetChanges(); }
             catch (Exception ex)
             {
-                var method = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(method + ex.Message, EventLogEntryType.Error);
+                var prefix = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(prefix + ex.Message, EventLogEntryType.Error);
             }
         }
 

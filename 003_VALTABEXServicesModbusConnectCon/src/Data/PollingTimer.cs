@@ -60,8 +60,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Data
             }
             catch (Exception ex)
             {
-                string message = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(message + ex.Message, EventLogEntryType.Error);
+                string prefix = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(prefix + ex.Message, EventLogEntryType.Error);
             }
             finally
             {

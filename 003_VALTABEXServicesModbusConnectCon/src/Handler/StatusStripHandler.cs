@@ -134,8 +134,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Handler {
                 }
             }
             catch (Exception e) {
-                string m = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + e.Message, EventLogEntryType.Error);
+                string prefix = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(prefix + e.Message, EventLogEntryType.Error);
             }
         }
 
@@ -159,8 +159,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Handler {
                 }
             }
             catch (Exception e) {
-                string m = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + e.Message, EventLogEntryType.Error);
+                string prefix = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(prefix + e.Message, EventLogEntryType.Error);
             }
         }
 
