@@ -218,17 +218,17 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
         {
             try
             {
-                using (TcpClient TC = new TcpClient())
+                using (TcpClient client = new TcpClient())
                 {
-                    IAsyncResult AC = TC.BeginConnect(GridDevice.Location, GridDevice.Port, null, null);
+                    IAsyncResult connectResult = client.BeginConnect(GridDevice.Location, GridDevice.Port, null, null);
                     // Waits at most 3 seconds; a timeout is recorded as Unavailable rather than
                     // thrown.
                     // A refused connect completes too, so only a connected client counts as available.
-                    bool success = AC.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(3)) && TC.Connected;
+                    bool success = connectResult.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(3)) && client.Connected;
                     // The status is written before EndConnect, so a refused or failed connect is
                     // still shown before EndConnect throws.
                     GridDevice.Availability = DateTime.Now.ToString() + " = " + (success ? DeviceAvailability.Available : DeviceAvailability.Unavailable);
-                    TC.EndConnect(AC);
+                    client.EndConnect(connectResult);
                 }
             }
             catch (Exception ex)

@@ -29,12 +29,12 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
         {
             // Enum.GetName returns null for a value with no named member, so GetField then throws.
             var fi = enumType.GetField(Enum.GetName(enumType, value));
-            var dna = (DescriptionAttribute)Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute));
+            var descriptionAttribute = (DescriptionAttribute)Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute));
 
-            if (dna != null)
+            if (descriptionAttribute != null)
             {
                 // Shows the Description text in place of the member name.
-                return dna.Description;
+                return descriptionAttribute.Description;
             }
             else
             {
@@ -59,11 +59,11 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
             // therefore skipped.
             foreach (var fi in enumType.GetFields())
             {
-                var dna = (DescriptionAttribute)Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute));
+                var descriptionAttribute = (DescriptionAttribute)Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute));
 
                 // Matching is exact and case-sensitive; the first member with that description
                 // wins.
-                if ((dna != null) && ((string)value == dna.Description))
+                if ((descriptionAttribute != null) && ((string)value == descriptionAttribute.Description))
                     return Enum.Parse(enumType, fi.Name);
             }
             // Text matching no description is parsed as a member name, and Enum.Parse throws if it

@@ -27,8 +27,8 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
                 Attribute attribute = pd.Attributes[typeof(PropertyOrderAttribute)];
                 if (attribute != null)
                 {
-                    PropertyOrderAttribute poa = (PropertyOrderAttribute)attribute;
-                    orderedProperties.Add(new PropertyOrderPair(pd.Name, poa.Order));
+                    PropertyOrderAttribute orderAttribute = (PropertyOrderAttribute)attribute;
+                    orderedProperties.Add(new PropertyOrderPair(pd.Name, orderAttribute.Order));
                 }
                 else
                 {
@@ -43,9 +43,9 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
             orderedProperties.Sort();
 
             ArrayList propertyNames = new ArrayList();
-            foreach (PropertyOrderPair pop in orderedProperties)
+            foreach (PropertyOrderPair pair in orderedProperties)
             {
-                propertyNames.Add(pop.Name);
+                propertyNames.Add(pair.Name);
             }
 
             // Sort by explicit names keeps the collection's descriptors and reorders them to match

@@ -146,10 +146,10 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
         public override void ResetChanges()
         {
             base.ResetChanges();
-            string dllPath = Path.Combine(Tools.AssemblyDirectory, "VALTABEX.Project.Extensions.ModbusConnect.dll.config");
+            string configPath = Path.Combine(Tools.AssemblyDirectory, "VALTABEX.Project.Extensions.ModbusConnect.dll.config");
             // The file is loaded again on each reset, so switch changes that were not accepted are
             // replaced by the saved values.
-            _ConfigFile = XDocument.Load(dllPath);
+            _ConfigFile = XDocument.Load(configPath);
 
             // When the setting is absent, the default of 0 turns both switches off.
             var schemes = (ModbusTagAddressingSchemes)GetServerSettingsValue<int>("ModbusTagAddressingScheme", 0);

@@ -22,9 +22,9 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Data
         /// <summary>
         /// The interval is in milliseconds; the timer stays stopped until Enabled is set to true.
         /// </summary>
-        public PollingTimer(double intervall, PollingTimerCallback callback)
+        public PollingTimer(double interval, PollingTimerCallback callback)
         {
-            _PollingTimer = new Timer(intervall);
+            _PollingTimer = new Timer(interval);
             _PollingTimer.Elapsed += _PollingTimer_Elapsed;
 
             _Callback = callback;
