@@ -82,12 +82,12 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
         public static char ToChar(this Keys instance)
         {
             char key = (char)0;
-            if ((int)instance >= 65 && (int)instance <= 90)
-                key = (char)(97 + ((int)instance - 65));
-            else if (((int)instance >= 48 && (int)instance <= 57))
-                key = (char)(48 + ((int)instance - 48));
-            else if (((int)instance >= 96 && (int)instance <= 105))
-                key = (char)(48 + ((int)instance - 96));
+            if (instance >= Keys.A && instance <= Keys.Z)
+                key = (char)('a' + (instance - Keys.A));
+            else if (instance >= Keys.D0 && instance <= Keys.D9)
+                key = (char)('0' + (instance - Keys.D0));
+            else if (instance >= Keys.NumPad0 && instance <= Keys.NumPad9)
+                key = (char)('0' + (instance - Keys.NumPad0));
 
             return key;
         }

@@ -84,7 +84,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Handler {
             // This runs on a thread pool thread once a second. ServerAvailable is read again for
             // each list below, so the label and the items can disagree if the value changes during
             // a tick.
-            UpdateStatus(_StatusStrip.Items["statusStripServerInfo"], _ClientController.ServerAvailable ? Data.Localization.Fetch(VALTABEX.Services.ModbusConnect.Configurator.Data.Localization.Context.Status, "ServiceRunning") : Data.Localization.Fetch(VALTABEX.Services.ModbusConnect.Configurator.Data.Localization.Context.Status, "ServiceNotRunning"));
+            UpdateStatus(_StatusStrip.Items["statusStripServerInfo"], _ClientController.ServerAvailable ? Data.Localization.Fetch(Data.Localization.Context.Status, "ServiceRunning") : Data.Localization.Fetch(Data.Localization.Context.Status, "ServiceNotRunning"));
             foreach(var item in _EnableWithServerAvailability) {
                 EnableItem(item, _ClientController.ServerAvailable);
             }
