@@ -166,12 +166,12 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
 
             foreach (TreeNode root in instance.Nodes)
             {
-                hideCheckBox(instance, root);
-                foreach (TreeNode device in root.Nodes) hideCheckBox(instance, device);
+                HideCheckBox(instance, root);
+                foreach (TreeNode device in root.Nodes) HideCheckBox(instance, device);
             }
         }
 
-        private static void hideCheckBox(TreeView treeView, TreeNode node)
+        private static void HideCheckBox(TreeView treeView, TreeNode node)
         {
             TVITEM item = new TVITEM
             {

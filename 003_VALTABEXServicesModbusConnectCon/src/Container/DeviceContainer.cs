@@ -24,7 +24,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
         /// Fires every 5000 ms; each tick queues at most one probe, so a probe that takes the full
         /// 3-second wait still finishes before the next tick.
         /// </summary>
-        public static PollingTimer AvailabilityPollingTimer = new PollingTimer(5000, _AvailabilityCallback);
+        public static PollingTimer AvailabilityPollingTimer = new PollingTimer(5000, AvailabilityCallback);
         #region Properties
 
         private Device modbusDevice;
@@ -214,7 +214,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
         /// Runs on a pool thread, so Availability is set off the UI thread. GridDevice is read
         /// again at each use and may change during the probe.
         /// </summary>
-        static void availabilityWorker(Object state)
+        static void AvailabilityWorker(Object state)
         {
             try
             {
@@ -239,12 +239,12 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
             }
         }
 
-        static void _AvailabilityCallback()
+        static void AvailabilityCallback()
         {
             // With no device selected, no probe is queued and no socket is opened.
             if (GridDevice != null)
             {
-                ThreadPool.QueueUserWorkItem(new WaitCallback(DeviceContainer.availabilityWorker));
+                ThreadPool.QueueUserWorkItem(new WaitCallback(DeviceContainer.AvailabilityWorker));
             }
         }
         #endregion

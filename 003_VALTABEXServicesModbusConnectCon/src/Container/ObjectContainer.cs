@@ -23,7 +23,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
         /// Fires every 1000 ms; the callback only queues a read while GridObject is set, so polling
         /// idles when nothing is selected.
         /// </summary>
-        public static PollingTimer ValuePollingTimer = new PollingTimer(1000, new PollingTimer.PollingTimerCallback(_ValueCallback));
+        public static PollingTimer ValuePollingTimer = new PollingTimer(1000, ValueCallback);
 
         public static ObjectContainer GridObject = null;
 
@@ -58,7 +58,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
             _BelbeVikDevice.SetSerial(VALTABEX.Project.Extensions.Connectivity.DAE.Tools.D("LLNBxzPw4VpqaS8BpWLJkiVE73FNCsTwLsGSmU4gAMQNmYS2dj6AlScn4ZEgfUdKM3mEdqannc69s6GJaW1dJQ==", Properties.Settings.Default.ComID));
         }
 
-        private static void valueWorker(object state)
+        private static void ValueWorker(object state)
         {
             string prefix;
             ReadResult readResult;
@@ -101,11 +101,11 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
         /// Runs on the timer; the read itself is queued to the thread pool so a slow device does
         /// not block the timer.
         /// </summary>
-        private static void _ValueCallback()
+        private static void ValueCallback()
         {
             if (GridObject != null)
             {
-                ThreadPool.QueueUserWorkItem(new WaitCallback(valueWorker));
+                ThreadPool.QueueUserWorkItem(new WaitCallback(ValueWorker));
             }
         }
 
@@ -263,7 +263,7 @@ namespace VALTABEX.Services.ModbusConnect.Configurator.Container
             set
             {
                 _Value = value;
-                // Raised on a pool thread by valueWorker, so listeners that touch controls must
+                // Raised on a pool thread by ValueWorker, so listeners that touch controls must
                 // marshal to the UI thread.
                 RaisePropertyChanged("Value");
             }
