@@ -752,12 +752,12 @@ namespace VALTABEX.Services.ModbusConnect.Configurator
                         // Location and UnitId together must be unique; the device's own ID is
                         // passed so it does not match itself. Only those two properties are rolled
                         // back on a clash.
-                        var findDevice = _TreeViewHandler.GetDeviceByUnitizedLocation(deviceContainer.UnitizedLocation, deviceContainer.ID);
-                        if (findDevice != null)
+                        var sameLocation = _TreeViewHandler.GetDeviceByUnitizedLocation(deviceContainer.UnitizedLocation, deviceContainer.ID);
+                        if (sameLocation != null)
                         {
                             MessageBox.Show(string.Format(
                                 Localization.Fetch(Localization.Context.MessageBox, "DeviceExistsIpUnitId"),
-                                findDevice.Location, findDevice.UnitId, findDevice.Name),
+                                sameLocation.Location, sameLocation.UnitId, sameLocation.Name),
                                 ExtensionMethods.AssemblyProduct, MessageBoxButtons.OK, MessageBoxIcon.Error);
                             switch (e.ChangedItem.Label)
                             {
