@@ -1243,8 +1243,8 @@ internal sealed class ModbusFrame : IDisposable
                     break;
                 case eMBFunction.F08_Diagnostic:
                     //add sub function code
-                    packet[8] = (byte)(((DiagnosticResult)result).GetSubFunction() / 256);
-                    packet[9] = (byte)(((DiagnosticResult)result).GetSubFunction() % 256);
+                    packet[8] = (byte)(((SlaveDiagnosticResult)result).GetSubFunction() / 256);
+                    packet[9] = (byte)(((SlaveDiagnosticResult)result).GetSubFunction() % 256);
 
                     Array.Copy(result.Buffer, 0, packet, 10, result.Buffer.Length);
                     break;
@@ -1378,8 +1378,8 @@ internal sealed class ModbusFrame : IDisposable
                     break;
                 case eMBFunction.F08_Diagnostic:
                     //add sub function code
-                    packet[2] = (byte)(((DiagnosticResult)result).GetSubFunction() / 256);
-                    packet[3] = (byte)(((DiagnosticResult)result).GetSubFunction() % 256);
+                    packet[2] = (byte)(((SlaveDiagnosticResult)result).GetSubFunction() / 256);
+                    packet[3] = (byte)(((SlaveDiagnosticResult)result).GetSubFunction() % 256);
 
                     Array.Copy(result.Buffer, 0, packet, 4, result.Buffer.Length);
                     break;

@@ -6,10 +6,6 @@ using BrideNex.Core;
 /// </summary>
 internal sealed class ResultFactories
 {
-    internal sealed class PlaceholderFactoryOne
-    {
-    }
-
     /// <summary>
     /// Creates the result of the read/write register request
     /// </summary>
@@ -48,14 +44,14 @@ internal sealed class ResultFactories
         }
     }
 
-    internal sealed class PlaceholderFactoryTwo
+    internal sealed class SlaveDiagnosticResultFactory
     {
         /// <summary>
         /// Creates the result of the slave's diagnostic request (function 08)
         /// </summary>
-        internal static DiagnosticResult Create(DiagnosticRequest2 o)
+        internal static SlaveDiagnosticResult Create(SlaveDiagnosticRequest o)
         {
-            DiagnosticResult diagnosticresult = new DiagnosticResult(o);
+            SlaveDiagnosticResult diagnosticresult = new SlaveDiagnosticResult(o);
 
             diagnosticresult.Diagnostics.Add(new LogEntry(System.DateTime.Now,
                                          "Diagnostic request has been executed",
@@ -94,10 +90,6 @@ internal sealed class ResultFactories
         }
     }
 
-    internal sealed class PlaceholderFactoryThree
-    {
-    }
-
     /// <summary>
     /// Creates the result of the user function request
     /// </summary>
@@ -121,14 +113,6 @@ internal sealed class ResultFactories
 
             return userfunctionresult;
         }
-    }
-
-    internal sealed class PlaceholderFactoryFour
-    {
-    }
-
-    internal sealed class PlaceholderFactoryFive
-    {
     }
 
     /// <summary>
@@ -165,11 +149,7 @@ internal sealed class ResultFactories
         }
     }
 
-    internal sealed class PlaceholderFactorySix
-    {
-    }
-
-    internal sealed class PlaceholderFactorySeven
+    internal sealed class ReadResultFactory
     {
         /// <summary>
         /// Creates the result of the read request

@@ -108,7 +108,7 @@ namespace BrideNex.Tests
       int width = mode == eRegisterMode._32Bit ? 4 : 2;
       if (request is ReadRequest read)
       {
-        result = ResultFactories.PlaceholderFactorySeven.Create(read, mode);
+        result = ResultFactories.ReadResultFactory.Create(read, mode);
         if (read.Target_Datatype == eDataType.BOOLEAN)
           result.SetBuffer(Enumerable.Range(0, read.Quantity).Select(i => i % 2 == 0).ToArray());
         else
@@ -127,9 +127,9 @@ namespace BrideNex.Tests
         result = ResultFactories.ReadWriteRegisterResultFactory.Create(readWrite, mode);
         result.SetBuffer(Enumerable.Range(1, readWrite.Quantity * width).Select(i => (byte)i).ToArray());
       }
-      else if (request is DiagnosticRequest2 diagnostic)
+      else if (request is SlaveDiagnosticRequest diagnostic)
       {
-        result = ResultFactories.PlaceholderFactoryTwo.Create(diagnostic);
+        result = ResultFactories.SlaveDiagnosticResultFactory.Create(diagnostic);
         result.ByteBuffer = diagnostic.GetBuffer();
       }
       else

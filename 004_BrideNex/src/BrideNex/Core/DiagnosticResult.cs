@@ -29,7 +29,7 @@ namespace BrideNex.Core {
         /// Parsing Constructor for any raw results
         /// </summary>
         /// <param name="rawMessage">Based on an already parsed diagnostic message.</param>
-        internal DiagnosticResult(DiagnosticRequest2 rawMessage) {
+        internal DiagnosticResult(SlaveDiagnosticRequest rawMessage) {
             // Takes the values from an already parsed message. ResultData stays null until
             // SetResultData is called.
             this.mSubfunction = rawMessage.GetSubFunction();

@@ -68,7 +68,7 @@ namespace BrideNex.Core
                         break;
 
                     case eMBFunction.F08_Diagnostic:
-                        request = new DiagnosticRequest2(frame.GetSlaveId(), (ushort)frame.GetSubFunction());
+                        request = new SlaveDiagnosticRequest(frame.GetSlaveId(), (ushort)frame.GetSubFunction());
                         request.SetBuffer(frame.GetPayload());
                         break;
 

@@ -71,7 +71,7 @@ namespace BrideNex.Master
                 empty.SetQualityAndLog(OperationResult.eQuality.BAD_NO_REQUEST_DATA_IN_CALL);
                 return empty;
             }
-            ReadResult result = ResultFactories.PlaceholderFactorySeven.Create(Request, _RegisterMode);
+            ReadResult result = ResultFactories.ReadResultFactory.Create(Request, _RegisterMode);
             lock (this)
             {
                 if (Connect(result))

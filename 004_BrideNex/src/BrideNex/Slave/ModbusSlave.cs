@@ -1284,11 +1284,11 @@ namespace BrideNex.Slave
                 }
 
                 //special treatment: diagnostic request will be treated in another way
-                if (MBRequest is DiagnosticRequest2)
+                if (MBRequest is SlaveDiagnosticRequest)
                 {
                     // Function 08 does not touch the data store. The request buffer is copied into
                     // the result so that the reply echoes it.
-                    retVal = ResultFactories.PlaceholderFactoryTwo.Create((DiagnosticRequest2)MBRequest);
+                    retVal = ResultFactories.SlaveDiagnosticResultFactory.Create((SlaveDiagnosticRequest)MBRequest);
                     retVal.ByteBuffer = MBRequest.GetBuffer();
                     return retVal;
                 }
@@ -1296,7 +1296,7 @@ namespace BrideNex.Slave
                 //general read request
                 if (MBRequest is ReadRequest)
                 {
-                    retVal = ResultFactories.PlaceholderFactorySeven.Create((ReadRequest)MBRequest, mRegisterMode);
+                    retVal = ResultFactories.ReadResultFactory.Create((ReadRequest)MBRequest, mRegisterMode);
 
                     switch (MBRequest.Function)
                     {

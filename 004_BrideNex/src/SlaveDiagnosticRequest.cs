@@ -6,7 +6,7 @@ using BrideNex.Core;
 /// diagnostics (See "Modbus Application Protocol V1.1b3", chapter 6.8)
 /// </summary>
 /// <seealso cref="BrideNex.Core.ModbusRequest" />
-internal sealed class DiagnosticRequest2 : ModbusRequest
+internal sealed class SlaveDiagnosticRequest : ModbusRequest
 {
     /// <summary>
     /// The diagnostic function
@@ -18,20 +18,20 @@ internal sealed class DiagnosticRequest2 : ModbusRequest
     private byte[] mReq_Data = default(byte[]);
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="DiagnosticRequest2"/> class.
+    /// Initializes a new instance of the <see cref="SlaveDiagnosticRequest"/> class.
     /// </summary>
-    internal DiagnosticRequest2() : base()
+    internal SlaveDiagnosticRequest() : base()
     {
         SetFunction(eMBFunction.F08_Diagnostic);
     }
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="DiagnosticRequest2"/> class.
+    /// Initializes a new instance of the <see cref="SlaveDiagnosticRequest"/> class.
     /// </summary>
     /// <param name="id">The identifier</param>
     /// <param name="df">The df.</param>
     /// <param name="rqd">The rqd.</param>
-    internal DiagnosticRequest2(int id, UInt16 df, byte[] rqd) : base()
+    internal SlaveDiagnosticRequest(int id, UInt16 df, byte[] rqd) : base()
     {
         SetFunction(eMBFunction.F08_Diagnostic);
         diagnosticfunction = df;
@@ -50,11 +50,11 @@ internal sealed class DiagnosticRequest2 : ModbusRequest
     }
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="DiagnosticRequest2"/> class.
+    /// Initializes a new instance of the <see cref="SlaveDiagnosticRequest"/> class.
     /// </summary>
     /// <param name="id">The identifier</param>
     /// <param name="df">The df</param>
-    internal DiagnosticRequest2(int id, UInt16 df) : base()
+    internal SlaveDiagnosticRequest(int id, UInt16 df) : base()
     {
         SetFunction(eMBFunction.F08_Diagnostic);
         diagnosticfunction = df;

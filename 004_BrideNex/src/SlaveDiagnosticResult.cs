@@ -1,19 +1,19 @@
 using BrideNex.Core;
 using System;
 
-internal sealed class DiagnosticResult : ModbusResult
+internal sealed class SlaveDiagnosticResult : ModbusResult
 {
     private UInt16 subFunction;
     private Byte[] requestData;
     private Byte[] responseData;
 
-    internal DiagnosticResult()
+    internal SlaveDiagnosticResult()
     {
         this.SetFunction(eMBFunction.F08_Diagnostic);
         this.ResultDatatype = eDataType.BYTE;
     }
 
-    internal DiagnosticResult(DiagnosticRequest request)
+    internal SlaveDiagnosticResult(DiagnosticRequest request)
     {
         this.SetFunction(eMBFunction.F08_Diagnostic);
         subFunction = request.SubFunction;
@@ -22,7 +22,7 @@ internal sealed class DiagnosticResult : ModbusResult
         this.ResultDatatype = eDataType.BYTE;
     }
 
-    internal DiagnosticResult(DiagnosticRequest2 request)
+    internal SlaveDiagnosticResult(SlaveDiagnosticRequest request)
     {
         this.SetFunction(eMBFunction.F08_Diagnostic);
         subFunction = request.GetSubFunction();
