@@ -17,7 +17,7 @@ internal sealed class DataStore
     Dictionary<UInt16, DataStoreItem> datahelper = new Dictionary<UInt16, DataStoreItem>(65535);
     Dictionary<UInt16, DataStoreItem> discretedatahelper = new Dictionary<UInt16, DataStoreItem>(65535);
     Dictionary<UInt16, ModbusRegister> holdingregister = new Dictionary<UInt16, ModbusRegister>(65535);
-    Dictionary<UInt16, DataStoreItem2> inputregister = new Dictionary<UInt16, DataStoreItem2>(65535);
+    Dictionary<UInt16, InputRegisterItem> inputregister = new Dictionary<UInt16, InputRegisterItem>(65535);
 
     string OptimizeMode = string.Empty;
 
@@ -53,9 +53,9 @@ internal sealed class DataStore
         }
         for (long n = 0; n <= 65535; n++)
         {
-            DataStoreItem2 reghelper = new DataStoreItem2((UInt16)n, registerMode, byteorder);
-            reghelper.AddChangeHandler(new DataStoreItem2.ChangeHandler(OnItemChanged));
-            reghelper.AddReadHandler(new DataStoreItem2.ReadHandler(OnItemRead));
+            InputRegisterItem reghelper = new InputRegisterItem((UInt16)n, registerMode, byteorder);
+            reghelper.AddChangeHandler(new InputRegisterItem.ChangeHandler(OnItemChanged));
+            reghelper.AddReadHandler(new InputRegisterItem.ReadHandler(OnItemRead));
             inputregister.Add((UInt16)n, reghelper);
         }
     }

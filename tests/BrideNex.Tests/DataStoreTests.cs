@@ -79,7 +79,7 @@ namespace BrideNex.Tests
       Assert.Equal(expected, holding.ReadValue(eDataStoreEventActivator.Directly));
       Assert.Equal(FrameTests.Hex(bytes), holding.GetBytes());
 
-      DataStoreItem2 input = new DataStoreItem2(41, mode, order);
+      InputRegisterItem input = new InputRegisterItem(41, mode, order);
       input.AddChangeHandler(changes.Add);
       input.WriteAndNotify(FrameTests.Hex(bytes), eDataStoreEventActivator.Modbus);
       Assert.Equal(expected, input.ReadAndNotify(eDataStoreEventActivator.Directly));
@@ -103,7 +103,7 @@ namespace BrideNex.Tests
       Assert.Equal(new ushort[] { 0, 0x1234, 0x1234, 0x1234 }, values.ToArray());
 
       values.Clear();
-      DataStoreItem2 inputRegister = new DataStoreItem2(3, eRegisterMode._16Bit, eByteOrder.AB_CD);
+      InputRegisterItem inputRegister = new InputRegisterItem(3, eRegisterMode._16Bit, eByteOrder.AB_CD);
       inputRegister.AddChangeHandler(e => values.AddRange(new[] { (ushort)e.OldValue, (ushort)e.NewValue }));
       inputRegister.AddReadHandler(e => values.Add((ushort)e.Value));
 

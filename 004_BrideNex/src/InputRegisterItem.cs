@@ -3,9 +3,9 @@ using BrideNex.Core;
 using BrideNex.Slave;
 
 /// <summary>
-/// A class presenting a modbus slave's item reading from or writing to data store
+/// A modbus slave's input register (16 or 32 bit), read from or written to the data store
 /// </summary>
-internal sealed class DataStoreItem2
+internal sealed class InputRegisterItem
 {
     /// <summary>
     /// The item value
@@ -52,17 +52,17 @@ internal sealed class DataStoreItem2
     private string mName = string.Empty;
 
     /// <summary>
-    /// Prevents a default instance of the <see cref="DataStoreItem2"/> class from being created.
+    /// Prevents a default instance of the <see cref="InputRegisterItem"/> class from being created.
     /// </summary>
-    private DataStoreItem2()
+    private InputRegisterItem()
     { }
     /// <summary>
-    /// Initializes a new instance of the <see cref="DataStoreItem2"/> class.
+    /// Initializes a new instance of the <see cref="InputRegisterItem"/> class.
     /// </summary>
     /// <param name="a">The address.</param>
     /// <param name="r">The register mode.</param>
     /// <param name="b">The byte order.</param>
-    internal DataStoreItem2(UInt16 a, eRegisterMode r, eByteOrder b)
+    internal InputRegisterItem(UInt16 a, eRegisterMode r, eByteOrder b)
     {
         ByteOrder = b;
         RegisterMode = r;
@@ -278,8 +278,8 @@ internal sealed class DataStoreItem2
         do
         {
             tmp = eventHandler;
-            ChangeHandler eventHandler2 = (ChangeHandler)Delegate.Combine(tmp, method);
-            eventHandler = System.Threading.Interlocked.CompareExchange(ref mChangingDataStoreItem, eventHandler2, tmp);
+            ChangeHandler newHandler = (ChangeHandler)Delegate.Combine(tmp, method);
+            eventHandler = System.Threading.Interlocked.CompareExchange(ref mChangingDataStoreItem, newHandler, tmp);
         } while ((object)eventHandler != (object)tmp);
     }
 
@@ -296,8 +296,8 @@ internal sealed class DataStoreItem2
             tmp = eventHandler;
             // Delegate.Remove returns null once the last handler is gone, which the raise methods
             // treat as no subscribers.
-            ChangeHandler eventHandler2 = (ChangeHandler)Delegate.Remove(tmp, method);
-            eventHandler = System.Threading.Interlocked.CompareExchange(ref mChangingDataStoreItem, eventHandler2, tmp);
+            ChangeHandler newHandler = (ChangeHandler)Delegate.Remove(tmp, method);
+            eventHandler = System.Threading.Interlocked.CompareExchange(ref mChangingDataStoreItem, newHandler, tmp);
         } while ((object)eventHandler != (object)tmp);
     }
 
@@ -312,8 +312,8 @@ internal sealed class DataStoreItem2
         do
         {
             tmp = eventHandler;
-            ReadHandler eventHandler2 = (ReadHandler)Delegate.Combine(tmp, method);
-            eventHandler = System.Threading.Interlocked.CompareExchange(ref mReadingDataStoreItem, eventHandler2, tmp);
+            ReadHandler newHandler = (ReadHandler)Delegate.Combine(tmp, method);
+            eventHandler = System.Threading.Interlocked.CompareExchange(ref mReadingDataStoreItem, newHandler, tmp);
         } while ((object)eventHandler != (object)tmp);
     }
 
@@ -328,8 +328,8 @@ internal sealed class DataStoreItem2
         do
         {
             tmp = eventHandler;
-            ReadHandler eventHandler2 = (ReadHandler)Delegate.Remove(tmp, method);
-            eventHandler = System.Threading.Interlocked.CompareExchange(ref mReadingDataStoreItem, eventHandler2, tmp);
+            ReadHandler newHandler = (ReadHandler)Delegate.Remove(tmp, method);
+            eventHandler = System.Threading.Interlocked.CompareExchange(ref mReadingDataStoreItem, newHandler, tmp);
         } while ((object)eventHandler != (object)tmp);
     }
     /// <summary>
