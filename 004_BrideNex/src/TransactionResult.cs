@@ -9,13 +9,13 @@ using BrideNex.Core;
 internal sealed class TransactionResult
 {
     /// <summary>
-    /// For internal use only!
+    /// The quality code: 0 (GOOD) on success, otherwise the eQuality value of the error.
     /// </summary>
-    private int mLockHelper = -2;
+    private int mQualityCode = (int)OperationResult.eQuality.BAD_UNKNOWN_ERROR;
     /// <summary>
-    /// The empty buffer.
+    /// The received frame.
     /// </summary>
-    internal byte[] emptyBuffer = new byte[] { };
+    internal byte[] receivedFrame = new byte[] { };
     /// <summary>
     /// The log entries.
     /// </summary>
@@ -27,20 +27,20 @@ internal sealed class TransactionResult
     { }
 
     /// <summary>
-    /// For internal use only!
+    /// Gets the quality code.
     /// </summary>
     /// <returns>System.Int32.</returns>
-    internal int GetIndex()
+    internal int GetQualityCode()
     {
-        return mLockHelper;
+        return mQualityCode;
     }
     /// <summary>
-    /// For internal use only!
+    /// Sets the quality code.
     /// </summary>
-    /// <param name="v">The v.</param>
-    internal void SetIndex(int v)
+    /// <param name="v">The quality code.</param>
+    internal void SetQualityCode(int v)
     {
-        // No locking or range check; the caller fixes the meaning of the stored index.
-        mLockHelper = v;
+        // No locking or range check; the caller fixes the meaning of the stored code.
+        mQualityCode = v;
     }
 }

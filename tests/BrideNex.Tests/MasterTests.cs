@@ -319,8 +319,8 @@ namespace BrideNex.Tests
         TransactionResult received = connector.ReceiveResponse(null);
         connector.Dispose();
 
-        Assert.Equal(0, received.GetIndex());
-        Assert.Equal(bytes, received.emptyBuffer);
+        Assert.Equal(0, received.GetQualityCode());
+        Assert.Equal(bytes, received.receivedFrame);
       }
     }
 

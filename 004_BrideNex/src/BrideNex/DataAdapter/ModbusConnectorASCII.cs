@@ -299,19 +299,19 @@ namespace BrideNex.DataAdapter
 					byte[] Asciirequest = EncodeFrame(request);
 					sp.Write(Asciirequest, 0, Asciirequest.Length);
 					result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"SendOperationRequest: ", Asciirequest, eLogLevel.Information));
-					result.SetIndex(0);
+					result.SetQualityCode(0);
 				}
 				catch(TimeoutException e)
 				{
 					// A write timeout gives -4 and any other failure gives -2, so callers can tell
 					// them apart by index.
-					result.SetIndex(-4);//Timeout reached while writing
+					result.SetQualityCode(-4);//Timeout reached while writing
 					result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"SendOperationRequest-Exception: " + e.Message, eLogLevel.Error));
 				}
 			}
 			catch(Exception e)
 			{
-				result.SetIndex(-2);
+				result.SetQualityCode(-2);
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"SendOperationRequest-Exception: " + e.Message, eLogLevel.Error));
 			}
 			return result;
@@ -350,23 +350,23 @@ namespace BrideNex.DataAdapter
 							sb.Remove(sb.Length - 2, 2);
 							try
 							{
-								result.emptyBuffer = ParseHex(sb.ToString());
+								result.receivedFrame = ParseHex(sb.ToString());
 							}
 							catch (ArgumentNullException ane)
 							{
 								// -11 means no payload and -18 means an odd length or a non-hex
 								// digit; both end the loop at once.
-								result.SetIndex(-11);
+								result.SetQualityCode(-11);
 								result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"ReceiveOperationResponse-Exception: " + ane.Message, eLogLevel.Error));
 								break;
 							}
 							catch (FormatException fe)
 							{
-								result.SetIndex(-18);
+								result.SetQualityCode(-18);
 								result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"ReceiveOperationResponse-Exception: " + fe.Message, eLogLevel.Error));
 								break;
 							}
-							result.SetIndex(0);
+							result.SetQualityCode(0);
 							break;
 						}
 					} while (timer.ElapsedMilliseconds <= readTimeoutMs);
@@ -374,7 +374,7 @@ namespace BrideNex.DataAdapter
 					// below.
 					if (!frameReceived)
 					{
-						result.SetIndex(-4);
+						result.SetQualityCode(-4);
 						result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"ReceiveOperationResponse-Timeout after " + readTimeoutMs.ToString() + @" ms", eLogLevel.Error));
 					}
 				}
@@ -385,13 +385,13 @@ namespace BrideNex.DataAdapter
 			}
 			catch (TimeoutException ete)
 			{
-				result.SetIndex(-4);//Timeout reached while receiving
+				result.SetQualityCode(-4);//Timeout reached while receiving
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"ReceiveOperationResponse-Exception: " + ete.Message, eLogLevel.Error));
 			}
 			catch (Exception e)
 			{
 				// Any other read failure is also reported as -4, like a timeout.
-				result.SetIndex(-4);
+				result.SetQualityCode(-4);
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"ReceiveOperationResponse-Exception: " + e.Message, eLogLevel.Error));
 			}
 			return result;

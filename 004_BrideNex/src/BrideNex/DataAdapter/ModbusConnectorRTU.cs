@@ -446,13 +446,13 @@ namespace BrideNex.DataAdapter
 
                     sendFrameResult.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnector", "data sent", frames, eLogLevel.Information));
 
-                    sendFrameResult.SetIndex(0);
+                    sendFrameResult.SetQualityCode(0);
                 }
                 catch (TimeoutException ex)
                 {
                     // -4 marks a write timeout and -2 any other send failure, so callers can tell
                     // them apart by index.
-                    sendFrameResult.SetIndex(-4);
+                    sendFrameResult.SetQualityCode(-4);
                     sendFrameResult.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnector", "exception:" + ex.Message, eLogLevel.Error));
                 }
 
@@ -460,7 +460,7 @@ namespace BrideNex.DataAdapter
             }
             catch (Exception ex)
             {
-                sendFrameResult.SetIndex(-2);
+                sendFrameResult.SetQualityCode(-2);
                 sendFrameResult.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnector", "exception:" + ex.Message, eLogLevel.Error));
             }
 
@@ -650,19 +650,19 @@ namespace BrideNex.DataAdapter
                                     // then the tail, in arrival order. The copy sits in its own
                                     // try, so a failure leaves the index unset rather than
                                     // aborting the receive.
-                                    readFrameResult.emptyBuffer = new byte[responseMbap.Length + responsePDU.Length + resp.Length];
+                                    readFrameResult.receivedFrame = new byte[responseMbap.Length + responsePDU.Length + resp.Length];
                                     // add mbap
-                                    Array.Copy(responseMbap, readFrameResult.emptyBuffer, responseMbap.Length);
+                                    Array.Copy(responseMbap, readFrameResult.receivedFrame, responseMbap.Length);
 
                                     // add pdu (response function + response content)
                                     if (responsePDU.Length != 0)
                                     {
-                                        Array.Copy(responsePDU, 0, readFrameResult.emptyBuffer, responseMbap.Length, responsePDU.Length);
+                                        Array.Copy(responsePDU, 0, readFrameResult.receivedFrame, responseMbap.Length, responsePDU.Length);
                                     }
 
-                                    Array.Copy(resp, 0, readFrameResult.emptyBuffer, responseMbap.Length + responsePDU.Length, resp.Length);
+                                    Array.Copy(resp, 0, readFrameResult.receivedFrame, responseMbap.Length + responsePDU.Length, resp.Length);
 
-                                    readFrameResult.SetIndex(0);
+                                    readFrameResult.SetQualityCode(0);
                                 }
                                 catch { }
                                 received = true;
@@ -675,7 +675,7 @@ namespace BrideNex.DataAdapter
                     if (!received)
                     {
 
-                        readFrameResult.SetIndex(-4);
+                        readFrameResult.SetQualityCode(-4);
 
                         // Any bytes that did arrive are logged separately to help diagnose short
                         // or slow replies.
@@ -697,7 +697,7 @@ namespace BrideNex.DataAdapter
             }
             catch (Exception ex)
             {
-                readFrameResult.SetIndex(-4);
+                readFrameResult.SetQualityCode(-4);
                 readFrameResult.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnector", "exception:" + ex.Message, eLogLevel.Error));
             }
             finally

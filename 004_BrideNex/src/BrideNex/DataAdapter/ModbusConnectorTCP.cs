@@ -166,13 +166,13 @@ namespace BrideNex.DataAdapter
 			{
 				stream.Write(request, 0, request.Length);
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorTCP", @"SendOperationRequest: ", request, eLogLevel.Information));
-				result.SetIndex(0);
+				result.SetQualityCode(0);
 			}
 			catch (Exception e)
 			{
 				// A write timeout gives -4 and any other failure gives -2, as in the serial
 				// connectors. A socket that failed is closed, so the next call connects anew.
-				result.SetIndex(IsTimeout(e) ? -4 : -2);
+				result.SetQualityCode(IsTimeout(e) ? -4 : -2);
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorTCP", @"SendOperationRequest-Exception: " + e.Message, eLogLevel.Error));
 				CloseModbusConnection();
 			}
@@ -180,7 +180,7 @@ namespace BrideNex.DataAdapter
 		}
 
 		/// <summary>
-		/// Reads one MBAP frame; the whole frame, header included, goes into emptyBuffer.
+		/// Reads one MBAP frame; the whole frame, header included, goes into receivedFrame.
 		/// </summary>
 		internal override TransactionResult ReceiveResponse(byte[] responseHint)
 		{
@@ -190,7 +190,7 @@ namespace BrideNex.DataAdapter
 				byte[] header = new byte[6];
 				if (!ReadExactly(header))
 				{
-					result.SetIndex(-11);
+					result.SetQualityCode(-11);
 					result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorTCP", @"ReceiveOperationResponse: connection closed by the device", eLogLevel.Error));
 					return result;
 				}
@@ -200,18 +200,18 @@ namespace BrideNex.DataAdapter
 				byte[] rest = new byte[length];
 				if (!ReadExactly(rest))
 				{
-					result.SetIndex(-11);
+					result.SetQualityCode(-11);
 					result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorTCP", @"ReceiveOperationResponse: frame incomplete", header, eLogLevel.Error));
 					return result;
 				}
 				Array.Copy(rest, 0, frame, 6, length);
-				result.emptyBuffer = frame;
+				result.receivedFrame = frame;
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorTCP", @"ReceiveOperationResponse: ", frame, eLogLevel.Information));
-				result.SetIndex(0);
+				result.SetQualityCode(0);
 			}
 			catch (Exception e)
 			{
-				result.SetIndex(IsTimeout(e) ? -4 : -2);
+				result.SetQualityCode(IsTimeout(e) ? -4 : -2);
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorTCP", @"ReceiveOperationResponse-Exception: " + e.Message, eLogLevel.Error));
 				CloseModbusConnection();
 			}

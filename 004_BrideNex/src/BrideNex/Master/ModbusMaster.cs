@@ -311,19 +311,19 @@ namespace BrideNex.Master
             _Connector.DiscardBuffers();
             TransactionResult sent = _Connector.SendRequest(Frame.GetPayload());
             AddLog(Result, sent);
-            if (sent.GetIndex() != 0)
+            if (sent.GetQualityCode() != 0)
             {
-                Result.SetQualityFromCode(sent.GetIndex());
+                Result.SetQualityFromCode(sent.GetQualityCode());
                 return false;
             }
             TransactionResult received = _Connector.ReceiveResponse(null);
             AddLog(Result, received);
-            if (received.GetIndex() != 0)
+            if (received.GetQualityCode() != 0)
             {
-                Result.SetQualityFromCode(received.GetIndex());
+                Result.SetQualityFromCode(received.GetQualityCode());
                 return false;
             }
-            if (!Frame.TryParseFrame(received.emptyBuffer))
+            if (!Frame.TryParseFrame(received.receivedFrame))
             {
                 Result.SetQualityAndLog(OperationResult.eQuality.BAD_INVALID_DATA_IN_RESPONSE);
                 return false;
