@@ -14,8 +14,8 @@ internal sealed class DataStore
     private DataStoreChangeHandler changeHandler;
     private DataStoreReadHandler readHandler;
 
-    Dictionary<UInt16, DataStoreItem> datahelper = new Dictionary<UInt16, DataStoreItem>(65535);
-    Dictionary<UInt16, DataStoreItem> discretedatahelper = new Dictionary<UInt16, DataStoreItem>(65535);
+    Dictionary<UInt16, DataStoreItem> coils = new Dictionary<UInt16, DataStoreItem>(65535);
+    Dictionary<UInt16, DataStoreItem> discreteInputs = new Dictionary<UInt16, DataStoreItem>(65535);
     Dictionary<UInt16, ModbusRegister> holdingregister = new Dictionary<UInt16, ModbusRegister>(65535);
     Dictionary<UInt16, InputRegisterItem> inputregister = new Dictionary<UInt16, InputRegisterItem>(65535);
 
@@ -34,7 +34,7 @@ internal sealed class DataStore
             DataStoreItem reghelper = new DataStoreItem((UInt16)n);
             reghelper.AddChangeHandler(new DataStoreItem.ChangeHandler(OnItemChanged));
             reghelper.AddReadHandler(new DataStoreItem.ReadHandler(OnItemRead));
-            datahelper.Add((UInt16)n, reghelper);
+            coils.Add((UInt16)n, reghelper);
         }
         for (long n = 0; n <= 65535; n++)
         {
@@ -42,7 +42,7 @@ internal sealed class DataStore
             reghelper.Region = eModbusRegion.Input;
             reghelper.AddReadHandler(new DataStoreItem.ReadHandler(OnItemRead));
             reghelper.AddChangeHandler(new DataStoreItem.ChangeHandler(OnItemChanged));
-            discretedatahelper.Add((UInt16)n, reghelper);
+            discreteInputs.Add((UInt16)n, reghelper);
         }
         for (long n = 0; n <= 65535; n++)
         {
@@ -175,9 +175,9 @@ internal sealed class DataStore
 
             case eModbusRegion.Coil:
 
-                if (datahelper.ContainsKey(uiAddress))
+                if (coils.ContainsKey(uiAddress))
                 {
-                    return datahelper[uiAddress].ReadValue(act);
+                    return coils[uiAddress].ReadValue(act);
                 }
                 else
                 {
@@ -186,9 +186,9 @@ internal sealed class DataStore
                 }
 
             case eModbusRegion.Input:
-                if (discretedatahelper.ContainsKey(uiAddress))
+                if (discreteInputs.ContainsKey(uiAddress))
                 {
-                    return discretedatahelper[uiAddress].ReadValue(act);
+                    return discreteInputs[uiAddress].ReadValue(act);
                 }
                 else
                 {
@@ -211,26 +211,26 @@ internal sealed class DataStore
             case eModbusRegion.HoldingRegister:
                 if (holdingregister.ContainsKey(uiAddress))
                 {
-                    byte[] waffle = BitConverter.GetBytes(dData);
+                    byte[] bytes = BitConverter.GetBytes(dData);
 
                     switch (byteorder)
                     {
                         case eByteOrder.AB_CD:
 
-                            Array.Reverse(waffle);
+                            Array.Reverse(bytes);
                             break;
                         case eByteOrder.CD_AB:
 
-                            waffle = new byte[] {waffle[1], waffle[0], waffle[3], waffle[2]};
+                            bytes = new byte[] {bytes[1], bytes[0], bytes[3], bytes[2]};
                             break;
                         case eByteOrder.BA_DC:
-                            waffle = new byte[] { waffle[2], waffle[3], waffle[0], waffle[1] };
+                            bytes = new byte[] { bytes[2], bytes[3], bytes[0], bytes[1] };
                             break;
                         case eByteOrder.DC_BA:
 
                             break;
                     }
-                    holdingregister[uiAddress].SetBytes(waffle, act);
+                    holdingregister[uiAddress].SetBytes(bytes, act);
 
                 }
                 else
@@ -244,25 +244,25 @@ internal sealed class DataStore
 
                 if (inputregister.ContainsKey(uiAddress))
                 {
-                    byte[] waffle = BitConverter.GetBytes(dData);
+                    byte[] bytes = BitConverter.GetBytes(dData);
                     switch (byteorder)
                     {
                         case eByteOrder.AB_CD:
 
-                            Array.Reverse(waffle);
+                            Array.Reverse(bytes);
                             break;
                         case eByteOrder.CD_AB:
 
-                            waffle = new byte[] { waffle[1], waffle[0], waffle[3], waffle[2] };
+                            bytes = new byte[] { bytes[1], bytes[0], bytes[3], bytes[2] };
                             break;
                         case eByteOrder.BA_DC:
-                            waffle = new byte[] { waffle[2], waffle[3], waffle[0], waffle[1] };
+                            bytes = new byte[] { bytes[2], bytes[3], bytes[0], bytes[1] };
                             break;
                         case eByteOrder.DC_BA:
 
                             break;
                     }
-                    inputregister[uiAddress].WriteAndNotify(waffle, act);
+                    inputregister[uiAddress].WriteAndNotify(bytes, act);
 
                 }
                 else
@@ -298,12 +298,12 @@ internal sealed class DataStore
 
                 if (holdingregister.ContainsKey(uiAddress))
                 {
-                    byte[] waffle = BitConverter.GetBytes(dData);
+                    byte[] bytes = BitConverter.GetBytes(dData);
                     switch (byteorder)
                     {
                         case eByteOrder.AB_CD:
                         case eByteOrder.CD_AB:
-                            Array.Reverse(waffle);
+                            Array.Reverse(bytes);
                             break;
                         case eByteOrder.BA_DC:
                         case eByteOrder.DC_BA:
@@ -311,7 +311,7 @@ internal sealed class DataStore
                     }
 
 
-                    holdingregister[uiAddress].SetBytes(waffle, act);
+                    holdingregister[uiAddress].SetBytes(bytes, act);
 
                 }
                 else
@@ -326,19 +326,19 @@ internal sealed class DataStore
                 if (inputregister.ContainsKey(uiAddress))
                 {
 
-                    byte[] waffle = BitConverter.GetBytes(dData);
+                    byte[] bytes = BitConverter.GetBytes(dData);
                     switch (byteorder)
                     {
                         case eByteOrder.AB_CD:
                         case eByteOrder.CD_AB:
-                            Array.Reverse(waffle);
+                            Array.Reverse(bytes);
                             break;
                         case eByteOrder.BA_DC:
                         case eByteOrder.DC_BA:
                             break;
                     }
 
-                    inputregister[uiAddress].WriteAndNotify(waffle, act);
+                    inputregister[uiAddress].WriteAndNotify(bytes, act);
 
                 }
                 else
@@ -429,9 +429,9 @@ internal sealed class DataStore
 
 
             case eModbusRegion.Coil:
-                if (datahelper.ContainsKey(uiAddress))
+                if (coils.ContainsKey(uiAddress))
                 {
-                    datahelper[uiAddress].SetValue(dData, act);
+                    coils[uiAddress].SetValue(dData, act);
                 }
                 else
                 {
@@ -441,9 +441,9 @@ internal sealed class DataStore
                 break;
 
             case eModbusRegion.Input:
-                if (discretedatahelper.ContainsKey(uiAddress))
+                if (discreteInputs.ContainsKey(uiAddress))
                 {
-                    discretedatahelper[uiAddress].SetValue(dData, act);
+                    discreteInputs[uiAddress].SetValue(dData, act);
                 }
                 else
                 {
