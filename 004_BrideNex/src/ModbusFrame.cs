@@ -1157,12 +1157,12 @@ internal sealed class ModbusFrame : IDisposable
             {
                 // An exception reply sets the high bit of the function code. Example: 3 + 128 =
                 // 131 (0x83), followed by the error code.
-                packet[7] = (byte)(((IntegerResult)(object)result).GetValue() + 128);
+                packet[7] = (byte)(((IntegerResult)result).GetValue() + 128);
                 packet[8] = (byte)result.Quality; //error code
             }
             else
             {
-                packet[7] = (byte)((IntegerResult)(object)result).GetValue(); //function code
+                packet[7] = (byte)((IntegerResult)result).GetValue(); //function code
             }
         }
         else
@@ -1184,13 +1184,13 @@ internal sealed class ModbusFrame : IDisposable
                     // Bit n of the value list goes into data byte n / 8 at bit n % 8. Example:
                     // value 10 lands in byte offset 1, bit 2.
                     packet[8] = (byte)ModbusValueConverter.CountBytesForBits(0, result.BoolBuffer.Length);
-                    int xx = 0;
+                    int bitIndex = 0;
 
                     foreach (bool boolean in result.BoolBuffer)
                     {
                         if (boolean)
-                            packet[9 + xx / 8] = ModbusValueConverter.SetBit(packet[9 + xx / 8], xx % 8);
-                        xx++;
+                            packet[9 + bitIndex / 8] = ModbusValueConverter.SetBit(packet[9 + bitIndex / 8], bitIndex % 8);
+                        bitIndex++;
                     }
                     break;
                 case eMBFunction.F03_Read_Holding_Registers:
@@ -1233,9 +1233,9 @@ internal sealed class ModbusFrame : IDisposable
                     packet[9] = (byte)(result.WriteAddress % 256);
                     // The register count comes from the buffer length. Example: 8 values in 32-bit
                     // mode give 2.
-                    int count2 = result.Buffer == null ? 0 : result.Buffer.Length / this.registerSize;
-                    packet[10] = (byte)(count2 / 256);
-                    packet[11] = (byte)(count2 % 256);
+                    int registerCount = result.Buffer == null ? 0 : result.Buffer.Length / this.registerSize;
+                    packet[10] = (byte)(registerCount / 256);
+                    packet[11] = (byte)(registerCount % 256);
                     break;
                 case eMBFunction.F23_Read_Write_Multiple_Registers:
                     packet[8] = (byte)result.ByteBuffer.Length;
@@ -1298,7 +1298,7 @@ internal sealed class ModbusFrame : IDisposable
             if (result.Quality != OperationResult.eQuality.GOOD)
             {
                 // Same exception marking as TCP. The error code takes the third byte.
-                packet[1] = (byte)(((IntegerResult)(object)result).GetValue() + 128);
+                packet[1] = (byte)(((IntegerResult)result).GetValue() + 128);
                 packet[2] = (byte)result.Quality; //error code
             }
             else
@@ -1324,13 +1324,13 @@ internal sealed class ModbusFrame : IDisposable
                 case eMBFunction.F01_Read_Coils:
                 case eMBFunction.F02_Read_Discrete_Inputs:
                     packet[2] = (byte)ModbusValueConverter.CountBytesForBits(0, result.BoolBuffer.Length);
-                    int xx = 0;
+                    int bitIndex = 0;
 
                     foreach (bool boolean in result.BoolBuffer)
                     {
                         if (boolean)
-                            packet[3 + xx / 8] = ModbusValueConverter.SetBit(packet[3 + xx / 8], xx % 8);
-                        xx++;
+                            packet[3 + bitIndex / 8] = ModbusValueConverter.SetBit(packet[3 + bitIndex / 8], bitIndex % 8);
+                        bitIndex++;
                     }
                     break;
                 case eMBFunction.F03_Read_Holding_Registers:
@@ -1368,9 +1368,9 @@ internal sealed class ModbusFrame : IDisposable
                 case eMBFunction.F16_Write_Multiple_Registers:
                     packet[2] = (byte)(result.WriteAddress / 256);
                     packet[3] = (byte)(result.WriteAddress % 256);
-                    int count2 = result.Buffer == null ? 0 : result.Buffer.Length / this.registerSize;
-                    packet[4] = (byte)(count2/ 256);
-                    packet[5] = (byte)(count2 % 256);
+                    int registerCount = result.Buffer == null ? 0 : result.Buffer.Length / this.registerSize;
+                    packet[4] = (byte)(registerCount/ 256);
+                    packet[5] = (byte)(registerCount % 256);
                     break;
                 case eMBFunction.F23_Read_Write_Multiple_Registers:
                     packet[2] = (byte)result.ByteBuffer.Length;
