@@ -174,15 +174,15 @@ internal sealed class AsciiModbusListener : ModbusListener
             if (!this._doListener)
                 return;
 
-            ModbusFrame emp = new ModbusFrame(eTypeOfCommunication.ASCII, this._RegisterMode);
+            ModbusFrame frame = new ModbusFrame(eTypeOfCommunication.ASCII, this._RegisterMode);
             // Only a frame with a valid LRC, addressed to this slave (not a broadcast), that
             // parses becomes a request; anything else goes on as raw bytes.
             if (aktuellerFrame.Length > 2
                 && IsLrcValid(aktuellerFrame)
                 && aktuellerFrame[0] == this.SlaveID
-                && emp.TryParseRequest(aktuellerFrame))
+                && frame.TryParseRequest(aktuellerFrame))
             {
-                mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(emp, this._RegisterMode);
+                mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(frame, this._RegisterMode);
             }
             else
             {
@@ -273,15 +273,15 @@ internal sealed class AsciiModbusListener : ModbusListener
     /// </summary>
     internal override bool SendResponse(object connectionSender, ModbusResult modbusRequestResult)
     {
-        ModbusFrame emp = new ModbusFrame(eTypeOfCommunication.ASCII, this._RegisterMode);
+        ModbusFrame frame = new ModbusFrame(eTypeOfCommunication.ASCII, this._RegisterMode);
         try
         {
             // As on RTU, no reply for address 0 or a foreign address.
             if (modbusRequestResult.SlaveID != this.SlaveID || modbusRequestResult.SlaveID == 0)
                 return true;
 
-            emp.BuildResponse(modbusRequestResult);
-            byte[] asciiFrame = ModbusConnectorASCII.EncodeFrame(emp.GetPayload());
+            frame.BuildResponse(modbusRequestResult);
+            byte[] asciiFrame = ModbusConnectorASCII.EncodeFrame(frame.GetPayload());
             this.serialPort.Write(asciiFrame, 0, asciiFrame.Length);
             this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION004), asciiFrame, eLogLevel.Information));
             _statistics.RecordOutgoingBytes((uint)asciiFrame.Length);
@@ -294,7 +294,7 @@ internal sealed class AsciiModbusListener : ModbusListener
         }
         finally
         {
-            ((IDisposable)emp).Dispose();
+            frame.Dispose();
         }
     }
 

@@ -79,7 +79,7 @@ internal sealed class SerialModbusListener : ModbusListener
     public override string GetListenerParameterString()
     {
         StringBuilder sb = new StringBuilder("COM-Port=");
-        sb.Append(this.portName.ToString());
+        sb.Append(this.portName);
         sb.Append("; ");
         sb.Append("Baudrate=");
         sb.Append(this.baudrate.ToString());
@@ -221,7 +221,7 @@ internal sealed class SerialModbusListener : ModbusListener
 
             if (aktuellerFrame != null && aktuellerFrame.Length != 0)
             {
-                bool CrcIsValid = false;
+                bool CrcIsInvalid = false;
                 try
                 {
                     // CRC check
@@ -231,35 +231,35 @@ internal sealed class SerialModbusListener : ModbusListener
                     if (aktuellerFrame[aktuellerFrame.Length - 1] != crci[1] || aktuellerFrame[aktuellerFrame.Length - 2] != crci[0])
                     {
                         this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.ERROR003), aktuellerFrame, eLogLevel.Error));
-                        // Despite its name, CrcIsValid set to true marks the frame as failed, both
-                        // on a mismatch and on an exception.
-                        CrcIsValid = true;
+                        // CrcIsInvalid set to true marks the frame as failed, both on a mismatch
+                        // and on an exception.
+                        CrcIsInvalid = true;
                     }
                 }
                 catch (Exception ex)
                 {
                     this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, ex.Message + Environment.NewLine + ex.StackTrace, eLogLevel.Error));
-                    CrcIsValid = true;
+                    CrcIsInvalid = true;
                 }
 
                 // SlaveID test
-                bool IsBroadcast = false;
+                bool IsForeignOrBroadcast = false;
                 // The frame is also set aside when its address is not this SlaveID, or when it is
                 // address 0 carrying function 5, 6, 15 or 16. It is then handed on as raw bytes
                 // and is not parsed.
                 if (aktuellerFrame[0] != this.SlaveID || (aktuellerFrame[0] == 0x00 && (aktuellerFrame[1] == 05 || aktuellerFrame[1] == 06 || aktuellerFrame[1] == 15 || aktuellerFrame[1] == 16)))
                 {
-                    IsBroadcast = true;
+                    IsForeignOrBroadcast = true;
                 }
 
                 // Parse Request
                 ModbusRequest mr = null;
-                ModbusFrame emp = new ModbusFrame(eTypeOfCommunication.RTU, this._RegisterMode);
+                ModbusFrame frame = new ModbusFrame(eTypeOfCommunication.RTU, this._RegisterMode);
                 // Only a frame that passes the CRC check, the address check and the parse becomes
                 // a parsed request; anything else is passed on as raw bytes.
-                if (!CrcIsValid && !IsBroadcast && emp.TryParseRequest(aktuellerFrame))
+                if (!CrcIsInvalid && !IsForeignOrBroadcast && frame.TryParseRequest(aktuellerFrame))
                 {
-                    mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(emp, this._RegisterMode);
+                    mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(frame, this._RegisterMode);
                     mr.SetIdentifier(portName);
                 }
                 else
@@ -462,7 +462,7 @@ internal sealed class SerialModbusListener : ModbusListener
     /// <returns>Success or Failure</returns>
     internal override bool SendResponse(object connectionSender, ModbusResult modbusRequestResult)
     {
-        ModbusFrame emp = new ModbusFrame(eTypeOfCommunication.RTU, this._RegisterMode);
+        ModbusFrame frame = new ModbusFrame(eTypeOfCommunication.RTU, this._RegisterMode);
         try
         {
             // No reply is sent for address 0 or for a foreign address, yet the call still reports
@@ -470,11 +470,11 @@ internal sealed class SerialModbusListener : ModbusListener
             if (modbusRequestResult.SlaveID != this.SlaveID || modbusRequestResult.SlaveID == 0)
                 return true;
 
-            emp.BuildResponse(modbusRequestResult);
+            frame.BuildResponse(modbusRequestResult);
             // The payload must already hold the CRC appended by BuildResponse.
-            this.serialPort.Write(emp.GetPayload(), 0, emp.GetPayload().Length);
-            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION004), emp.GetPayload(), eLogLevel.Information));
-            _statistics.RecordOutgoingBytes((uint)emp.GetPayload().Length);
+            this.serialPort.Write(frame.GetPayload(), 0, frame.GetPayload().Length);
+            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION004), frame.GetPayload(), eLogLevel.Information));
+            _statistics.RecordOutgoingBytes((uint)frame.GetPayload().Length);
             return true;
         }
         catch (Exception ex)
@@ -484,7 +484,7 @@ internal sealed class SerialModbusListener : ModbusListener
         }
         finally
         {
-            ((IDisposable)emp).Dispose();
+            frame.Dispose();
         }
     }
 

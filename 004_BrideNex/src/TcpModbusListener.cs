@@ -17,7 +17,7 @@ internal sealed partial class TcpModbusListener : ModbusListener
     private int port = 502;
     private eRegisterMode _RegisterMode;
     private Statistics _statistics;
-    private Dictionary<object, TcpSession> highestConnectedClients = new Dictionary<object, TcpSession>();
+    private Dictionary<object, TcpSession> connectedClients = new Dictionary<object, TcpSession>();
 
     #endregion Private Member
 
@@ -135,21 +135,21 @@ internal sealed partial class TcpModbusListener : ModbusListener
                 if (tcpListener != null)
                     this.tcpListener.Stop();
 
-                foreach (var item in highestConnectedClients.Values)
+                foreach (var item in connectedClients.Values)
                 {
                     item.myClose();
                 }
 
                 // The list is also cleared in finally, so a failing myClose never leaves stale
                 // sessions behind.
-                highestConnectedClients.Clear();
+                connectedClients.Clear();
             }
             catch (Exception)
             {
             }
             finally
             {
-                highestConnectedClients.Clear();
+                connectedClients.Clear();
             }
             this.updateConnectionState(eConnectionState.closed);
             // The 500 ms pause inside the lock gives pending accept callbacks time to see the
@@ -168,9 +168,9 @@ internal sealed partial class TcpModbusListener : ModbusListener
         // touched from several threads, so only under the lock.
         lock (this)
         {
-            if (this.highestConnectedClients.ContainsKey(connectionSender))
+            if (this.connectedClients.ContainsKey(connectionSender))
             {
-                TcpSession _myConnection = highestConnectedClients[connectionSender];
+                TcpSession _myConnection = connectedClients[connectionSender];
                 if (!_myConnection.isConnected())
                 {
                     _myConnection.myClose();
@@ -179,7 +179,7 @@ internal sealed partial class TcpModbusListener : ModbusListener
                     _myConnection.myConnectionResponse -= new EventHandler<RequestEventArgs>(OnComingResponse);
                     _myConnection.myEventLog -= new EventHandler<LogEntry>(OnComingEventLog);
                     _myConnection.myEventConnectionClosed -= new EventHandler<ClosedEventArgs>(OnComingEventConnectionClosed);
-                    highestConnectedClients.Remove(_myConnection.myEndPoint_string);
+                    connectedClients.Remove(_myConnection.myEndPoint_string);
 
                     return false;
                 }
@@ -211,8 +211,8 @@ internal sealed partial class TcpModbusListener : ModbusListener
                 TcpSession myConn = null;
                 lock (this)
                 {
-                    if (this.highestConnectedClients.ContainsKey(connectionSender))
-                        myConn = this.highestConnectedClients[connectionSender];
+                    if (this.connectedClients.ContainsKey(connectionSender))
+                        myConn = this.connectedClients[connectionSender];
                 }
                 if (myConn != null)
                 {
@@ -228,7 +228,7 @@ internal sealed partial class TcpModbusListener : ModbusListener
                         myConn.myEventLog -= new EventHandler<LogEntry>(OnComingEventLog);
                         myConn.myEventConnectionClosed -= new EventHandler<ClosedEventArgs>(OnComingEventConnectionClosed);
                         lock (this)
-                            highestConnectedClients.Remove(myConn.myEndPoint_string);
+                            connectedClients.Remove(myConn.myEndPoint_string);
                         return false;
                     }
 
@@ -239,7 +239,7 @@ internal sealed partial class TcpModbusListener : ModbusListener
             }
             finally
             {
-                ((IDisposable)mbap).Dispose();
+                mbap.Dispose();
             }
         }
         catch (Exception ex)
@@ -271,7 +271,7 @@ internal sealed partial class TcpModbusListener : ModbusListener
             // Add throws ArgumentException if this endpoint string is already present. The catch
             // below then closes the new client and accepting goes on.
             lock (this)
-                highestConnectedClients.Add(newClient.Client.RemoteEndPoint.ToString(), newConnection);
+                connectedClients.Add(newClient.Client.RemoteEndPoint.ToString(), newConnection);
 
             // A session that is already disconnected is removed again at once.
             if (!newConnection.isConnected())
@@ -281,7 +281,7 @@ internal sealed partial class TcpModbusListener : ModbusListener
                 newConnection.myEventLog -= new EventHandler<LogEntry>(OnComingEventLog);
                 newConnection.myEventConnectionClosed -= new EventHandler<ClosedEventArgs>(OnComingEventConnectionClosed);
                 lock (this)
-                    highestConnectedClients.Remove(newConnection.myEndPoint_string);
+                    connectedClients.Remove(newConnection.myEndPoint_string);
             }
             else
                 newConnection.myBeginRead();
@@ -335,9 +335,9 @@ internal sealed partial class TcpModbusListener : ModbusListener
         // to find the entry.
         lock (this)
         {
-            if (highestConnectedClients.ContainsKey(e.GetAdapterId().ToString()))
+            if (connectedClients.ContainsKey(e.GetAdapterId().ToString()))
             {
-                TcpSession myConn = highestConnectedClients[e.GetAdapterId().ToString()];
+                TcpSession myConn = connectedClients[e.GetAdapterId().ToString()];
                 // unsubscribe
                 myConn.myConnectionResponse -= new EventHandler<RequestEventArgs>(OnComingResponse);
                 myConn.myEventLog -= new EventHandler<LogEntry>(OnComingEventLog);
@@ -345,7 +345,7 @@ internal sealed partial class TcpModbusListener : ModbusListener
 
                 // remove
                 myConn.myClose();
-                highestConnectedClients.Remove(e.GetAdapterId().ToString());
+                connectedClients.Remove(e.GetAdapterId().ToString());
             }
         }
     }

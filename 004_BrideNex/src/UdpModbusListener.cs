@@ -8,9 +8,9 @@ using BrideNex.DataAdapter;
 internal sealed class UdpModbusListener : ModbusListener
 {
     Socket slaveSocket = null;
-    int iPnr = 502;
+    int port = 502;
     eRegisterMode registermode;
-    bool startall = false;
+    bool listening = false;
 
     Statistics statistics;
 
@@ -30,7 +30,7 @@ internal sealed class UdpModbusListener : ModbusListener
     {
         this.statistics = stats;
         SetName(Name);
-        iPnr = portnr;
+        port = portnr;
         SetType(eTypeOfCommunication.UDP);
         logsource = "[" + this.GetType().Name + "]";
     }
@@ -43,12 +43,12 @@ internal sealed class UdpModbusListener : ModbusListener
     public override string GetListenerParameterString()
     {
         System.Text.StringBuilder sb = new System.Text.StringBuilder("Port=");
-        sb.Append(iPnr.ToString());
+        sb.Append(port.ToString());
         return sb.ToString();
     }
     public override Dictionary<string, object> GetListenerParameter()
     {
-        return new Dictionary<string, object> { { "Port", iPnr } };
+        return new Dictionary<string, object> { { "Port", port } };
     }
 
     internal override void Open(eRegisterMode mode)
@@ -62,14 +62,14 @@ internal sealed class UdpModbusListener : ModbusListener
 
             ConectionState(eConnectionState.opening);
             SetLastLogEntry(new LogEntry(DateTime.Now, logsource + " [" + Name, "Open local TCP-Socket.", eLogLevel.Information));
-            SetLastLogEntry(new LogEntry(DateTime.Now, logsource + " [" + Name, "Listeningport: " + iPnr.ToString(), eLogLevel.Information));
+            SetLastLogEntry(new LogEntry(DateTime.Now, logsource + " [" + Name, "Listeningport: " + port.ToString(), eLogLevel.Information));
 
             registermode = mode;
-            startall = true;
+            listening = true;
 
             slaveSocket = new Socket(AddressFamily.InterNetworkV6, SocketType.Dgram, ProtocolType.Udp);
             slaveSocket.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, 0);
-            slaveSocket.Bind(new IPEndPoint(IPAddress.IPv6Any, iPnr));
+            slaveSocket.Bind(new IPEndPoint(IPAddress.IPv6Any, port));
             
             ConectionState(eConnectionState.open);
             StartReceiving(null);
@@ -98,7 +98,7 @@ internal sealed class UdpModbusListener : ModbusListener
         System.Net.EndPoint tempRemoteEP = null;
         try
         {
-            if (startall == false)
+            if (listening == false)
                 return;
             // Now listen for incoming data...
             tempRemoteEP = new IPEndPoint(System.Net.IPAddress.IPv6Any, 0);
@@ -119,10 +119,10 @@ internal sealed class UdpModbusListener : ModbusListener
                 ModbusRequest modbusreq = null;
 
 
-                ModbusFrame bdtcp = new ModbusFrame(eTypeOfCommunication.TCP, registermode);
-                if (bdtcp.TryParseRequest(modbusapu))
+                ModbusFrame mbap = new ModbusFrame(eTypeOfCommunication.TCP, registermode);
+                if (mbap.TryParseRequest(modbusapu))
                 {
-                    modbusreq = RequestBuilder.BuilderPlaceholder.CreateRequest(bdtcp, registermode);
+                    modbusreq = RequestBuilder.BuilderPlaceholder.CreateRequest(mbap, registermode);
                     modbusreq.SetIdentifier(tempRemoteEP);
                 }
                 else
@@ -156,16 +156,16 @@ internal sealed class UdpModbusListener : ModbusListener
     {
         try
         {
-            ModbusFrame bdtcp = new ModbusFrame(eTypeOfCommunication.TCP, registermode);
+            ModbusFrame mbap = new ModbusFrame(eTypeOfCommunication.TCP, registermode);
             try
             {
                 System.Net.IPEndPoint endpoint = (System.Net.IPEndPoint)transport;
 
-                bdtcp.BuildResponse(answer);
-                if (slaveSocket.SendTo(bdtcp.GetPayload(),  bdtcp.GetPayload().Length, SocketFlags.None, endpoint as System.Net.EndPoint) == bdtcp.GetPayload().Length)
+                mbap.BuildResponse(answer);
+                if (slaveSocket.SendTo(mbap.GetPayload(),  mbap.GetPayload().Length, SocketFlags.None, endpoint as System.Net.EndPoint) == mbap.GetPayload().Length)
                 {
-                    statistics.RecordOutgoingBytes((UInt32)bdtcp.GetPayload().Length);
-                    SetLastLogEntry(new LogEntry(DateTime.Now, logsource + " [" + Name, "---> Send.", bdtcp.GetPayload(), eLogLevel.Information));
+                    statistics.RecordOutgoingBytes((UInt32)mbap.GetPayload().Length);
+                    SetLastLogEntry(new LogEntry(DateTime.Now, logsource + " [" + Name, "---> Send.", mbap.GetPayload(), eLogLevel.Information));
                 }
                 else
                 {
@@ -176,7 +176,7 @@ internal sealed class UdpModbusListener : ModbusListener
             }
             finally
             {
-                ((IDisposable)bdtcp).Dispose();
+                mbap.Dispose();
             }
         }
         catch (Exception ex)
@@ -217,7 +217,7 @@ internal sealed class UdpModbusListener : ModbusListener
             {
                 ConectionState(eConnectionState.closing);
                 SetLastLogEntry(new LogEntry(DateTime.Now, logsource + " [" + Name, "type: TCP Server | Closed.", eLogLevel.Information));
-                startall = false;
+                listening = false;
 
                 if (slaveSocket != null)
                 {
