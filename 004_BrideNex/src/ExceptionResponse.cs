@@ -3,12 +3,12 @@ using BrideNex.Core;
 internal sealed class ExceptionResponse : ModbusRequest
 {
     private OperationResult.eQuality m_eQ;
-    private int m_details;
+    private int m_functionCode;
 
-    internal ExceptionResponse(int details, OperationResult.eQuality eQ)
+    internal ExceptionResponse(int functionCode, OperationResult.eQuality eQ)
     {
        this.m_eQ = eQ;
-       m_details = details;
+       m_functionCode = functionCode;
     }
 
     internal ExceptionResponse()
@@ -26,13 +26,13 @@ internal sealed class ExceptionResponse : ModbusRequest
         this.m_eQ = eQ;
     }
 
-    internal int GetExceptionCode()
+    internal int GetFunctionCode()
     {
-        return this.m_details;
+        return this.m_functionCode;
     }
 
-    internal void SetExceptionCode(int details)
+    internal void SetFunctionCode(int functionCode)
     {
-        this.m_details = details;
+        this.m_functionCode = functionCode;
     }
 }

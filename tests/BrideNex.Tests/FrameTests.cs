@@ -135,7 +135,7 @@ namespace BrideNex.Tests
       else
       {
         ExceptionResponse exception = (ExceptionResponse)request;
-        result = new IntegerResult(exception.GetExceptionCode(), exception.GetQuality());
+        result = new IntegerResult(exception.GetFunctionCode(), exception.GetQuality());
       }
       result.SetTransactionId(request.GetTransactionId());
       result.SetSlaveAddress(request.SlaveID);

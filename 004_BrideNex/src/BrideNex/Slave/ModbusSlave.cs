@@ -1277,9 +1277,9 @@ namespace BrideNex.Slave
                 //trying to do the modbus request
                 if (MBRequest is ExceptionResponse)
                 {
-                    // A request that failed to parse is answered with its own exception code and
+                    // A request that failed to parse is answered with its own function code and
                     // quality. The licence and range checks above are skipped for it.
-                    retVal = new IntegerResult(((ExceptionResponse)MBRequest).GetExceptionCode(), ((ExceptionResponse)MBRequest).GetQuality());
+                    retVal = new IntegerResult(((ExceptionResponse)MBRequest).GetFunctionCode(), ((ExceptionResponse)MBRequest).GetQuality());
                     return retVal;
                 }
 
