@@ -206,21 +206,21 @@ internal sealed class ModbusValueConverter
             case eByteOrder.CD_AB:
                 // Swaps the bytes inside each 16-bit register but keeps the register order, for
                 // devices whose words come low word first with high byte first.
-                byte[] newarray = new byte[_len];
-                newarray[0] = buf[1];
-                newarray[1] = buf[0];
-                newarray[2] = buf[3];
-                newarray[3] = buf[2];
-                buf = newarray;
+                byte[] bytesSwapped = new byte[_len];
+                bytesSwapped[0] = buf[1];
+                bytesSwapped[1] = buf[0];
+                bytesSwapped[2] = buf[3];
+                bytesSwapped[3] = buf[2];
+                buf = bytesSwapped;
                 break;
             case eByteOrder.BA_DC:
                 // Swaps the two 16-bit registers but keeps the byte order inside each one.
-                byte[] newarray1 = new byte[_len];
-                newarray1[0] = buf[2];
-                newarray1[1] = buf[3];
-                newarray1[2] = buf[0];
-                newarray1[3] = buf[1];
-                buf = newarray1;
+                byte[] registersSwapped = new byte[_len];
+                registersSwapped[0] = buf[2];
+                registersSwapped[1] = buf[3];
+                registersSwapped[2] = buf[0];
+                registersSwapped[3] = buf[1];
+                buf = registersSwapped;
                 break;
             case eByteOrder.DC_BA:
 
@@ -271,20 +271,20 @@ internal sealed class ModbusValueConverter
                 Array.Reverse(buf);
                 break;
             case eByteOrder.CD_AB:
-                byte[] newarray = new byte[_len];
-                newarray[0] = buf[1];
-                newarray[1] = buf[0];
-                newarray[2] = buf[3];
-                newarray[3] = buf[2];
-                buf = newarray;
+                byte[] bytesSwapped = new byte[_len];
+                bytesSwapped[0] = buf[1];
+                bytesSwapped[1] = buf[0];
+                bytesSwapped[2] = buf[3];
+                bytesSwapped[3] = buf[2];
+                buf = bytesSwapped;
                 break;
             case eByteOrder.BA_DC:
-                byte[] newarray1 = new byte[_len];
-                newarray1[0] = buf[2];
-                newarray1[1] = buf[3];
-                newarray1[2] = buf[0];
-                newarray1[3] = buf[1];
-                buf = newarray1;
+                byte[] registersSwapped = new byte[_len];
+                registersSwapped[0] = buf[2];
+                registersSwapped[1] = buf[3];
+                registersSwapped[2] = buf[0];
+                registersSwapped[3] = buf[1];
+                buf = registersSwapped;
                 break;
             case eByteOrder.DC_BA:
 
@@ -426,20 +426,20 @@ internal sealed class ModbusValueConverter
                 Array.Reverse(buf);
                 break;
             case eByteOrder.CD_AB:
-                byte[] newarray = new byte[_len];
-                newarray[0] = buf[1];
-                newarray[1] = buf[0];
-                newarray[2] = buf[3];
-                newarray[3] = buf[2];
-                buf = newarray;
+                byte[] bytesSwapped = new byte[_len];
+                bytesSwapped[0] = buf[1];
+                bytesSwapped[1] = buf[0];
+                bytesSwapped[2] = buf[3];
+                bytesSwapped[3] = buf[2];
+                buf = bytesSwapped;
                 break;
             case eByteOrder.BA_DC:
-                byte[] newarray1 = new byte[_len];
-                newarray1[0] = buf[2];
-                newarray1[1] = buf[3];
-                newarray1[2] = buf[0];
-                newarray1[3] = buf[1];
-                buf = newarray1;
+                byte[] registersSwapped = new byte[_len];
+                registersSwapped[0] = buf[2];
+                registersSwapped[1] = buf[3];
+                registersSwapped[2] = buf[0];
+                registersSwapped[3] = buf[1];
+                buf = registersSwapped;
                 break;
             case eByteOrder.DC_BA:
 
@@ -495,30 +495,30 @@ internal sealed class ModbusValueConverter
             case eByteOrder.CD_AB:
                 // Each register pair (0-1, 2-3, 4-5, 6-7) is swapped independently; the register
                 // sequence itself stays as received.
-                byte[] newarray = new byte[_len];
-                newarray[0] = buf[1];
-                newarray[1] = buf[0];
-                newarray[2] = buf[3];
-                newarray[3] = buf[2];
-                newarray[4] = buf[5];
-                newarray[5] = buf[4];
-                newarray[6] = buf[7];
-                newarray[7] = buf[6];
-                buf = newarray;
+                byte[] bytesSwapped = new byte[_len];
+                bytesSwapped[0] = buf[1];
+                bytesSwapped[1] = buf[0];
+                bytesSwapped[2] = buf[3];
+                bytesSwapped[3] = buf[2];
+                bytesSwapped[4] = buf[5];
+                bytesSwapped[5] = buf[4];
+                bytesSwapped[6] = buf[7];
+                bytesSwapped[7] = buf[6];
+                buf = bytesSwapped;
                 break;
             case eByteOrder.BA_DC:
                 // Registers 0 and 1 trade places, and so do registers 2 and 3. The two 32-bit
                 // halves themselves stay in their received order.
-                byte[] newarray1 = new byte[_len];
-                newarray1[0] = buf[2];
-                newarray1[1] = buf[3];
-                newarray1[2] = buf[0];
-                newarray1[3] = buf[1];
-                newarray1[4] = buf[6];
-                newarray1[5] = buf[7];
-                newarray1[6] = buf[4];
-                newarray1[7] = buf[5];
-                buf = newarray1;
+                byte[] registersSwapped = new byte[_len];
+                registersSwapped[0] = buf[2];
+                registersSwapped[1] = buf[3];
+                registersSwapped[2] = buf[0];
+                registersSwapped[3] = buf[1];
+                registersSwapped[4] = buf[6];
+                registersSwapped[5] = buf[7];
+                registersSwapped[6] = buf[4];
+                registersSwapped[7] = buf[5];
+                buf = registersSwapped;
                 break;
             case eByteOrder.DC_BA:
 
@@ -568,28 +568,28 @@ internal sealed class ModbusValueConverter
                 Array.Reverse(buf);
                 break;
             case eByteOrder.CD_AB:
-                byte[] newarray = new byte[_len];
-                newarray[0] = buf[1];
-                newarray[1] = buf[0];
-                newarray[2] = buf[3];
-                newarray[3] = buf[2];
-                newarray[4] = buf[5];
-                newarray[5] = buf[4];
-                newarray[6] = buf[7];
-                newarray[7] = buf[6];
-                buf = newarray;
+                byte[] bytesSwapped = new byte[_len];
+                bytesSwapped[0] = buf[1];
+                bytesSwapped[1] = buf[0];
+                bytesSwapped[2] = buf[3];
+                bytesSwapped[3] = buf[2];
+                bytesSwapped[4] = buf[5];
+                bytesSwapped[5] = buf[4];
+                bytesSwapped[6] = buf[7];
+                bytesSwapped[7] = buf[6];
+                buf = bytesSwapped;
                 break;
             case eByteOrder.BA_DC:
-                byte[] newarray1 = new byte[_len];
-                newarray1[0] = buf[2];
-                newarray1[1] = buf[3];
-                newarray1[2] = buf[0];
-                newarray1[3] = buf[1];
-                newarray1[4] = buf[6];
-                newarray1[5] = buf[7];
-                newarray1[6] = buf[4];
-                newarray1[7] = buf[5];
-                buf = newarray1;
+                byte[] registersSwapped = new byte[_len];
+                registersSwapped[0] = buf[2];
+                registersSwapped[1] = buf[3];
+                registersSwapped[2] = buf[0];
+                registersSwapped[3] = buf[1];
+                registersSwapped[4] = buf[6];
+                registersSwapped[5] = buf[7];
+                registersSwapped[6] = buf[4];
+                registersSwapped[7] = buf[5];
+                buf = registersSwapped;
                 break;
             case eByteOrder.DC_BA:
 
@@ -623,28 +623,28 @@ internal sealed class ModbusValueConverter
                 Array.Reverse(buf);
                 break;
             case eByteOrder.CD_AB:
-                byte[] newarray = new byte[_len];
-                newarray[0] = buf[1];
-                newarray[1] = buf[0];
-                newarray[2] = buf[3];
-                newarray[3] = buf[2];
-                newarray[4] = buf[5];
-                newarray[5] = buf[4];
-                newarray[6] = buf[7];
-                newarray[7] = buf[6];
-                buf = newarray;
+                byte[] bytesSwapped = new byte[_len];
+                bytesSwapped[0] = buf[1];
+                bytesSwapped[1] = buf[0];
+                bytesSwapped[2] = buf[3];
+                bytesSwapped[3] = buf[2];
+                bytesSwapped[4] = buf[5];
+                bytesSwapped[5] = buf[4];
+                bytesSwapped[6] = buf[7];
+                bytesSwapped[7] = buf[6];
+                buf = bytesSwapped;
                 break;
             case eByteOrder.BA_DC:
-                byte[] newarray1 = new byte[_len];
-                newarray1[0] = buf[2];
-                newarray1[1] = buf[3];
-                newarray1[2] = buf[0];
-                newarray1[3] = buf[1];
-                newarray1[4] = buf[6];
-                newarray1[5] = buf[7];
-                newarray1[6] = buf[4];
-                newarray1[7] = buf[5];
-                buf = newarray1;
+                byte[] registersSwapped = new byte[_len];
+                registersSwapped[0] = buf[2];
+                registersSwapped[1] = buf[3];
+                registersSwapped[2] = buf[0];
+                registersSwapped[3] = buf[1];
+                registersSwapped[4] = buf[6];
+                registersSwapped[5] = buf[7];
+                registersSwapped[6] = buf[4];
+                registersSwapped[7] = buf[5];
+                buf = registersSwapped;
                 break;
             case eByteOrder.DC_BA:
 
