@@ -239,17 +239,17 @@ namespace VALTABEX.Repository
 			string fqn = string.Empty;
 
 			// Forward slashes become backslashes so the name forms a Windows path.
-			string stDisk = requestedResource.Replace("/", "\\");
-			string fn = System.IO.Path.Combine(LocalResourcePath, stDisk);
+			string relativePath = requestedResource.Replace("/", "\\");
+			string fn = System.IO.Path.Combine(LocalResourcePath, relativePath);
 			data = TryReadFromDisk(fn);
 
 			fqn = fn;
 
 			if (data == null)
 			{
-				foreach (var protPath in AdditionalLocalResourcePaths)
+				foreach (var additionalPath in AdditionalLocalResourcePaths)
 				{
-					fn = System.IO.Path.Combine(protPath, stDisk);
+					fn = System.IO.Path.Combine(additionalPath, relativePath);
 					data = TryReadFromDisk(fn);
 
 					if (data != null)
@@ -286,19 +286,19 @@ namespace VALTABEX.Repository
 		/// Joins segments with dots; hyphens become underscores in folder segments only, not in the
 		/// file name. Example: "my-icons/a-b.png" gives base.my_icons.a-b.png.
 		/// </summary>
-		protected string GetResourceName(string baseNamespace, string[] zSegments)
+		protected string GetResourceName(string baseNamespace, string[] segments)
 		{
 			string ns = string.Empty;
 			
 			List<string> parts = new List<string>();
-			for (int i = 0; i < zSegments.Length; i++)
+			for (int i = 0; i < segments.Length; i++)
 			{
-				if (i < zSegments.Length - 1)
+				if (i < segments.Length - 1)
 				{
-					zSegments[i] = zSegments [i].Replace ('-', '_');
+					segments[i] = segments [i].Replace ('-', '_');
 				}
 				
-				parts.Add(zSegments[i].Replace('/', '.'));
+				parts.Add(segments[i].Replace('/', '.'));
 			}
 			ns = string.Join(".", parts.ToArray());
 			
