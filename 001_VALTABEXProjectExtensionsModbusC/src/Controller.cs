@@ -81,7 +81,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
 
         private readonly ResourceCache _ResourceCache = new ResourceCache(32 << 20); // 32 MB
 
-        private MethodCaller _MC = new MethodCaller();
+        private MethodCaller _MethodCaller = new MethodCaller();
 
         private string _VirtualPath = string.Empty;
 
@@ -244,20 +244,20 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
                 {
                     // convert possibly NIC connection Guid into current IP
                     Guid nicGuid = new Guid();
-                    string theIp = string.Empty;
+                    string localIp = string.Empty;
                     if (Guid.TryParse(Settings.B2ValtabexLocalIp, out nicGuid))
                     {
                         // only for a guid, a nic connection object is expected
-                        Func<string[], bool> matchOnly0 = (string[] oneNic) => (oneNic[0] == nicGuid.ToString("B").ToUpper());
-                        IEnumerable<string> ips0 = this.DataConnector.getNicInfo(true).StringValues.Where(matchOnly0).Select((oneNic) => { return (oneNic[2]); });
-                        theIp = ips0.FirstOrDefault();
+                        Func<string[], bool> matchesNic = (string[] oneNic) => (oneNic[0] == nicGuid.ToString("B").ToUpper());
+                        IEnumerable<string> nicIps = this.DataConnector.getNicInfo(true).StringValues.Where(matchesNic).Select((oneNic) => { return (oneNic[2]); });
+                        localIp = nicIps.FirstOrDefault();
                     }
                     else
                     {
-                        theIp = Settings.B2ValtabexLocalIp;
+                        localIp = Settings.B2ValtabexLocalIp;
                     }
 
-                    _B2Valtabex = new B2ValtabexAdapter(theIp, Settings.B2ValtabexLocalPort, 500, Settings.UseJsonCompression);
+                    _B2Valtabex = new B2ValtabexAdapter(localIp, Settings.B2ValtabexLocalPort, 500, Settings.UseJsonCompression);
                     _B2Valtabex.Logic = this._Logic;
                     this.DataConnector.DefaultValueDistributor = _B2Valtabex;
                     this.DataConnector.DefaultEventDistributor = _B2Valtabex;
@@ -425,7 +425,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
                     ResponseCarrier responseCarrier = new ResponseCarrier();
                     responseCarrier.Method.Name = rc.Method.Name;
                     responseCarrier.Method.Parameters = rc.Method.Parameters;
-                    responseCarrier.Method.Result = _MC.Invoke<object>(this._Logic, rc.Method.Name, (object[])rc.Method.Parameters);
+                    responseCarrier.Method.Result = _MethodCaller.Invoke<object>(this._Logic, rc.Method.Name, rc.Method.Parameters);
 
                     output = bs.SerializeObject(responseCarrier);
 
@@ -464,7 +464,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
                 if (mi != null)
                 {
                     // aggregate all values with keys like param(x) that have been included in the query string
-                    SortedDictionary<string, string> unSortedParams = new SortedDictionary<string, string>(Comparer<string>.Create((a, b) => a.Length != b.Length ? a.Length - b.Length : string.CompareOrdinal(a, b))); // sorted by its key, shorter keys first, so param10 follows param9
+                    SortedDictionary<string, string> sortedParams = new SortedDictionary<string, string>(Comparer<string>.Create((a, b) => a.Length != b.Length ? a.Length - b.Length : string.CompareOrdinal(a, b))); // sorted by its key, shorter keys first, so param10 follows param9
                     if (rsrcName.Contains("?"))
                     {
                         string queryString = rsrcName.Split(new char[] { '?' })[1];
@@ -478,22 +478,22 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
                             string[] keyValue = oneParameter.Split(new char[] { '=' });
                             if (keyValue.Length > 1)
                             {
-                                 unSortedParams[keyValue[0]] = HttpUtility.UrlDecode(keyValue[1], Encoding.UTF8); // decodes %20 etc
+                                 sortedParams[keyValue[0]] = HttpUtility.UrlDecode(keyValue[1], Encoding.UTF8); // decodes %20 etc
                             }
                         }
                     }
 
                     // switch from storing in dictionary to pass the required object[] array
-                    string[] paramValues = new string[unSortedParams.Count];
-                    unSortedParams.Values.CopyTo(paramValues, 0);
+                    string[] paramValues = new string[sortedParams.Count];
+                    sortedParams.Values.CopyTo(paramValues, 0);
 
                     // all values are string parameters for the invocation, will be converted to target method signature parameter types later
-                    InvokeTarget it = InvokeTarget.GetFromCache(mi);
-                    object[] iParameters = it.AssembleInvokeParameters(paramValues);
+                    InvokeTarget invokeTarget = InvokeTarget.GetFromCache(mi);
+                    object[] invokeParameters = invokeTarget.AssembleInvokeParameters(paramValues);
                     ResponseCarrier responseCarrier = new ResponseCarrier();
                     responseCarrier.Method.Name = callMethod;
-                    responseCarrier.Method.Parameters = iParameters;
-                    responseCarrier.Method.Result = _MC.Invoke<object>(this._Logic, callMethod, iParameters);
+                    responseCarrier.Method.Parameters = invokeParameters;
+                    responseCarrier.Method.Result = _MethodCaller.Invoke<object>(this._Logic, callMethod, invokeParameters);
 
                     IBasicSerializer bs = new BasicJsonSerializer();
                     output = bs.SerializeObject(responseCarrier);
@@ -549,7 +549,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
                 if (rsrcName.EndsWith("html")) // except the fixed debug* scripts, all other exchangeable content is also html, but only debug-dynamic.html is meant for it here
                 {
                     // aggregate all values with keys like param(x) that have been included in the query string
-                    SortedDictionary<string, string> unSortedParams = new SortedDictionary<string, string>(); // should be sorted by its key, allowed by using a sorted dictionary
+                    SortedDictionary<string, string> sortedParams = new SortedDictionary<string, string>(); // should be sorted by its key, allowed by using a sorted dictionary
                     foreach (var oneParameter in queryString.Split(new char[] { '&' }))
                     {
                         if (!oneParameter.StartsWith("param"))
@@ -560,18 +560,18 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
                         string[] keyValue = oneParameter.Split(new char[] { '=' });
                         if (keyValue.Length > 1)
                         {
-                            unSortedParams[keyValue[0]] = HttpUtility.UrlDecode(keyValue[1], Encoding.UTF8); // decodes %20 etc
+                            sortedParams[keyValue[0]] = HttpUtility.UrlDecode(keyValue[1], Encoding.UTF8); // decodes %20 etc
                         }
                     }
 
-                    if (unSortedParams.Count > 0) // if there is no param serve the standard fixfile
+                    if (sortedParams.Count > 0) // if there is no param serve the standard fixfile
                     {
                         // switch from storing in dictionary to pass the required object[] array
-                        string[] paramValues = new string[unSortedParams.Count];
-                        unSortedParams.Values.CopyTo(paramValues, 0);
+                        string[] paramValues = new string[sortedParams.Count];
+                        sortedParams.Values.CopyTo(paramValues, 0);
 
                         string embeddedHtml = Encoding.UTF8.GetString(debugHtml);
-                        string debugContent = this._MC.Invoke<string>(this._Logic, paramValues[0], new object[0]);
+                        string debugContent = this._MethodCaller.Invoke<string>(this._Logic, paramValues[0], new object[0]);
                         embeddedHtml = embeddedHtml.Replace("[ModbusConnect.Debug.Output]", debugContent);
 
                         debugHtml = Encoding.UTF8.GetBytes(embeddedHtml);
