@@ -16,7 +16,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
             // Matches only setting elements under applicationSettings and the section named after
             // Extension.Namespace plus ".Properties.Settings". A setting with no name attribute throws
             // NullReferenceException, and one with no value child makes First() throw.
-            var query1 =
+            var valueElements =
                 from setting in configFile.Descendants("applicationSettings")
                     .Descendants(VALTABEX.Project.Extensions.ModbusConnect.Extension.Namespace + ".Properties.Settings")
                     .Descendants("setting")
@@ -26,7 +26,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
             // Count() and First() each re-run the query, so the document is searched twice. The raw text
             // goes through Convert.ChangeType, so a value of "abc" read as int throws FormatException
             // instead of falling back to the default.
-            return query1.Count() > 0 ? (T)Convert.ChangeType(query1.First().Value, typeof(T)) : defaultValue;
+            return valueElements.Count() > 0 ? (T)Convert.ChangeType(valueElements.First().Value, typeof(T)) : defaultValue;
         }
         internal static string ReadString(this VALTABEX.Project.Extensions.ModbusConnect.Properties.Settings instance, string settingName, string defaultValue)
         {
@@ -54,16 +54,16 @@ namespace VALTABEX.Project.Extensions.ModbusConnect
         internal static bool SetSettingsValue<T>(this XDocument configFile, string elementName, T newValue, bool createIfMissing)
         {
             var result = true;
-            var query1 =
+            var valueElements =
                 from setting in configFile.Descendants("applicationSettings")
                     .Descendants(VALTABEX.Project.Extensions.ModbusConnect.Extension.Namespace + ".Properties.Settings")
                     .Descendants("setting")
                 where setting.Attribute("name").Value == elementName
                 select setting.Descendants("value").First();
 
-            if (query1.Count() > 0)
+            if (valueElements.Count() > 0)
             {
-                query1.First().SetValue(newValue);
+                valueElements.First().SetValue(newValue);
             }
             else
             {

@@ -93,7 +93,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic
                 countActive |= DebugEngine.AuditMethods.Where(m => m.Value).Select(m => m.Value).Count() > 0;
                 countActive |= DebugEngine.AuditTags.Where(t => t.Value).Select(t => t.Value).Count() > 0;
 
-                DebugEngine.AuditEnabled = countActive ? true : false;
+                DebugEngine.AuditEnabled = countActive;
 
                 if (DebugEngine.AuditEnabled)
                 {

@@ -207,7 +207,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             {
                 lock (this._ConfigurationLock)
                 {
-                    var source = configurationFilePath.EndsWith(".bin") ? (ModbusConfigurationBase)new ModbusConfigurationBin() : (ModbusConfigurationBase)new ModbusConfigurationIni();
+                    var source = configurationFilePath.EndsWith(".bin") ? (ModbusConfigurationBase)new ModbusConfigurationBin() : new ModbusConfigurationIni();
                     if (source.Initialize(configurationFilePath, false))
                     {
                         var loadedDevices = source.Load();
