@@ -112,16 +112,16 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
             try
             {
                 // Check file target path
-                String xmlFilePath = setup[0].ToString();
-                if ((setup.Length > 1 ? Convert.ToBoolean(setup[1]) : false) && !File.Exists(xmlFilePath))
+                String binFilePath = setup[0].ToString();
+                if ((setup.Length > 1 ? Convert.ToBoolean(setup[1]) : false) && !File.Exists(binFilePath))
                 {
                     return result;
                 }
-                if (!Directory.Exists(Path.GetDirectoryName(xmlFilePath)))
+                if (!Directory.Exists(Path.GetDirectoryName(binFilePath)))
                 {
                     return result;
                 }
-                _BinFilePath = xmlFilePath;
+                _BinFilePath = binFilePath;
                 result = true;
             }
             catch (Exception ex)

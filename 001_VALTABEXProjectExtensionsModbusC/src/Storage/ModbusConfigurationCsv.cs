@@ -124,7 +124,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
 
             try
             {
-                int deviceParameters = SimpleModbusDevice.ConfigurationStringElementCount;
+                int deviceColumnCount = SimpleModbusDevice.ConfigurationStringElementCount;
 
                 using (StreamReader sr = new StreamReader(_CsvFile))
                 {
@@ -149,15 +149,15 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
 
                         // Lines with fewer fields than a device needs, blank lines included, are
                         // skipped.
-                        if (parts.Length < deviceParameters)
+                        if (parts.Length < deviceColumnCount)
                         {
                             continue;
                         }
 
                         // The fields are joined again with tabs, so semicolon files reach the same
                         // parsers as tab files.
-                        string dev = String.Join("\t", parts.Take(deviceParameters));
-                        SimpleModbusDevice device = SimpleModbusDevice.FromConfigurationString(null, dev, '\t');
+                        string deviceParameters = String.Join("\t", parts.Take(deviceColumnCount));
+                        SimpleModbusDevice device = SimpleModbusDevice.FromConfigurationString(null, deviceParameters, '\t');
                         if (device != null)
                         {
                             // Repeated device columns on later lines map to the first device with
@@ -175,12 +175,12 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
                                 device = modbusConfiguration[device.Tag];
                             }
 
-                            string obj = String.Join("\t", parts.Skip(deviceParameters));
-                            SimpleModbusObject obi = SimpleModbusObject.FromConfigurationString(null, obj, '\t');
+                            string objectParameters = String.Join("\t", parts.Skip(deviceColumnCount));
+                            SimpleModbusObject obj = SimpleModbusObject.FromConfigurationString(null, objectParameters, '\t');
                             // Objects whose identifier is already taken on the device are dropped.
-                            if (device.IsObjectIdentifierAvailable(obi))
+                            if (device.IsObjectIdentifierAvailable(obj))
                             {
-	                            device.AddObject(obi).SortIndex = sortIndex++;
+	                            device.AddObject(obj).SortIndex = sortIndex++;
                             }
                         }
                     }

@@ -37,10 +37,10 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine.Driver
                 TypeConverter ValueConverter = TypeDescriptor.GetConverter(ValueNetType);
 
                 //Get single / multi value mode
-                char[] CR = "\n".ToCharArray();
+                char[] LF = "\n".ToCharArray();
                 // Windows line endings are normalised and trailing newlines dropped, so
                 // "1\r\n2\r\n" gives two values; an empty line in the middle still fails.
-                string[] Lines = ValueString.Replace("\r\n", "\n").TrimEnd(CR).Split(CR);
+                string[] Lines = ValueString.Replace("\r\n", "\n").TrimEnd(LF).Split(LF);
 
                 //Convert Lines to values of the selected network type
                 foreach (string TextValue in Lines) {
