@@ -21,7 +21,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
 
         /// <summary>
         /// This event is triggered when a client initiates a subscription to this property.
-        /// Handlers of this event will be invoked back at <see cref="SimpleModbusDevice.Dae_OnSubscribe"/>.
+        /// No handler in the server subscribes to it.
         /// </summary>
         public event SubscribeEvent OnSubscribe;
 
@@ -395,7 +395,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
                     Value.ToString(),
                     Tools.TimeToSecSince1904(TimeStamp),
                     (int)Quality,
-                    2 //this gets changed for ValtabexSpecific objects (READING, WRITING, and ERROR) within SimpleModbusDevice.Dae_OnDistribute(string, bool, SimpleModbusObject, string, object)
+                    2 // the same for every object, ValtabexSpecific ones included
                     );
             }
             catch (Exception ex)
