@@ -52,8 +52,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -79,8 +79,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return new { tags };
         }
@@ -164,8 +164,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -193,8 +193,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -252,8 +252,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -270,8 +270,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
         }
 
@@ -286,8 +286,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             catch (Exception ex)
             {
                 result.SetBoolValue(0, false);
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -311,8 +311,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -332,8 +332,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -351,8 +351,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -370,8 +370,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -411,8 +411,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
                 }
                 catch (Exception ex)
                 {
-                    var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                    DebugEngine.CreateLogEntry(m + ex.Message);
+                    var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                    DebugEngine.CreateLogEntry(methodName + ex.Message);
                 }
                 if (DebugEngine.WantMethodAudit("updateSubscriptionChunk")) DebugEngine.CreateLogEntry("updateSubscriptionChunk\tEND\t" + clientLocation, EventLogEntryType.SuccessAudit);
                 return result;
@@ -465,8 +465,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
                     }
                     catch (Exception ex)
                     {
-                        var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                        DebugEngine.CreateLogEntry(m + ex.Message);
+                        var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                        DebugEngine.CreateLogEntry(methodName + ex.Message);
                     }
                 }
                 try
@@ -495,8 +495,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
                 }
                 catch (Exception ex)
                 {
-                    var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                    DebugEngine.CreateLogEntry(m + ex.Message);
+                    var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                    DebugEngine.CreateLogEntry(methodName + ex.Message);
                 }
                 foreach (var modbusDevice in modbusDevicesToActOn)
                 {
@@ -549,15 +549,15 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
                     }
                     catch (Exception ex)
                     {
-                        var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                        DebugEngine.CreateLogEntry(m + ex.Message);
+                        var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                        DebugEngine.CreateLogEntry(methodName + ex.Message);
                     }
                 }
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -572,8 +572,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -596,8 +596,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
             }
             return result;
         }
@@ -648,8 +648,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
                 this.LastException = ex;
             }
         }
@@ -664,8 +664,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
                 this.LastException = ex;
             }
         }
@@ -689,8 +689,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
                 this.LastException = ex;
                 success = false;
             }
@@ -714,8 +714,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var m = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(m + ex.Message);
+                var methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message);
                 this.LastException = ex;
             }
             finally

@@ -170,8 +170,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var tag = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(tag + ex.Message, EventLogEntryType.Error);
+                var methodName = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
 
             return result;
@@ -366,8 +366,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var tag = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(tag + ex.Message, EventLogEntryType.Error);
+                var methodName = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
             finally
             {
@@ -492,8 +492,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var tag = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(tag + ex.Message, EventLogEntryType.Error);
+                var methodName = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
             return result;
         }
@@ -607,8 +607,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var tag = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(tag + ex.Message, EventLogEntryType.Error);
+                var methodName = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
         }
 

@@ -177,8 +177,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var tag = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(tag + ex.Message, EventLogEntryType.Error);
+                var methodName = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
 
             return result;
@@ -245,8 +245,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var tag = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(tag + ex.Message, EventLogEntryType.Error);
+                var methodName = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
 
             return result;
@@ -267,8 +267,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var tag = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(tag + ex.Message, EventLogEntryType.Error);
+                var methodName = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
 
             return result;
@@ -299,8 +299,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var tag = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(tag + ex.Message, EventLogEntryType.Error);
+                var methodName = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
 
             return result;
@@ -346,8 +346,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                var tag = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(tag + ex.Message, EventLogEntryType.Error);
+                var methodName = string.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
         }
     }
