@@ -51,8 +51,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
 			}
 			catch (Exception Ex)
 			{
-				string caption = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-				DebugEngine.CreateLogEntry(caption + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+				string methodName = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+				DebugEngine.CreateLogEntry(methodName + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
 			}
 
 			return retval;
@@ -72,8 +72,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
 			}
 			catch (Exception Ex)
 			{
-				string caption = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-				DebugEngine.CreateLogEntry(caption + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+				string methodName = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+				DebugEngine.CreateLogEntry(methodName + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
 			}
 
             return retval;
@@ -106,8 +106,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
             }
 			catch (Exception Ex)
 			{
-				string caption = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-				DebugEngine.CreateLogEntry(caption + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+				string methodName = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+				DebugEngine.CreateLogEntry(methodName + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
 			}
             
             return retval;
@@ -188,8 +188,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
             }
 			catch (Exception Ex)
 			{
-				string caption = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-				DebugEngine.CreateLogEntry(caption + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+				string methodName = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+				DebugEngine.CreateLogEntry(methodName + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
 			}
 
             return modbusConfiguration;

@@ -56,8 +56,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
             }
 			catch (Exception Ex)
 			{
-				string caption = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-				DebugEngine.CreateLogEntry(caption + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+				string methodName = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+				DebugEngine.CreateLogEntry(methodName + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
 			}
 
             return retval;
@@ -78,8 +78,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
 			}
 			catch (Exception Ex)
 			{
-				string caption = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-				DebugEngine.CreateLogEntry(caption + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+				string methodName = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+				DebugEngine.CreateLogEntry(methodName + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
 			}
 
 			return retval;
@@ -114,8 +114,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
 			}
 			catch (Exception Ex)
 			{
-				string caption = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-				DebugEngine.CreateLogEntry(caption + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+				string methodName = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+				DebugEngine.CreateLogEntry(methodName + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
 			}
 
             return retval;
@@ -159,8 +159,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Storage
 			}
 			catch (Exception Ex)
 			{
-				string caption = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
-				DebugEngine.CreateLogEntry(caption + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+				string methodName = String.Format("[{0}] ", MethodInfo.GetCurrentMethod().Name);
+				DebugEngine.CreateLogEntry(methodName + Ex.Message, System.Diagnostics.EventLogEntryType.Error);
 			}
 
             return modbusConfiguration;

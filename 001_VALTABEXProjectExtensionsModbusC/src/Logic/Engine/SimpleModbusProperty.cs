@@ -128,8 +128,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                string extMtdName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(extMtdName + ex.Message, EventLogEntryType.Error);
+                string methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
         }
 
@@ -208,8 +208,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                string extMtdName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(extMtdName + ex.Message, EventLogEntryType.Error);
+                string methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
 
             return property;
@@ -400,8 +400,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                string extMtdName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(extMtdName + ex.Message, EventLogEntryType.Error);
+                string methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
 
             return CovNotification;
@@ -465,8 +465,8 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
             }
             catch (Exception ex)
             {
-                string extMtdName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
-                DebugEngine.CreateLogEntry(extMtdName + ex.Message, EventLogEntryType.Error);
+                string methodName = String.Format("[{0}] ", MethodBase.GetCurrentMethod().Name);
+                DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
         }
 
