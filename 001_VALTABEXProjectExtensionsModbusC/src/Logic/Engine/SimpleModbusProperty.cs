@@ -384,11 +384,11 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
         /// </summary>
         public string AssembleValueString(string senderIp)
         {
-            string CovNotification = string.Empty;
+            string covNotification = string.Empty;
 
             try
             {
-                CovNotification = string.Format(
+                covNotification = string.Format(
                     "0|~°{0}|~°{1}|#°{2}|#°{3}|#°{4}|#°{5}",
                     senderIp,
                     Tag,
@@ -404,7 +404,7 @@ namespace VALTABEX.Project.Extensions.ModbusConnect.Logic.Engine
                 DebugEngine.CreateLogEntry(methodName + ex.Message, EventLogEntryType.Error);
             }
 
-            return CovNotification;
+            return covNotification;
         }
 
         /// <summary>
