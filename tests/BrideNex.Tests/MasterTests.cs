@@ -293,7 +293,7 @@ namespace BrideNex.Tests
     public void OptimizedBuildKeepsEachReadWithin125Registers()
     {
       ReadRequestCollection requests = new ReadRequestCollection();
-      requests.Optmize = true;
+      requests.Optimize = true;
       requests.AddReadRequest("a", ReadRequestBuilder.Create(1, HR, 0, eDataType.USHORT, 100));
       requests.AddReadRequest("b", ReadRequestBuilder.Create(1, HR, 100, eDataType.FLOAT, 20));
 

@@ -15,10 +15,10 @@ namespace BrideNex.Master
         #region Private Fields
 
         /// <summary>
-        /// Despite its name, true means the built list matches the current requests. IsBuilt
-        /// returns it, and add and remove set it back to false.
+        /// True when the built list matches the current requests. IsBuilt returns it, and add
+        /// and remove set it back to false.
         /// </summary>
-        private bool isModified;
+        private bool isBuilt;
         /// <summary>
         /// True only after an optimized build. Any add or remove resets it.
         /// </summary>
@@ -38,7 +38,7 @@ namespace BrideNex.Master
 
         public ReadRequestCollection()
         {
-            isModified = false;
+            isBuilt = false;
         }
 
         #endregion Public Constructors
@@ -75,7 +75,7 @@ namespace BrideNex.Master
         /// by address and merged into combined read ranges. 
         /// 
         /// </summary>
-        public bool Optmize
+        public bool Optimize
         {
             get { return optimizeRead; }
             set { optimizeRead = value; }
@@ -107,7 +107,7 @@ namespace BrideNex.Master
                 {
                     // Clearing both flags makes the next BuildRequests rebuild from scratch.
                     isOptimize = false;
-                    this.isModified = false;
+                    this.isBuilt = false;
                     if (activeRequest1.Length != 0)
                     {
                         this.activeRequest1 = new ReadRequest[0];
@@ -134,7 +134,7 @@ namespace BrideNex.Master
                 {
                     readRequest.Remove(RequestKey);
                     this.isOptimize = false;
-                    this.isModified = false;
+                    this.isBuilt = false;
                     return true;
                 }
                 else
@@ -150,7 +150,7 @@ namespace BrideNex.Master
 
         internal bool IsBuilt()
         {
-            return this.isModified;
+            return this.isBuilt;
         }
 
         internal ReadRequest[] GetBuiltRequests()
@@ -172,7 +172,7 @@ namespace BrideNex.Master
         internal void BuildRequests(eRegisterMode ModeType)
         {
 
-            if (!this.isModified)
+            if (!this.isBuilt)
             {
                 // Results are cleared first because AddResult uses Dictionary.Add, which would
                 // throw on keys left over from an earlier build.
@@ -183,108 +183,108 @@ namespace BrideNex.Master
                     ReadRequest[] value = new ReadRequest[this.readRequest.Values.Count];
                     this.readRequest.Values.CopyTo(value, 0);
 
-                    // Merging and quantity changes act on the clones in temp, not on the entries
-                    // in readRequest.
-                    ReadRequest[] temp = new ReadRequest[value.Length];
+                    // Merging and quantity changes act on these clones, not on the entries in
+                    // readRequest.
+                    ReadRequest[] clones = new ReadRequest[value.Length];
                     for (int i = 0; i < value.Length; i++)
                     {
                         this.ReadResults.AddResult(value[i]);
-                        temp[i] = value[i].Clone();
+                        clones[i] = value[i].Clone();
                     }
                     long key;
-                    Array array = Array.CreateInstance(typeof(long), temp.Length);
-                    for (int j = 0; j < temp.Length; j++)
+                    Array array = Array.CreateInstance(typeof(long), clones.Length);
+                    for (int j = 0; j < clones.Length; j++)
                     {
                         // The sort key orders by slave, then function, then address. For slave 1,
                         // address 40, the key is 2*100000000000 + function*1000000 + 40. Addresses
                         // must stay below 1000000, or they spill into the function part and break
                         // the order.
-                        long num5 = (temp[j].SlaveID + 1) *100000000000;
-                        long num3 = (long)temp[j].Function* 1000000;
-                        key = num5 + num3 + temp[j].ReadAddress;
+                        long slaveKey = (clones[j].SlaveID + 1) *100000000000;
+                        long functionKey = (long)clones[j].Function* 1000000;
+                        key = slaveKey + functionKey + clones[j].ReadAddress;
                         array.SetValue(key, j);
                     }
-                    // Sorts temp in step with the keys, so requests for the same slave and
+                    // Sorts the clones in step with the keys, so requests for the same slave and
                     // function end up next to each other in ascending address order.
-                    Array.Sort(array, temp);
+                    Array.Sort(array, clones);
 
                     //Optimizes the Address ranges based on functional code
                     int index = 0;
-                    foreach (ReadRequest request3 in temp)
+                    foreach (ReadRequest item in clones)
                     {
-                        bool state = false;
+                        bool canMerge = false;
                         // Merging only ever looks at the last built read, and only when slave and
                         // function match. index always equals activeRequest.Count here.
-                        if (((this.activeRequest.Count > 0) && (this.activeRequest[index - 1].Function == request3.Function)) && (this.activeRequest[index - 1].SlaveID == request3.SlaveID))
+                        if (((this.activeRequest.Count > 0) && (this.activeRequest[index - 1].Function == item.Function)) && (this.activeRequest[index - 1].SlaveID == item.SlaveID))
                         {
-                            if ((request3.Function == eMBFunction.F01_Read_Coils) || (request3.Function == eMBFunction.F02_Read_Discrete_Inputs))
+                            if ((item.Function == eMBFunction.F01_Read_Coils) || (item.Function == eMBFunction.F02_Read_Discrete_Inputs))
                             {
 
-                                int ReadAddress = 0;
+                                int previousEnd = 0;
                                 int total = activeRequest[index - 1].Quantity;
-                                ReadAddress = activeRequest[index - 1].ReadAddress + total;
+                                previousEnd = activeRequest[index - 1].ReadAddress + total;
                                 // For a previous read at 10 with 20 coils: end 30, minus 20 % 2016
                                 // gives 10, so a request at address 136 or lower is merged.
-                                ReadAddress -= total % 2016;
-                                if (request3.ReadAddress <= (ReadAddress + 126))
+                                previousEnd -= total % 2016;
+                                if (item.ReadAddress <= (previousEnd + 126))
                                 {
-                                    state = true;
+                                    canMerge = true;
                                 }
                             }
                             else
                             {
-                                int a = 0;
-                                int b = 0;
-                                // c is the register count of this request, as the merge below
+                                int previousEnd = 0;
+                                int previousCount = 0;
+                                // itemCount is the register count of this request, as the merge below
                                 // counts it: booleans by the bytes their bits span.
-                                bool bits = request3.mTarget_Datatype == eDataType.BOOLEAN;
-                                int c = bits ? ModbusValueConverter.CountBytesForBits(request3.StartBit, request3.Quantity) : request3.Quantity;
+                                bool bits = item.mTarget_Datatype == eDataType.BOOLEAN;
+                                int itemCount = bits ? ModbusValueConverter.CountBytesForBits(item.StartBit, item.Quantity) : item.Quantity;
                                 switch (ModeType)
                                 {
                                     case eRegisterMode._16Bit:
-                                        b = ModbusValueConverter.ToRegisterCount(this.activeRequest[index - 1].Target_Datatype, this.activeRequest[index - 1].Quantity);
-                                        c = ModbusValueConverter.ToRegisterCount(bits ? eDataType.BYTE : request3.mTarget_Datatype, c);
+                                        previousCount = ModbusValueConverter.ToRegisterCount(this.activeRequest[index - 1].Target_Datatype, this.activeRequest[index - 1].Quantity);
+                                        itemCount = ModbusValueConverter.ToRegisterCount(bits ? eDataType.BYTE : item.mTarget_Datatype, itemCount);
                                         break;
                                     case eRegisterMode._32Bit:
-                                        b = ModbusValueConverter.ToAlignedRegisterCount(this.activeRequest[index - 1].Target_Datatype, this.activeRequest[index - 1].Quantity);
-                                        c = ModbusValueConverter.ToAlignedRegisterCount(bits ? eDataType.BYTE : request3.mTarget_Datatype, c);
+                                        previousCount = ModbusValueConverter.ToAlignedRegisterCount(this.activeRequest[index - 1].Target_Datatype, this.activeRequest[index - 1].Quantity);
+                                        itemCount = ModbusValueConverter.ToAlignedRegisterCount(bits ? eDataType.BYTE : item.mTarget_Datatype, itemCount);
                                         break;
                                 }
-                                a = this.activeRequest[index - 1].ReadAddress + b;
+                                previousEnd = this.activeRequest[index - 1].ReadAddress + previousCount;
                                 // Same check for registers, using the register count from the
                                 // mode, and keeping the merged read within 125 registers. For a
                                 // previous read at 100 with 10 registers: 110 - 10 = 100, so a
                                 // request that ends by 225 is merged.
-                                a -= b % 126;
-                                if (request3.ReadAddress + c <= (a + 125))
+                                previousEnd -= previousCount % 126;
+                                if (item.ReadAddress + itemCount <= (previousEnd + 125))
                                 {
-                                    state = true;
+                                    canMerge = true;
                                 }                                                           
                             }
                         }
-                        if ((this.activeRequest.Count > 0) & state)
+                        if ((this.activeRequest.Count > 0) & canMerge)
                         {
                             ReadRequest request = this.activeRequest[index - 1];
                             // The sort is ascending, so this lower-address branch only matters if
                             // keys tie.
-                            if (request.ReadAddress > request3.ReadAddress)
+                            if (request.ReadAddress > item.ReadAddress)
                             {
-                                request.ReadAddress = request3.ReadAddress;
+                                request.ReadAddress = item.ReadAddress;
                             }
-                            int num8 = 0;
+                            int itemEnd = 0;
                             // Boolean items kept in holding or input registers are measured by the
                             // bytes their bits span from StartBit, converted to registers, not by
                             // item count.
-                            if ((request3.mTarget_Datatype == eDataType.BOOLEAN) && ((request3.Function == eMBFunction.F03_Read_Holding_Registers) || (request3.Function == eMBFunction.F04_Read_Input_Register)))
+                            if ((item.mTarget_Datatype == eDataType.BOOLEAN) && ((item.Function == eMBFunction.F03_Read_Holding_Registers) || (item.Function == eMBFunction.F04_Read_Input_Register)))
                             {
                                 switch (ModeType)
                                 {
                                     case eRegisterMode._16Bit:
-                                        num8 = request3.ReadAddress + ModbusValueConverter.ToRegisterCount(eDataType.BYTE, ModbusValueConverter.CountBytesForBits(request3.StartBit, request3.Quantity));
+                                        itemEnd = item.ReadAddress + ModbusValueConverter.ToRegisterCount(eDataType.BYTE, ModbusValueConverter.CountBytesForBits(item.StartBit, item.Quantity));
                                         break;
 
                                     case eRegisterMode._32Bit:
-                                        num8 = request3.ReadAddress + ModbusValueConverter.ToAlignedRegisterCount(eDataType.BYTE, ModbusValueConverter.CountBytesForBits(request3.StartBit, request3.Quantity));
+                                        itemEnd = item.ReadAddress + ModbusValueConverter.ToAlignedRegisterCount(eDataType.BYTE, ModbusValueConverter.CountBytesForBits(item.StartBit, item.Quantity));
                                         break;
                                 }
                             }
@@ -293,21 +293,21 @@ namespace BrideNex.Master
                                 switch (ModeType)
                                 {
                                     case eRegisterMode._16Bit:
-                                        num8 = request3.ReadAddress + ModbusValueConverter.ToRegisterCount(request3.mTarget_Datatype, request3.Quantity);
+                                        itemEnd = item.ReadAddress + ModbusValueConverter.ToRegisterCount(item.mTarget_Datatype, item.Quantity);
                                         break;
                                     case eRegisterMode._32Bit:
-                                        num8 = request3.ReadAddress + ModbusValueConverter.ToAlignedRegisterCount(request3.mTarget_Datatype, request3.Quantity);
+                                        itemEnd = item.ReadAddress + ModbusValueConverter.ToAlignedRegisterCount(item.mTarget_Datatype, item.Quantity);
                                         break;
                                 }
                             }
 
 
-                            int num2 = request.ReadAddress + request.Quantity;
+                            int mergedEnd = request.ReadAddress + request.Quantity;
                             // The merged read only grows. A request that lies fully inside it
                             // leaves the quantity unchanged.
-                            if (num8 > num2)
+                            if (itemEnd > mergedEnd)
                             {
-                                request.SetQuantity(num8 - request.ReadAddress);
+                                request.SetQuantity(itemEnd - request.ReadAddress);
                             }
                             this.activeRequest[index - 1] = request;
                         }
@@ -316,25 +316,25 @@ namespace BrideNex.Master
                             // The request is added before its quantity is converted, so the list
                             // holds the same object that SetQuantity then changes from items to
                             // registers.
-                            this.activeRequest.Add(request3);
-                            if ((request3.Function == eMBFunction.F01_Read_Coils) || (request3.Function == eMBFunction.F02_Read_Discrete_Inputs))
+                            this.activeRequest.Add(item);
+                            if ((item.Function == eMBFunction.F01_Read_Coils) || (item.Function == eMBFunction.F02_Read_Discrete_Inputs))
                             {
                                 // Coil and discrete input reads always keep a boolean target type
                                 // and an unchanged quantity.
                                 this.activeRequest[index].mTarget_Datatype = eDataType.BOOLEAN;
                             }
-                            else if ((request3.Function == eMBFunction.F03_Read_Holding_Registers) || (request3.Function == eMBFunction.F04_Read_Input_Register))
+                            else if ((item.Function == eMBFunction.F03_Read_Holding_Registers) || (item.Function == eMBFunction.F04_Read_Input_Register))
                             {
-                                if (request3.Target_Datatype == eDataType.BOOLEAN)
+                                if (item.Target_Datatype == eDataType.BOOLEAN)
                                 {
                                     switch (ModeType)
                                     {
                                         case eRegisterMode._16Bit:
-                                            request3.SetQuantity(ModbusValueConverter.ToRegisterCount(eDataType.BYTE, ModbusValueConverter.CountBytesForBits(request3.StartBit, request3.Quantity)));
+                                            item.SetQuantity(ModbusValueConverter.ToRegisterCount(eDataType.BYTE, ModbusValueConverter.CountBytesForBits(item.StartBit, item.Quantity)));
                                             break;
 
                                         case eRegisterMode._32Bit:
-                                            request3.SetQuantity(ModbusValueConverter.ToAlignedRegisterCount(eDataType.BYTE, ModbusValueConverter.CountBytesForBits(request3.StartBit, request3.Quantity)));
+                                            item.SetQuantity(ModbusValueConverter.ToAlignedRegisterCount(eDataType.BYTE, ModbusValueConverter.CountBytesForBits(item.StartBit, item.Quantity)));
                                             break;
                                     }
                                 }
@@ -343,10 +343,10 @@ namespace BrideNex.Master
                                     switch (ModeType)
                                     {
                                         case eRegisterMode._16Bit:
-                                            request3.SetQuantity(ModbusValueConverter.ToRegisterCount(request3.Target_Datatype, request3.Quantity));
+                                            item.SetQuantity(ModbusValueConverter.ToRegisterCount(item.Target_Datatype, item.Quantity));
                                             break;
                                         case eRegisterMode._32Bit:
-                                            request3.SetQuantity(ModbusValueConverter.ToAlignedRegisterCount(request3.Target_Datatype, request3.Quantity));
+                                            item.SetQuantity(ModbusValueConverter.ToAlignedRegisterCount(item.Target_Datatype, item.Quantity));
                                             break;
                                     }
                                 }
@@ -360,11 +360,11 @@ namespace BrideNex.Master
                         bool isAvailable = false;
                         // The offset is the position of the built read that contains this item,
                         // whether that read was just added or just extended.
-                        this.ReadResults.GetReadItemResult(request3.RequestKey, out isAvailable).SetOffset((this.activeRequest.Count - 1));
+                        this.ReadResults.GetReadItemResult(item.RequestKey, out isAvailable).SetOffset((this.activeRequest.Count - 1));
                     }
 
                     isOptimize = true;
-                    isModified = true;
+                    isBuilt = true;
                 }
                 else
                 {
@@ -389,7 +389,7 @@ namespace BrideNex.Master
                         this.ReadResults.GetReadItemResult(value.RequestKey, out isAvailable).SetOffset((this.activeRequest.Count - 1));
                     }
                     this.isOptimize = false;
-                    this.isModified = true;                  
+                    this.isBuilt = true;                  
                 }
             }
         }
