@@ -182,17 +182,17 @@ internal sealed class AsciiModbusListener : ModbusListener
                 && aktuellerFrame[0] == this.SlaveID
                 && frame.TryParseRequest(aktuellerFrame))
             {
-                mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(frame, this._RegisterMode);
+                mr = BrideNex.Core.RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(frame, this._RegisterMode);
             }
             else
             {
-                mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(aktuellerFrame);
+                mr = BrideNex.Core.RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(aktuellerFrame);
             }
         }
         catch (Exception ex)
         {
             this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, ex.Message + Environment.NewLine + ex.StackTrace, eLogLevel.Error));
-            mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(new byte[0]);
+            mr = BrideNex.Core.RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(new byte[0]);
         }
         mr.SetIdentifier(portName);
         this.OnResponse(mr);

@@ -259,12 +259,12 @@ internal sealed class SerialModbusListener : ModbusListener
                 // a parsed request; anything else is passed on as raw bytes.
                 if (!CrcIsInvalid && !IsForeignOrBroadcast && frame.TryParseRequest(aktuellerFrame))
                 {
-                    mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(frame, this._RegisterMode);
+                    mr = BrideNex.Core.RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(frame, this._RegisterMode);
                     mr.SetIdentifier(portName);
                 }
                 else
                 {
-                    mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(aktuellerFrame);
+                    mr = BrideNex.Core.RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(aktuellerFrame);
                     mr.SetIdentifier(portName);
                 }
                 this.OnResponse(mr);
@@ -273,7 +273,7 @@ internal sealed class SerialModbusListener : ModbusListener
             {
                 // Even an empty or aborted read produces a request, so OnResponse always runs once
                 // for each receive thread.
-                ModbusRequest mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(new byte[0]);
+                ModbusRequest mr = BrideNex.Core.RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(new byte[0]);
                 mr.SetIdentifier(portName);
                 this.OnResponse(mr);
             }
@@ -283,7 +283,7 @@ internal sealed class SerialModbusListener : ModbusListener
             this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, ex.Message + Environment.NewLine + ex.StackTrace, eLogLevel.Error));
 
             // Exceptions also end in an empty request, for the same reason.
-            ModbusRequest mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(new byte[0]);
+            ModbusRequest mr = BrideNex.Core.RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(new byte[0]);
             mr.SetIdentifier(portName);
             this.OnResponse(mr);
         }

@@ -318,12 +318,12 @@ internal sealed partial class TcpModbusListener : ModbusListener
         _statistics.RecordIncomingBytes((uint)e.GetReceivedBytes().Count);
         if (mbap.TryParseRequest(e.GetReceivedBytes().ToArray()))
         {
-            mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(mbap, this._RegisterMode);
+            mr = BrideNex.Core.RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(mbap, this._RegisterMode);
             mr.SetIdentifier(e.GetAdapterId().ToString());
         }
         else
         {
-            mr = BrideNex.Core.RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(e.GetReceivedBytes().ToArray());
+            mr = BrideNex.Core.RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(e.GetReceivedBytes().ToArray());
             mr.SetIdentifier(e.GetAdapterId().ToString());
         }
         this.OnResponse(mr);

@@ -122,19 +122,19 @@ internal sealed class UdpModbusListener : ModbusListener
                 ModbusFrame mbap = new ModbusFrame(eTypeOfCommunication.TCP, registermode);
                 if (mbap.TryParseRequest(modbusapu))
                 {
-                    modbusreq = RequestBuilder.BuilderPlaceholder.CreateRequest(mbap, registermode);
+                    modbusreq = RequestBuilder.FrameRequestBuilder.CreateRequest(mbap, registermode);
                     modbusreq.SetIdentifier(tempRemoteEP);
                 }
                 else
                 {
-                    modbusreq = RequestBuilder.BuilderPlaceholder.CreateRequest(modbusapu);
+                    modbusreq = RequestBuilder.FrameRequestBuilder.CreateRequest(modbusapu);
                     modbusreq.SetIdentifier(tempRemoteEP);
                 }
                 ActivateHandler(modbusreq);
             }
             else
             {
-                ModbusRequest newModbusRequest = RequestBuilder.BuilderPlaceholder.CreateRequest(new Byte[0]);
+                ModbusRequest newModbusRequest = RequestBuilder.FrameRequestBuilder.CreateRequest(new Byte[0]);
                 newModbusRequest.SetIdentifier(tempRemoteEP);
                 ActivateHandler(newModbusRequest);
             }
@@ -146,7 +146,7 @@ internal sealed class UdpModbusListener : ModbusListener
         {
             // Loggen:
             SetLastLogEntry(new LogEntry(DateTime.Now, logsource + " [" + Name, ex.Message + Environment.NewLine + ex.StackTrace, eLogLevel.Error));
-            ModbusRequest newModbusRequest = RequestBuilder.BuilderPlaceholder.CreateRequest(new Byte[0]);
+            ModbusRequest newModbusRequest = RequestBuilder.FrameRequestBuilder.CreateRequest(new Byte[0]);
             newModbusRequest.SetIdentifier(tempRemoteEP);
             ActivateHandler(newModbusRequest);
         }

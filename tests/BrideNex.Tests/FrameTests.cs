@@ -57,7 +57,7 @@ namespace BrideNex.Tests
     {
       ModbusFrame frame = new ModbusFrame(type, mode);
       Assert.True(frame.TryParseRequest(Hex(request)));
-      ModbusRequest parsed = RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(frame, mode);
+      ModbusRequest parsed = RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(frame, mode);
 
       ModbusFrame answer = new ModbusFrame(type, mode);
       answer.BuildResponse(Execute(parsed, mode));
@@ -69,7 +69,7 @@ namespace BrideNex.Tests
     {
       ModbusFrame frame = new ModbusFrame(eTypeOfCommunication.TCP, eRegisterMode._16Bit);
       Assert.True(frame.TryParseRequest(Hex("00 04 00 00 00 09 11 0F 00 10 00 0A 02 CD 01")));
-      ModbusRequest coils = RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(frame, eRegisterMode._16Bit);
+      ModbusRequest coils = RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(frame, eRegisterMode._16Bit);
       Assert.IsType<WriteRequest>(coils);
       Assert.Equal((ushort)0x10, coils.GetWriteAddress());
       Assert.Equal(new[] { true, false, true, true, false, false, true, true, true, false }, coils.GetBufferBool());
@@ -94,7 +94,7 @@ namespace BrideNex.Tests
     {
       Assert.False(new ModbusFrame(type, eRegisterMode._16Bit).TryParseRequest(Hex(request)));
       // The listener passes such bytes on raw; the slave sends no answer to them.
-      ExceptionResponse raw = (ExceptionResponse)RequestBuilder.BuilderPlaceholder.CreateRequestFromMaster(Hex(request));
+      ExceptionResponse raw = (ExceptionResponse)RequestBuilder.FrameRequestBuilder.CreateRequestFromMaster(Hex(request));
       Assert.Equal(OperationResult.eQuality.BAD_UNEXPECTED_FUNCTION_CODE, raw.GetQuality());
     }
 

@@ -5,7 +5,7 @@ namespace BrideNex.Core
         /// <summary>
         /// Builds the request objects of the slave from frames a master sent.
         /// </summary>
-        internal sealed class BuilderPlaceholder
+        internal sealed class FrameRequestBuilder
         {
             /// <summary>
             /// Creates the request for a parsed frame. Functions the slave does not serve become
