@@ -8,13 +8,13 @@ namespace BrideNex.Core
     internal sealed class DiagnosticLog : List<LogEntry>
     {
         /// <summary>Returns the entries as a new list.</summary>
-        internal List<LogEntry> ee()
+        internal List<LogEntry> GetEntries()
         {
             return new List<LogEntry>(this);
         }
 
         /// <summary>Adds an entry.</summary>
-        internal void ee(LogEntry entry)
+        internal void AddEntry(LogEntry entry)
         {
             this.Add(entry);
         }

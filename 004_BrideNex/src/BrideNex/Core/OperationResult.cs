@@ -102,7 +102,7 @@ namespace BrideNex.Core
         /// <summary>This methods returns the Diagnostic Log in form of a collection of LogEntry objects.</summary>
         public List<LogEntry> GetDiagnosticLog()
         {
-            return this.Diagnostics.ee();
+            return this.Diagnostics.GetEntries();
         }
         /// <summary>This methods writes the Diagnostic Log to a file.</summary>
         public void GetDiagnosticLog(string FileNameWithPath)
@@ -114,7 +114,7 @@ namespace BrideNex.Core
             using BinaryWriter writer = new BinaryWriter(stream);
 
             builder = new StringBuilder();
-            foreach (LogEntry entry in this.Diagnostics.ee())
+            foreach (LogEntry entry in this.Diagnostics.GetEntries())
             {
                 builder.Append(entry.ToString());
                 builder.Append(System.Environment.NewLine);
@@ -131,7 +131,7 @@ namespace BrideNex.Core
         public string GetDiagnosticLogString()
         {
             StringBuilder builder = new StringBuilder();
-            foreach (LogEntry entry in this.Diagnostics.ee())
+            foreach (LogEntry entry in this.Diagnostics.GetEntries())
             {
                 builder.Append(entry.ToString());
                 builder.Append(System.Environment.NewLine);
@@ -243,7 +243,7 @@ namespace BrideNex.Core
             // Logs only on a change of quality, so repeating the same quality adds no log entry.
             if (this.CurrentQuality != quality)
             {
-                this.Diagnostics.ee(new LogEntry(System.DateTime.Now, this.GetType().Name + ", " + this.senderName, "Result of Operation: " + quality.ToString(), eLogLevel.Information));
+                this.Diagnostics.AddEntry(new LogEntry(System.DateTime.Now, this.GetType().Name + ", " + this.senderName, "Result of Operation: " + quality.ToString(), eLogLevel.Information));
             }
             this.CurrentQuality = quality;
             try
@@ -280,7 +280,7 @@ namespace BrideNex.Core
             }
             if (this.CurrentQuality != quality)
             {
-                this.Diagnostics.ee(new LogEntry(System.DateTime.Now, this.GetType().Name, "Result of Operation: " + quality.ToString(), eLogLevel.Information));
+                this.Diagnostics.AddEntry(new LogEntry(System.DateTime.Now, this.GetType().Name, "Result of Operation: " + quality.ToString(), eLogLevel.Information));
             }
             this.CurrentQuality = quality;
             try
