@@ -156,11 +156,11 @@ namespace BrideNex.Core
             // Returns null when there is no buffer or the quality is not GOOD, so callers must
             // check for null before using the array.
             System.Array result = null;
-            int iwo;
-            // iwi is the byte index into ByteBuffer and advances by eachLength per value. For
+            int valueIndex;
+            // byteIndex is the position in ByteBuffer and advances by eachLength per value. For
             // example, FLOAT with quantity 3 reads at bytes 0, 4 and 8, so the buffer must hold at
             // least 12 bytes.
-            int iwi = 0; //-in welcher Schritten wird den buffer gelesen
+            int byteIndex = 0; //-in welcher Schritten wird den buffer gelesen
             int eachLength = 0;   //-in welchen wie vielen Bytes wird das Ergebniss codiert
 
             if (this.Buffer == null)
@@ -274,82 +274,82 @@ namespace BrideNex.Core
                 {
                     // Each value uses eachLength bytes in order and is decoded with the request's
                     // byte order.
-                    for (iwo = 0; iwo < ResultQuantity; iwi += eachLength, iwo++)
+                    for (valueIndex = 0; valueIndex < ResultQuantity; byteIndex += eachLength, valueIndex++)
                     {
                         switch (ResultDatatype)
                         {
                             case eDataType.PLC_BCD16:
                                 {
                                     //-- bei modbus kommt das so "0n1 0n2 0n3 ..."
-                                    result.SetValue(ModbusValueConverter.ReadBcd16(iwi, ByteBuffer, ByteOrder), iwo);
+                                    result.SetValue(ModbusValueConverter.ReadBcd16(byteIndex, ByteBuffer, ByteOrder), valueIndex);
                                     break;
                                 }
                             case eDataType.PLC_BCD32:
                                 {
-                                    result.SetValue(ModbusValueConverter.ReadBcd32(iwi, ByteBuffer, ByteOrder), iwo);
+                                    result.SetValue(ModbusValueConverter.ReadBcd32(byteIndex, ByteBuffer, ByteOrder), valueIndex);
                                     break;
                                 }
                             case eDataType.BYTE:
                                 {
                                     //-- bei modbus bzw bei c# stimmt die reihenfolge der bits und bytes überein....
-                                    result.SetValue(ByteBuffer[iwi], iwo);
+                                    result.SetValue(ByteBuffer[byteIndex], valueIndex);
                                     break;
                                 }
                             case eDataType.SHORT:
                             case eDataType.PLC_INT:
                                 {
-                                    result.SetValue(ModbusValueConverter.ReadOrderedInt16(iwi, ByteBuffer, ByteOrder), iwo);
+                                    result.SetValue(ModbusValueConverter.ReadOrderedInt16(byteIndex, ByteBuffer, ByteOrder), valueIndex);
                                     break;
                                 }
                             case eDataType.INTEGER:
                             case eDataType.PLC_DINT:
                                 {
-                                    result.SetValue(ModbusValueConverter.ReadOrderedInt32(iwi, ByteBuffer, ByteOrder), iwo);
+                                    result.SetValue(ModbusValueConverter.ReadOrderedInt32(byteIndex, ByteBuffer, ByteOrder), valueIndex);
                                     break;
                                 }
                             case eDataType.USHORT:
                             case eDataType.PLC_WORD:
                                 {
-                                    result.SetValue(ModbusValueConverter.ReadOrderedUInt16(iwi, ByteBuffer, ByteOrder), iwo);
+                                    result.SetValue(ModbusValueConverter.ReadOrderedUInt16(byteIndex, ByteBuffer, ByteOrder), valueIndex);
                                     break;
                                 }
                             case eDataType.UINTEGER:
                             case eDataType.PLC_DWORD:
                                 {
-                                    result.SetValue(ModbusValueConverter.ReadOrderedUInt32(iwi, ByteBuffer, ByteOrder), iwo);
+                                    result.SetValue(ModbusValueConverter.ReadOrderedUInt32(byteIndex, ByteBuffer, ByteOrder), valueIndex);
                                     break;
                                 }
                             case eDataType.LONG:
                             case eDataType.PLC_LINT:
                                 {
-                                    result.SetValue(ModbusValueConverter.ReadOrderedInt64(iwi, ByteBuffer, ByteOrder), iwo);
+                                    result.SetValue(ModbusValueConverter.ReadOrderedInt64(byteIndex, ByteBuffer, ByteOrder), valueIndex);
                                     break;
                                 }
                             case eDataType.ULONG:
                             case eDataType.PLC_LWORD:
                                 {
-                                    result.SetValue(ModbusValueConverter.ReadOrderedUInt64(iwi, ByteBuffer, ByteOrder), iwo);
+                                    result.SetValue(ModbusValueConverter.ReadOrderedUInt64(byteIndex, ByteBuffer, ByteOrder), valueIndex);
                                     break;
                                 }
                             case eDataType.FLOAT:
                                 {
-                                    result.SetValue(ModbusValueConverter.ReadOrderedSingle(iwi, ByteBuffer, ByteOrder), iwo);
+                                    result.SetValue(ModbusValueConverter.ReadOrderedSingle(byteIndex, ByteBuffer, ByteOrder), valueIndex);
                                     break;
                                 }
                             case eDataType.DOUBLE:
                                 {
-                                    result.SetValue(ModbusValueConverter.ReadOrderedDouble(iwi, ByteBuffer, ByteOrder), iwo);
+                                    result.SetValue(ModbusValueConverter.ReadOrderedDouble(byteIndex, ByteBuffer, ByteOrder), valueIndex);
                                     break;
                                 }
                             case eDataType.STRING:
                                 {
                                     // For text the quantity is a byte count: ResultQuantity bytes
                                     // from the current index become one string.
-                                    result.SetValue(ModbusValueConverter.ReadString(iwi, ResultQuantity, ByteBuffer, CodePage, FallBackToCurrentCodepage), iwo);
+                                    result.SetValue(ModbusValueConverter.ReadString(byteIndex, ResultQuantity, ByteBuffer, CodePage, FallBackToCurrentCodepage), valueIndex);
                                     eachLength = ResultQuantity;
-                                    // Setting iwo to the quantity ends the loop after this single
-                                    // string.
-                                    iwo = ResultQuantity; //-- abbrechen!!!
+                                    // Setting valueIndex to the quantity ends the loop after this
+                                    // single string.
+                                    valueIndex = ResultQuantity; //-- abbrechen!!!
                                     break;
                                 }
                             default:
@@ -421,10 +421,10 @@ namespace BrideNex.Core
         /// </summary>
         private ReadValue[] fetchValues(int CodePage, bool FallBackToCurrentCodepage)
         {
-            // iwai is the byte index into ByteBuffer, addressPos is the register or coil address
+            // byteIndex is the position in ByteBuffer, addressPos is the register or coil address
             // of the current value, and addressOffset is the bit or byte position inside that
             // address.
-            int iwai = 0;             //-- index des message buffers
+            int byteIndex = 0;             //-- index des message buffers
             uint addressPos = 0;
             uint addressOffset = 0;
             uint iOffset = 0;
@@ -536,9 +536,9 @@ namespace BrideNex.Core
                     for (int i = 0; i < ResultQuantity; i++)
                     {
                         //-- bei modbus bzw bei c# stimmt die reihenfolge der bits und bytes überein....
-                        resultset.Add(new ReadValue(ByteBuffer[iwai], addressPos, addressOffset));
+                        resultset.Add(new ReadValue(ByteBuffer[byteIndex], addressPos, addressOffset));
                         addressOffset++;
-                        iwai++;
+                        byteIndex++;
                         //- wenn die maximale anzahl von bits pro address durchegearbeitet sind wird zur nächsten 
                         //- adresse transferiert
                         if (addressOffset > (ResultRegisterMode == eRegisterMode._32Bit ? 3 : 1))  //- hier zählt es byteweise los
@@ -558,61 +558,61 @@ namespace BrideNex.Core
                         {
                             case eDataType.BYTE:
                                 {
-                                    resultset.Add(new ReadValue(ByteBuffer[iwai], addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ByteBuffer[byteIndex], addressPos, (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.SHORT:
                             case eDataType.PLC_INT:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt16(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt16(byteIndex, ByteBuffer, ByteOrder), addressPos, (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.USHORT:
                             case eDataType.PLC_WORD:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt16(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt16(byteIndex, ByteBuffer, ByteOrder), addressPos, (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.INTEGER:
                             case eDataType.PLC_DINT:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt32(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt32(byteIndex, ByteBuffer, ByteOrder), addressPos, (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.UINTEGER:
                             case eDataType.PLC_DWORD:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt32(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt32(byteIndex, ByteBuffer, ByteOrder), addressPos, (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.LONG:
                             case eDataType.PLC_LINT:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt64(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedInt64(byteIndex, ByteBuffer, ByteOrder), addressPos, (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.ULONG:
                             case eDataType.PLC_LWORD:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt64(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedUInt64(byteIndex, ByteBuffer, ByteOrder), addressPos, (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.FLOAT:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedSingle(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedSingle(byteIndex, ByteBuffer, ByteOrder), addressPos, (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.DOUBLE:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedDouble(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadOrderedDouble(byteIndex, ByteBuffer, ByteOrder), addressPos, (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.STRING:
                                 {
                                     // For text, the whole quantity is read as one string from the
                                     // current byte index, as in getValue.
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadString(iwai, this.ResultQuantity, ByteBuffer, CodePage, FallBackToCurrentCodepage), addressPos,
-                                                                                        (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadString(byteIndex, this.ResultQuantity, ByteBuffer, CodePage, FallBackToCurrentCodepage), addressPos,
+                                                                                        (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
 
                                     iOffset = (uint)this.ResultQuantity;
                                     // Setting i to the quantity ends the loop after the single
@@ -622,12 +622,12 @@ namespace BrideNex.Core
                                 }
                             case eDataType.PLC_BCD16:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadBcd16(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadBcd16(byteIndex, ByteBuffer, ByteOrder), addressPos, (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             case eDataType.PLC_BCD32:
                                 {
-                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadBcd32(iwai, ByteBuffer, ByteOrder), addressPos, (uint)(iwai % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
+                                    resultset.Add(new ReadValue(ModbusValueConverter.ReadBcd32(byteIndex, ByteBuffer, ByteOrder), addressPos, (uint)(byteIndex % (ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2))));
                                     break;
                                 }
                             default:
@@ -643,7 +643,7 @@ namespace BrideNex.Core
                         addressPos += iOffset / (uint)(ResultRegisterMode == eRegisterMode._32Bit ? 4 : 2);
                         // The buffer index moves by the value's byte size, so values are read back
                         // to back.
-                        iwai += (int)iOffset;
+                        byteIndex += (int)iOffset;
                     }
                 }
             }
