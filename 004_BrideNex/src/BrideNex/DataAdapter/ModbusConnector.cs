@@ -93,10 +93,10 @@ namespace BrideNex.DataAdapter
 				connectionState = e;
 				// Asynchronous delegate invocation; this needs .NET Framework, as BeginInvoke on
 				// delegates throws on newer runtimes.
-				DelConnectionStateChange ItrmOnConnectionStateChange = new DelConnectionStateChange(CallConnectionStateChangeEvents);
+				DelConnectionStateChange raiseStateChange = new DelConnectionStateChange(CallConnectionStateChangeEvents);
 				// The handler receives e, the state of this change, even if a later change has
 				// happened by the time it runs.
-				ItrmOnConnectionStateChange.BeginInvoke(e, null, null);
+				raiseStateChange.BeginInvoke(e, null, null);
 			}
 		}
 

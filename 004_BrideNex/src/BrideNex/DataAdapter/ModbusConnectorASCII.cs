@@ -119,12 +119,12 @@ namespace BrideNex.DataAdapter
 				{
 					// Open only if both the port and the flag agree. A port closed underneath
 					// clears the flag and raises closed.
-					bool JetztOffen = sp.IsOpen && isOpen;
-					if(isOpen != JetztOffen)
+					bool nowOpen = sp.IsOpen && isOpen;
+					if(isOpen != nowOpen)
 					{
-						SetOpen(JetztOffen);
+						SetOpen(nowOpen);
 					}
-					return JetztOffen;
+					return nowOpen;
 				}
 				catch
 				{

@@ -213,17 +213,17 @@ namespace BrideNex.DataAdapter
             {
                 if (this.serialPort != null)
                 {
-                    bool includeConnecting;
+                    bool nowOpen;
                     try
                     {
                         // Connected only when both the port reports open and the connector flag is
                         // set; a mismatch is corrected so the flag follows the real port state.
-                        includeConnecting = ((this.serialPort.IsOpen) && (this.isOpen));
-                        if (this.isOpen != includeConnecting)
+                        nowOpen = ((this.serialPort.IsOpen) && (this.isOpen));
+                        if (this.isOpen != nowOpen)
                         {
-                            this.SetOpen(includeConnecting);
+                            this.SetOpen(nowOpen);
                         }
-                        return includeConnecting;
+                        return nowOpen;
                     }
                     catch
                     {
@@ -478,13 +478,13 @@ namespace BrideNex.DataAdapter
             try
             {
                 List<byte> tempData = new List<byte>();
-                int btr;
-                byte[] resp;
+                int bytesRead;
+                byte[] rest;
                 byte[] responseMbap, responsePDU;
-                bool fastexit = false;
-                bool calUsingExcep = false;
+                bool headerRead = false;
+                bool sizeFromBlock = false;
                 bool received = false;
-                int respRTU = -1;
+                int restLength = -1;
                 int bytes = 0;
                 ByteSource simulatedData = new ByteSource();
 
@@ -501,12 +501,12 @@ namespace BrideNex.DataAdapter
                 try
                 {
 
-                    btr = 0;
+                    bytesRead = 0;
                     // The first four bytes are read as a header; in RTU framing these hold the
                     // slave address, function code and the first data bytes used to size the rest.
                     responseMbap = new byte[4];
                     responsePDU = new byte[0];
-                    resp = new byte[0];
+                    rest = new byte[0];
                     do
                     {
                         // Nothing is read from the port until at least four bytes are waiting, so
@@ -514,37 +514,37 @@ namespace BrideNex.DataAdapter
                         if ((isSlaveSimulation) || (serialPort.BytesToRead >= 4))
                         {
                             // read mbap
-                            if (!fastexit)
+                            if (!headerRead)
                             {
                                 if (!isSlaveSimulation)
                                 {
-                                    btr = btr + serialPort.Read(responseMbap, 0, 4);
+                                    bytesRead = bytesRead + serialPort.Read(responseMbap, 0, 4);
                                 }
                                 else
                                 {
-                                    btr = btr + simulatedData.Read(responseMbap, 0, 4);
+                                    bytesRead = bytesRead + simulatedData.Read(responseMbap, 0, 4);
                                 }
                                 tempData.AddRange(responseMbap);
                                 // Remaining length is the data length from the function code plus
                                 // one. With the two CRC bytes still to come, the fourth header
                                 // byte counts as already read.
-                                respRTU = GetRTUResponse(responseMbap) + 1;
+                                restLength = GetRTUResponse(responseMbap) + 1;
 
                                 // Function 43 with sub-code 13 has a variable-length reply, so it
                                 // is sized in a second stage from a fixed block that follows the
                                 // header.
                                 if (responseMbap[1].Equals((byte)43) && responseMbap[2].Equals((byte)13))
                                 {
-                                    calUsingExcep = true;
-                                    respRTU = 0;
+                                    sizeFromBlock = true;
+                                    restLength = 0;
                                 }
-                                else if (respRTU > -1)
+                                else if (restLength > -1)
                                 {
-                                    resp = new byte[respRTU];
+                                    rest = new byte[restLength];
                                 }
-                                // fastexit marks the header as consumed, so later loop passes skip
+                                // headerRead marks the header as consumed, so later loop passes skip
                                 // re-reading it.
-                                fastexit = true;
+                                headerRead = true;
 
                             }
 
@@ -552,9 +552,9 @@ namespace BrideNex.DataAdapter
 
 
                         // read PDU
-                        if (calUsingExcep)
+                        if (sizeFromBlock)
                         {
-                            bool v = false;
+                            bool itemSizeFromCode = false;
                             // The fixed block is sized once: one byte, plus one for each of bits
                             // 2, 5 and 6 of the fourth header byte, plus eight. Example: with bits
                             // 2 and 6 set, the block is 1 + 1 + 1 + 8 = 11 bytes.
@@ -563,24 +563,24 @@ namespace BrideNex.DataAdapter
                                 bytes++; // function code
 
                                 byte cmd = responseMbap[3];
-                                if (ModbusValueConverter.TestBit((int)cmd, (byte)2))
+                                if (ModbusValueConverter.TestBit(cmd, 2))
                                 {
                                     bytes++;  // add 1 more
                                 }
-                                if (ModbusValueConverter.TestBit((int)cmd, (byte)5))
+                                if (ModbusValueConverter.TestBit(cmd, 5))
                                 {
                                     bytes++;  // again add 1
                                 }
 
-                                if (ModbusValueConverter.TestBit((int)cmd, (byte)6))
+                                if (ModbusValueConverter.TestBit(cmd, 6))
                                 {
                                     bytes++;  // again add	1
-                                    v = true;
+                                    itemSizeFromCode = true;
                                 }
                                 bytes += 8;
 
 
-                                responsePDU = new byte[(int)bytes];
+                                responsePDU = new byte[bytes];
 
                                 // The timeout restarts once the header is parsed, so the wait for
                                 // the block has its own full timeout window.
@@ -591,66 +591,66 @@ namespace BrideNex.DataAdapter
                             {
                                 if (!isSlaveSimulation)
                                 {
-                                    btr = btr + serialPort.Read(responsePDU, 0, bytes);
+                                    bytesRead = bytesRead + serialPort.Read(responsePDU, 0, bytes);
                                 }
                                 else
                                 {
-                                    btr = btr + simulatedData.Read(responsePDU, 0, bytes);
+                                    bytesRead = bytesRead + simulatedData.Read(responsePDU, 0, bytes);
                                 }
-                                calUsingExcep = false;
+                                sizeFromBlock = false;
 
-                                if (!v)
+                                if (!itemSizeFromCode)
                                 {
-                                    respRTU = 1;
+                                    restLength = 1;
                                 }
                                 else
                                 {
                                     // When bit 6 is set, the per-item size comes from the byte
                                     // nine places before the end of the block, looked up in the
                                     // code table.
-                                    respRTU = GetRTUResponse(responsePDU[responsePDU.Length - 9]);
+                                    restLength = GetRTUResponse(responsePDU[responsePDU.Length - 9]);
                                 }
 
                                 // The last two block bytes form a big-endian count multiplied by
                                 // the item size, and two CRC bytes are added. Example: item size 2
                                 // and count 0x0003 give 2 * 3 + 2 = 8 bytes.
-                                respRTU = respRTU * (responsePDU[(responsePDU.Length - 2)] * 256 + responsePDU[(responsePDU.Length - 1)]);
-                                respRTU = respRTU + 2;
+                                restLength = restLength * (responsePDU[(responsePDU.Length - 2)] * 256 + responsePDU[(responsePDU.Length - 1)]);
+                                restLength = restLength + 2;
 
-                                resp = new byte[(int)respRTU];
+                                rest = new byte[restLength];
 
 
                             }
                         }
 
 
-                        if ((!(calUsingExcep)) && (fastexit))
+                        if ((!(sizeFromBlock)) && (headerRead))
                         {
                             // The rest is read only when all of it is buffered, so a single Read
                             // returns the whole tail.
-                            if ((isSlaveSimulation) || (serialPort.BytesToRead >= respRTU))
+                            if ((isSlaveSimulation) || (serialPort.BytesToRead >= restLength))
                             {
                                 stopwatch.Reset();       // restart timeout counter
                                 stopwatch.Start();
                                 if (!isSlaveSimulation)
                                 {
-                                    if (respRTU > 0)
-                                        btr = btr + serialPort.Read(resp, 0, respRTU);
+                                    if (restLength > 0)
+                                        bytesRead = bytesRead + serialPort.Read(rest, 0, restLength);
                                 }
                                 else
                                 {
-                                    if (respRTU > 0)
-                                        btr = btr + simulatedData.Read(resp, 0, respRTU);
+                                    if (restLength > 0)
+                                        bytesRead = bytesRead + simulatedData.Read(rest, 0, restLength);
                                 }
 
-                                tempData.AddRange(resp);
+                                tempData.AddRange(rest);
                                 try
                                 {
                                     // The reply is assembled as header, then the optional block,
                                     // then the tail, in arrival order. The copy sits in its own
                                     // try, so a failure leaves the index unset rather than
                                     // aborting the receive.
-                                    readFrameResult.receivedFrame = new byte[responseMbap.Length + responsePDU.Length + resp.Length];
+                                    readFrameResult.receivedFrame = new byte[responseMbap.Length + responsePDU.Length + rest.Length];
                                     // add mbap
                                     Array.Copy(responseMbap, readFrameResult.receivedFrame, responseMbap.Length);
 
@@ -660,7 +660,7 @@ namespace BrideNex.DataAdapter
                                         Array.Copy(responsePDU, 0, readFrameResult.receivedFrame, responseMbap.Length, responsePDU.Length);
                                     }
 
-                                    Array.Copy(resp, 0, readFrameResult.receivedFrame, responseMbap.Length + responsePDU.Length, resp.Length);
+                                    Array.Copy(rest, 0, readFrameResult.receivedFrame, responseMbap.Length + responsePDU.Length, rest.Length);
 
                                     readFrameResult.SetQualityCode(0);
                                 }
@@ -686,7 +686,7 @@ namespace BrideNex.DataAdapter
                 }
                 finally
                 {
-                    ((IDisposable)stopwatch).Dispose();
+                    stopwatch.Dispose();
                 }
 
                 if (tempData.Count > 0)
