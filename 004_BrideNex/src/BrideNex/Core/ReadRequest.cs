@@ -67,7 +67,6 @@ namespace BrideNex.Core
             this.StartBit = startBit;
             this.Target_Datatype = datatype;
             this.SetQuantity(quantity);
-            this.StartBit = this.StartBit;
             mSlaveID = slaveId;
 
             // The function is cast to eReadFunction only for comparison; this relies on the two

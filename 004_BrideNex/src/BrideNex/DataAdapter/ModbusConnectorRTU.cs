@@ -724,48 +724,48 @@ namespace BrideNex.DataAdapter
                     return 1;
                 case 0x00:
                     return 1;
-                case (byte)0x01://00000001
+                case 0x01://00000001
                     return 2;
-                case (byte)0x02://00000010
+                case 0x02://00000010
                     return 3;
-                case (byte)0x03://00000011
+                case 0x03://00000011
                     return 4;
-                case (byte)0x04://00000100
+                case 0x04://00000100
                     return 5;
-                case (byte)0x05://00000101
+                case 0x05://00000101
                     return 6;
-                case (byte)0x06://00000110
+                case 0x06://00000110
                     return 7;
-                case (byte)0x07://00000111
+                case 0x07://00000111
                     return 8;
 
-                case (byte)0x10://00010000
+                case 0x10://00010000
                     return 1;
-                case (byte)0x11://00010001
+                case 0x11://00010001
                     return 2;
-                case (byte)0x12://00010010
+                case 0x12://00010010
                     return 3;
-                case (byte)0x13://00010011
+                case 0x13://00010011
                     return 4;
-                case (byte)0x14://00010100
+                case 0x14://00010100
                     return 5;
-                case (byte)0x15://00010101
+                case 0x15://00010101
                     return 6;
-                case (byte)0x16://00010110
+                case 0x16://00010110
                     return 7;
-                case (byte)0x17://00010111
+                case 0x17://00010111
                     return 8;
 
-                case (byte)0x20://00100000
+                case 0x20://00100000
                     return 4;
-                case (byte)0x21://00100001
+                case 0x21://00100001
                     return 8;
-                case (byte)0x40://01000000
+                case 0x40://01000000
                     return 6;
 
-                case (byte)0x50://01010000
+                case 0x50://01010000
                     return 1;
-                case (byte)0x60://01100000
+                case 0x60://01100000
                     return 1;
 
             }

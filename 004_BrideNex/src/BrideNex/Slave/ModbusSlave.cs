@@ -2000,6 +2000,6 @@ namespace BrideNex.Slave
         /// <summary>
         /// Used as the source name in every log entry this class creates.
         /// </summary>
-        private string mAssemblyName = ((System.Reflection.AssemblyName)(typeof(ModbusSlave).Assembly.GetName())).Name;
+        private string mAssemblyName = typeof(ModbusSlave).Assembly.GetName().Name;
     }
 }
