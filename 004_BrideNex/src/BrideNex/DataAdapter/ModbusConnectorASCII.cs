@@ -305,13 +305,13 @@ namespace BrideNex.DataAdapter
 				{
 					// A write timeout gives -4 and any other failure gives -2, so callers can tell
 					// them apart by index.
-					result.SetQualityCode(-4);//Timeout reached while writing
+					result.SetQualityCode((int)OperationResult.eQuality.BAD_TIMEOUT);//Timeout reached while writing
 					result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"SendOperationRequest-Exception: " + e.Message, eLogLevel.Error));
 				}
 			}
 			catch(Exception e)
 			{
-				result.SetQualityCode(-2);
+				result.SetQualityCode((int)OperationResult.eQuality.BAD_UNKNOWN_ERROR);
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"SendOperationRequest-Exception: " + e.Message, eLogLevel.Error));
 			}
 			return result;
@@ -356,13 +356,13 @@ namespace BrideNex.DataAdapter
 							{
 								// -11 means no payload and -18 means an odd length or a non-hex
 								// digit; both end the loop at once.
-								result.SetQualityCode(-11);
+								result.SetQualityCode((int)OperationResult.eQuality.BAD_NO_DATA_IN_ANSWER_AVAILABLE);
 								result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"ReceiveOperationResponse-Exception: " + ane.Message, eLogLevel.Error));
 								break;
 							}
 							catch (FormatException fe)
 							{
-								result.SetQualityCode(-18);
+								result.SetQualityCode((int)OperationResult.eQuality.BAD_INVALID_DATA_IN_RESPONSE);
 								result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"ReceiveOperationResponse-Exception: " + fe.Message, eLogLevel.Error));
 								break;
 							}
@@ -374,7 +374,7 @@ namespace BrideNex.DataAdapter
 					// below.
 					if (!frameReceived)
 					{
-						result.SetQualityCode(-4);
+						result.SetQualityCode((int)OperationResult.eQuality.BAD_TIMEOUT);
 						result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"ReceiveOperationResponse-Timeout after " + readTimeoutMs.ToString() + @" ms", eLogLevel.Error));
 					}
 				}
@@ -385,13 +385,13 @@ namespace BrideNex.DataAdapter
 			}
 			catch (TimeoutException ete)
 			{
-				result.SetQualityCode(-4);//Timeout reached while receiving
+				result.SetQualityCode((int)OperationResult.eQuality.BAD_TIMEOUT);//Timeout reached while receiving
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"ReceiveOperationResponse-Exception: " + ete.Message, eLogLevel.Error));
 			}
 			catch (Exception e)
 			{
 				// Any other read failure is also reported as -4, like a timeout.
-				result.SetQualityCode(-4);
+				result.SetQualityCode((int)OperationResult.eQuality.BAD_TIMEOUT);
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorASCII", @"ReceiveOperationResponse-Exception: " + e.Message, eLogLevel.Error));
 			}
 			return result;

@@ -452,7 +452,7 @@ namespace BrideNex.DataAdapter
                 {
                     // -4 marks a write timeout and -2 any other send failure, so callers can tell
                     // them apart by index.
-                    sendFrameResult.SetQualityCode(-4);
+                    sendFrameResult.SetQualityCode((int)OperationResult.eQuality.BAD_TIMEOUT);
                     sendFrameResult.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnector", "exception:" + ex.Message, eLogLevel.Error));
                 }
 
@@ -460,7 +460,7 @@ namespace BrideNex.DataAdapter
             }
             catch (Exception ex)
             {
-                sendFrameResult.SetQualityCode(-2);
+                sendFrameResult.SetQualityCode((int)OperationResult.eQuality.BAD_UNKNOWN_ERROR);
                 sendFrameResult.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnector", "exception:" + ex.Message, eLogLevel.Error));
             }
 
@@ -675,7 +675,7 @@ namespace BrideNex.DataAdapter
                     if (!received)
                     {
 
-                        readFrameResult.SetQualityCode(-4);
+                        readFrameResult.SetQualityCode((int)OperationResult.eQuality.BAD_TIMEOUT);
 
                         // Any bytes that did arrive are logged separately to help diagnose short
                         // or slow replies.
@@ -697,7 +697,7 @@ namespace BrideNex.DataAdapter
             }
             catch (Exception ex)
             {
-                readFrameResult.SetQualityCode(-4);
+                readFrameResult.SetQualityCode((int)OperationResult.eQuality.BAD_TIMEOUT);
                 readFrameResult.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnector", "exception:" + ex.Message, eLogLevel.Error));
             }
             finally

@@ -172,7 +172,7 @@ namespace BrideNex.DataAdapter
 			{
 				// A write timeout gives -4 and any other failure gives -2, as in the serial
 				// connectors. A socket that failed is closed, so the next call connects anew.
-				result.SetQualityCode(IsTimeout(e) ? -4 : -2);
+				result.SetQualityCode((int)(IsTimeout(e) ? OperationResult.eQuality.BAD_TIMEOUT : OperationResult.eQuality.BAD_UNKNOWN_ERROR));
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorTCP", @"SendOperationRequest-Exception: " + e.Message, eLogLevel.Error));
 				CloseModbusConnection();
 			}
@@ -190,7 +190,7 @@ namespace BrideNex.DataAdapter
 				byte[] header = new byte[6];
 				if (!ReadExactly(header))
 				{
-					result.SetQualityCode(-11);
+					result.SetQualityCode((int)OperationResult.eQuality.BAD_NO_DATA_IN_ANSWER_AVAILABLE);
 					result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorTCP", @"ReceiveOperationResponse: connection closed by the device", eLogLevel.Error));
 					return result;
 				}
@@ -200,7 +200,7 @@ namespace BrideNex.DataAdapter
 				byte[] rest = new byte[length];
 				if (!ReadExactly(rest))
 				{
-					result.SetQualityCode(-11);
+					result.SetQualityCode((int)OperationResult.eQuality.BAD_NO_DATA_IN_ANSWER_AVAILABLE);
 					result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorTCP", @"ReceiveOperationResponse: frame incomplete", header, eLogLevel.Error));
 					return result;
 				}
@@ -211,7 +211,7 @@ namespace BrideNex.DataAdapter
 			}
 			catch (Exception e)
 			{
-				result.SetQualityCode(IsTimeout(e) ? -4 : -2);
+				result.SetQualityCode((int)(IsTimeout(e) ? OperationResult.eQuality.BAD_TIMEOUT : OperationResult.eQuality.BAD_UNKNOWN_ERROR));
 				result.logEntries.Add(new LogEntry(DateTime.Now, "ModbusConnectorTCP", @"ReceiveOperationResponse-Exception: " + e.Message, eLogLevel.Error));
 				CloseModbusConnection();
 			}
