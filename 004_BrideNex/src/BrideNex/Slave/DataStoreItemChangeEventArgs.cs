@@ -11,13 +11,13 @@ namespace BrideNex.Slave
     {
         #region Private Fields
 
-        private ushort Saddress;
+        private ushort address;
         private eModbusRegion ModbusDataType;
         /// <summary>
         /// Both values are kept as object; their runtime type depends on the region and whoever
         /// raises the event.
         /// </summary>
-        private object olfVal;
+        private object oldValue;
         private object newValue;
         private eDataStoreEventActivator eDsActivator;
 
@@ -28,9 +28,9 @@ namespace BrideNex.Slave
 
         internal DataStoreItemChangeEventArgs(ushort address, eModbusRegion modbusDataType, object oldValue, object newValue, eDataStoreEventActivator activator)
         {
-            this.Saddress = address;
+            this.address = address;
             this.ModbusDataType = modbusDataType;
-            this.olfVal = oldValue;
+            this.oldValue = oldValue;
             this.newValue = newValue;
             this.eDsActivator = activator;
         }
@@ -41,7 +41,7 @@ namespace BrideNex.Slave
 
         public ushort Address
         {
-            get { return Saddress; }
+            get { return address; }
         }
 
         public eModbusRegion ModbusRegion
@@ -51,7 +51,7 @@ namespace BrideNex.Slave
 
         public object OldValue
         {
-            get { return olfVal; }
+            get { return oldValue; }
         }
 
         public object NewValue

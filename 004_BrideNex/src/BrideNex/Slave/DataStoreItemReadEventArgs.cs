@@ -11,7 +11,7 @@ namespace BrideNex.Slave
     {
         #region Private Fields
 
-        private ushort Saddress;
+        private ushort address;
         private eModbusRegion modbusRegion;
         private object value;
         private eDataStoreEventActivator eDsActivator;
@@ -22,7 +22,7 @@ namespace BrideNex.Slave
 
         internal DataStoreItemReadEventArgs(ushort address, eModbusRegion modbusDataType, object value, eDataStoreEventActivator activator)
         {
-            this.Saddress = address;
+            this.address = address;
             this.modbusRegion = modbusDataType;
             this.value = value;
             this.eDsActivator = activator;
@@ -34,7 +34,7 @@ namespace BrideNex.Slave
 
         public ushort Address
         {
-            get { return Saddress; }
+            get { return address; }
         }
 
         /// <summary>
