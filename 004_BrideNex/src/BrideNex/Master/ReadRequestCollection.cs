@@ -86,9 +86,9 @@ namespace BrideNex.Master
         #region Public Methods
         public ReadRequest[] GetReadRequests()
         {
-            var keys = new ReadRequest[readRequest.Count];
-            readRequest.Values.CopyTo(keys, 0);
-            return keys;
+            var requests = new ReadRequest[readRequest.Count];
+            readRequest.Values.CopyTo(requests, 0);
+            return requests;
         }
         public bool AddReadRequest(string RequestKey, ReadRequest value)
         {
@@ -160,9 +160,9 @@ namespace BrideNex.Master
 
         internal ReadRequest[] GetRequestArray()
         {
-            var keys = new ReadRequest[readRequest.Count];
-            readRequest.Values.CopyTo(keys, 0);
-            return keys;
+            var requests = new ReadRequest[readRequest.Count];
+            readRequest.Values.CopyTo(requests, 0);
+            return requests;
         }
 
         /// <summary>
@@ -370,12 +370,12 @@ namespace BrideNex.Master
                 {
                     // Without optimization, each stored request becomes its own read. Its quantity
                     // is a byte count: for example, 3 FLOAT items give 12.
-                    var keys = new ReadRequest[readRequest.Values.Count];
-                    readRequest.Values.CopyTo(keys, 0);
+                    var requests = new ReadRequest[readRequest.Values.Count];
+                    readRequest.Values.CopyTo(requests, 0);
 
                     for (long i = 0; i < readRequest.Values.Count; i++ )
                     {
-                        var value = keys[i];
+                        var value = requests[i];
                         // Function, slave and target type are not copied to the new request; only
                         // StartBit, quantity, address and Tag are.
                         var activereq = new ReadRequest();

@@ -64,9 +64,9 @@ namespace BrideNex.Master
         /// </summary>
         public Core.ReadResult[] GetReadItemResult()
         {
-            var keys = new Core.ReadResult[_Resultset.Values.Count];
-            _Resultset.Values.CopyTo(keys, 0);
-            return keys;
+            var results = new Core.ReadResult[_Resultset.Values.Count];
+            _Resultset.Values.CopyTo(results, 0);
+            return results;
         }
 
         #endregion Public Methods
