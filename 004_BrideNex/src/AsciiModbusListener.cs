@@ -98,7 +98,7 @@ internal sealed class AsciiModbusListener : ModbusListener
             if (this.serialPort != null)
                 this.Close();
 
-            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION001), eLogLevel.Information));
+            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.INFORMATION001), eLogLevel.Information));
             this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, GetListenerParameterString(), eLogLevel.Information));
 
             this.updateConnectionState(eConnectionState.opening);
@@ -134,7 +134,7 @@ internal sealed class AsciiModbusListener : ModbusListener
         lock (this)
         {
             this.updateConnectionState(eConnectionState.closing);
-            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION002), eLogLevel.Information));
+            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.INFORMATION002), eLogLevel.Information));
             this._doListener = false;
             try
             {
@@ -205,7 +205,7 @@ internal sealed class AsciiModbusListener : ModbusListener
         if (ModbusFrame.ComputeLrc(body) == frame[frame.Length - 1])
             return true;
 
-        this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.ERROR003), frame, eLogLevel.Error));
+        this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.ERROR003), frame, eLogLevel.Error));
         return false;
     }
 
@@ -238,7 +238,7 @@ internal sealed class AsciiModbusListener : ModbusListener
                 {
                     hex.Length -= 1;
                     byte[] frame = ModbusConnectorASCII.ParseHex(hex.ToString());
-                    this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION003), frame, eLogLevel.Information));
+                    this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.INFORMATION003), frame, eLogLevel.Information));
                     return frame;
                 }
                 else if (started)
@@ -283,7 +283,7 @@ internal sealed class AsciiModbusListener : ModbusListener
             frame.BuildResponse(modbusRequestResult);
             byte[] asciiFrame = ModbusConnectorASCII.EncodeFrame(frame.GetPayload());
             this.serialPort.Write(asciiFrame, 0, asciiFrame.Length);
-            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION004), asciiFrame, eLogLevel.Information));
+            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.INFORMATION004), asciiFrame, eLogLevel.Information));
             _statistics.RecordOutgoingBytes((uint)asciiFrame.Length);
             return true;
         }

@@ -125,7 +125,7 @@ internal sealed class SerialModbusListener : ModbusListener
             if (this.serialPort != null)
                 this.Close();
 
-            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION001), eLogLevel.Information));
+            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.INFORMATION001), eLogLevel.Information));
             this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, "COM-Port=" + this.portName + "; Baudrate=" + this.baudrate.ToString() + "; Parity=" + this.parity.ToString() + "; StopBits=" + this.stopBits.ToString() + "; DataBits=" + this.dataBits.ToString(), eLogLevel.Information));
 
             this.updateConnectionState(eConnectionState.opening);
@@ -163,7 +163,7 @@ internal sealed class SerialModbusListener : ModbusListener
             // Close can run when the port was never opened; a null serialPort throws here and the
             // empty catch swallows it.
             this.updateConnectionState(eConnectionState.closing);
-            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION002), eLogLevel.Information));
+            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.INFORMATION002), eLogLevel.Information));
             this._doListener = false;
             try
             {
@@ -230,7 +230,7 @@ internal sealed class SerialModbusListener : ModbusListener
                     byte[] crci = ModbusFrame.ComputeCrc16(aktFrame);
                     if (aktuellerFrame[aktuellerFrame.Length - 1] != crci[1] || aktuellerFrame[aktuellerFrame.Length - 2] != crci[0])
                     {
-                        this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.ERROR003), aktuellerFrame, eLogLevel.Error));
+                        this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.ERROR003), aktuellerFrame, eLogLevel.Error));
                         // CrcIsInvalid set to true marks the frame as failed, both on a mismatch
                         // and on an exception.
                         CrcIsInvalid = true;
@@ -378,7 +378,7 @@ internal sealed class SerialModbusListener : ModbusListener
             }
             else if (serialPort.IsOpen)
             {
-                this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.ERROR004), eLogLevel.Error));
+                this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.ERROR004), eLogLevel.Error));
             }
 
             return m_received_data.ToArray();
@@ -391,7 +391,7 @@ internal sealed class SerialModbusListener : ModbusListener
         finally
         {
             if (m_received_data.Count > 0)
-                this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION003), m_received_data.ToArray(), eLogLevel.Information));
+                this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.INFORMATION003), m_received_data.ToArray(), eLogLevel.Information));
             // The timeout is reset to infinite so that the next first-byte wait blocks again.
             serialPort.ReadTimeout = System.IO.Ports.SerialPort.InfiniteTimeout;
         }
@@ -473,7 +473,7 @@ internal sealed class SerialModbusListener : ModbusListener
             frame.BuildResponse(modbusRequestResult);
             // The payload must already hold the CRC appended by BuildResponse.
             this.serialPort.Write(frame.GetPayload(), 0, frame.GetPayload().Length);
-            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION004), frame.GetPayload(), eLogLevel.Information));
+            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.INFORMATION004), frame.GetPayload(), eLogLevel.Information));
             _statistics.RecordOutgoingBytes((uint)frame.GetPayload().Length);
             return true;
         }

@@ -101,7 +101,7 @@ internal sealed partial class TcpModbusListener : ModbusListener
                 this.Close();
 
             this.updateConnectionState(eConnectionState.opening);
-            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION001), eLogLevel.Information));
+            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.INFORMATION001), eLogLevel.Information));
             this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, "Port=" + this.port.ToString(), eLogLevel.Information));
             this._RegisterMode = registerMode;
             // Binding to IPv6Any with IPv6Only switched off accepts IPv4 and IPv6 clients on one
@@ -130,7 +130,7 @@ internal sealed partial class TcpModbusListener : ModbusListener
             try
             {
                 this.updateConnectionState(eConnectionState.closing);
-                this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION002), eLogLevel.Information));
+                this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.INFORMATION002), eLogLevel.Information));
 
                 if (tcpListener != null)
                     this.tcpListener.Stop();
@@ -262,7 +262,7 @@ internal sealed partial class TcpModbusListener : ModbusListener
             System.Net.Sockets.Socket clientSocket = this.tcpListener.Server.EndAccept(ar);
             newClient = new TcpClient();
             newClient.Client = clientSocket;
-            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.getID(eLogTextIDs.INFORMATION005) + newClient.Client.RemoteEndPoint, eLogLevel.Information));
+            this.AddToLog(new LogEntry(DateTime.Now, this._LogPrefix + " " + Name, sLogTexts.GetText(eLogTextIDs.INFORMATION005) + newClient.Client.RemoteEndPoint, eLogLevel.Information));
 
             TcpSession newConnection = new TcpSession(newClient, newClient.Client.RemoteEndPoint);
             newConnection.myConnectionResponse += new EventHandler<RequestEventArgs>(OnComingResponse);

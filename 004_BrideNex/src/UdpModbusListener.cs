@@ -60,7 +60,7 @@ internal sealed class UdpModbusListener : ModbusListener
                 Close();
             }
 
-            ConectionState(eConnectionState.opening);
+            ConnectionState(eConnectionState.opening);
             SetLastLogEntry(new LogEntry(DateTime.Now, logsource + " [" + Name, "Open local TCP-Socket.", eLogLevel.Information));
             SetLastLogEntry(new LogEntry(DateTime.Now, logsource + " [" + Name, "Listeningport: " + port.ToString(), eLogLevel.Information));
 
@@ -71,7 +71,7 @@ internal sealed class UdpModbusListener : ModbusListener
             slaveSocket.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, 0);
             slaveSocket.Bind(new IPEndPoint(IPAddress.IPv6Any, port));
             
-            ConectionState(eConnectionState.open);
+            ConnectionState(eConnectionState.open);
             StartReceiving(null);
           
         }
@@ -215,7 +215,7 @@ internal sealed class UdpModbusListener : ModbusListener
         {
             try
             {
-                ConectionState(eConnectionState.closing);
+                ConnectionState(eConnectionState.closing);
                 SetLastLogEntry(new LogEntry(DateTime.Now, logsource + " [" + Name, "type: TCP Server | Closed.", eLogLevel.Information));
                 listening = false;
 
@@ -228,7 +228,7 @@ internal sealed class UdpModbusListener : ModbusListener
             catch
             {
             }
-            ConectionState(eConnectionState.closed);
+            ConnectionState(eConnectionState.closed);
             System.Threading.Thread.Sleep(500);
         }
     }

@@ -145,7 +145,7 @@ namespace BrideNex.DataAdapter
             TypeOfCommunication = type;
         }
 
-        internal void ConectionState(eConnectionState state)
+        internal void ConnectionState(eConnectionState state)
         {
             updateConnectionState(state);
         }

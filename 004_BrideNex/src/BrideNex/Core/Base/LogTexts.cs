@@ -19,7 +19,7 @@ namespace BrideNex.Core.Base
     /// </summary>
     internal static class sLogTexts
     {
-        internal static string getID(eLogTextIDs id)
+        internal static string GetText(eLogTextIDs id)
         {
             switch (id)
             {
